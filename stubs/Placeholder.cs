@@ -1,0 +1,1 @@
+namespace Prism.Events { public interface IEventAggregator { } }
