@@ -304,7 +304,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                     IDataOperationsService dataOperations = this.GetDataOperationsService(operationDetails.DataXPath);
                     if (dataOperations != null)
                     {
-                        var opParams = this.GetOperationParams(operationDetails.OperationName, uiItem, operationDetails.Tags, useValidationResultFormUI: false);
+                        var opParams = this.GetOperationParams(operationDetails.OperationName, uiItem, operationDetails.Tags);
                         ExecuteOperationArgs args = new ExecuteOperationArgs(operationDetails.DataXPath, operationDetails.OperationName, this.loadedData, opParams);
                         return dataOperations.CanExecuteOperation(args);
                     }

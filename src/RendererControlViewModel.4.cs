@@ -237,7 +237,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             {
                 // Uwaga: wyniki operacji wykonywanej przy pierwszym załadowaniu wyświetlamy po zdążeniu wyświetlenia okna
                 // (aby uniknąć problemów z pozycją okna dialogowego)
-                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, (Action)(() => HandleOperationResult(result)));
+                System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, (Action)(() => HandleOperationResult(result)));
                 return false;
             }
             if (result.BreakOperationsSequence)
@@ -333,7 +333,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                         // Data is read on the calling thread. Applying it to the UI items runs on
                         // uiTaskScheduler.
                         result = LoadDataInt(loadedDataXPath, id);
-                        await Task.Factory.StartNew(() => ApplyNewData(result.data, OperationNames.Read, result.operationParams, newForCache: true), CancellationToken.None, TaskCreationOptions.None, uiTaskScheduler);
+                        await Task.Factory.StartNew(() => ApplyNewData(result.data, OperationNames.Read, result.operationParams, true), CancellationToken.None, TaskCreationOptions.None, uiTaskScheduler);
                     }
                     finally
                     {
@@ -442,7 +442,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             if (StickyFocusMode) return;
 
             // Ustaw focus podczas najniższego priorytetu
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
             {
                 if (!IsDisposed)
                 {
@@ -643,6 +643,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                         uiItem = CreateTabUIItem(metadata, parent, uiMetadata, context);
                         break;
                     case UIMetadataNodes.Form:
+                    case UIMetadataNodes.Row:
+                    case UIMetadataNodes.TabPage:
                         uiItem = CreateComplexUIItem(metadata, parent, uiMetadata, context);
                         break;
                     case UIMetadataNodes.GridControl:
@@ -724,7 +726,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 DataMetadata dataMetadata = dataMetadataObjectCreator.GetDataMetadata(templateName);
                 XDocument data = xmlCreationService.GetInitialData(dataMetadata);
 
-                ExecuteUIOperationArgs uiArgs = new ExecuteUIOperationArgs(templateName, OperationNames.New, operationParams: data);
+                ExecuteUIOperationArgs uiArgs = new ExecuteUIOperationArgs(templateName, OperationNames.New, inputData: data);
                 string uiMetadataData = GetUIMetadataService(parent?.XPath)
                     ?.GetUIMetadata(uiArgs)?.UIMetadata;
 

@@ -445,7 +445,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 			{
 				try
 				{
-					var operationParams = GetOperationParams("ValueChanged", uiItem, null, operationResult: null);
+					var operationParams = GetOperationParams("ValueChanged", uiItem, null);
 					executingValueChangedOperation = true;
 
 					operationParams.Add("EventParams", new ExecuteEventOperationParams

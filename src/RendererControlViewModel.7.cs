@@ -156,7 +156,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
     }
 
 
-    protected void HandleOperationResult(OperationResult result, bool throwException = false)
+    protected void HandleOperationResult(OperationResult result, bool throwException = false, bool withShowingMessage = true)
     {
       if (result?.Messages?.Count > 0)
       {
@@ -190,7 +190,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             throw new Exception(msg);
           }
         }
-        else
+        else if (withShowingMessage)
         {
           if (result == null || result.IsError)
           {
@@ -856,7 +856,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
     public void ExecuteOperation(UIItem uiItem, DataOperation operation)
     {
-      OperationCommandExecuted(uiItem, operation);
+      OperationCommandExecuted(uiItem, operation, null);
     }
 
     public bool ExecuteOperation(Continuation continuation)

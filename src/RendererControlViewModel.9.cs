@@ -21,7 +21,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             // result yields null.
             var executeOperationArgs = new ExecuteOperationArgs(XPathExtensions.JoinWithRoot(dataRelation.DataType), "New", data);
             var result = ExecuteOperation(executeOperationArgs);
-            return result?.ResultData;
+            return result?.ResultData as object[];
         }
 
         private object[] dataProvider(DataMetadataExt metadata, object dataRelation, bool ignoreCacheValues, UIItem uiItem)
@@ -47,7 +47,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 var result = ExecuteOperation(executeOperationArgs);
 
                 // Unlike the "New" path, a null result here throws and ends up as the error entry.
-                return result.ResultData;
+                return result.ResultData as object[];
             }
             catch (Exception exc)
             {

@@ -131,7 +131,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
                                     // The split button's display name is passed for both name
                                     // arguments of the menu.
-                                    var menuOperationsRegister = new Sage.PL.Common.Application.CardIndexContextMenu(new Common.Metadata.ApplicationLayer.Services.MenuOperationsRegister(cardIndexMenuOperations), uiDataOperation.DisplayName, uiDataOperation.DisplayName);
+                                    var menuOperationsRegister = new Sage.PL.Common.Application.CardIndexContextMenu(new Sage.PL.Common.Metadata.ApplicationLayer.Services.MenuOperationsRegister(cardIndexMenuOperations), uiDataOperation.DisplayName, uiDataOperation.DisplayName);
 
                                     var cmd = this.CommandsManager.CreateCommandPlugin(toolBarContainer.Parent, uiDataOperation, menuOperationsRegister, commands);
 
@@ -213,7 +213,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                             foreach (var dataMetadata in buttonsContainer.Metadata.Fields)
                             {
                                 // Register command. Register action that allows to refresh move left/right buttons when user moves column or when visibility is changed.
-                                ButtonItem buttonItem = CreateButton(grid, dataMetadata, false, refreshButtonsAction: () => grid.FireButtonsAvailability(), gridColumnXPath: grid.XPath);
+                                ButtonItem buttonItem = CreateButton(grid, dataMetadata, false, externalHandling: () => grid.FireButtonsAvailability(), relatedXPath: grid.XPath);
                                 if (buttonItem != null)
                                 {
                                     column.ButtonItems.Add(buttonItem);
@@ -334,7 +334,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                                             uiItem?.SetValue(data.Id, false);
                                         }
 
-                                        this.RefreshValue(uiItem, force: !oldValEqualsNewVal);
+                                        this.RefreshValue(uiItem, updateOnlyView: oldValEqualsNewVal);
                                         break;
 
                                     case LinkType.OnObject:
@@ -436,7 +436,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                                             uiItem = dropDownItem as UIItem;
                                             bool oldValEqualsNewVal = data.Id == (int?)uiItem?.GetValue();
                                             uiItem?.SetValue(data.Id, false);
-                                            RefreshValue(uiItem, force: !oldValEqualsNewVal);
+                                            RefreshValue(uiItem, updateOnlyView: oldValEqualsNewVal);
                                         }
                                         break;
 
@@ -564,7 +564,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             // The index restarts at 0 here, whatever nextOpIndex was passed before. Each step
             // continues from the operation returned by the previous step. operationResult stays
             // the one from the call that started the chain.
-            for (byte index = 0; this.CanExecuteNextOperation(operation, operationResult, index); index++)
+            for (byte index = 0; CanExecuteNextOperation(operation, operationResult, index); index++)
             {
                 var executionResult = this.ExecuteOperation(uiItem, operation, parameters, index);
                 if (executionResult.Item1)

@@ -62,7 +62,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 						var opDetails = GetDataOperations(opPath)?
 							.GetOperationsByName(operationName)?.FirstOrDefault(x => x.UpdateRecordBeforeExecution);
 						if (opDetails != null) {
-							RunUpdateDispatcher(!IsRecordUpToDate, forceLoadData: true);
+							RunUpdateDispatcher(!IsRecordUpToDate);
 						}
 
 						// Operation and parameters for executing operation
@@ -383,7 +383,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 			// NOTE: If the LeaveInBuffer command is executed under real transaction (BeginTransactionS), it can be necessary to update fields, because there will be new key, very interesting...
 			SetUIEditMode(false);
 			if (!isUnderClosingParam) {
-				ApplyNewData(result.ResultData, operationName, operationParams, updateOnlyView: !forceUpdateAll);
+				ApplyNewData(result.ResultData, operationName, operationParams, true, !forceUpdateAll);
 			}
 
 			if (operationName == "UpdateWithoutValidation" || operationName == "LeaveInBuffer") {
@@ -401,7 +401,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 		{
 			using var ucsRenderer_UpdateUIMetadata = new UpdateManagerScope(calculatingConditionsManagers);
 			// NOTE: record data may be changed after Edit operation when not exclusive access, etc
-			ApplyNewData(resultData, operationName, operationParams, updateOnlyView: false);
+			ApplyNewData(resultData, operationName, operationParams, true, false);
 			// NOTE active editor only for Edit
 			SetUIEditMode(true);
 		}
@@ -418,7 +418,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 			bool forceUpdateAll = result.Test("ForceUpdateAllFields", false);
 
 			if (result.ChangedData?.Count > 0) {
-				UpdateUIItemsWithChangedData(result.ChangedData, updateOnlyView: false);  
+				UpdateUIItemsWithChangedData(result.ChangedData, replace: false);  
 
 				// NOTE: track the changed field considering that only one field can be changed now.
 				// In the future, need to consider the possibility of changing multiple fields in the form.
@@ -430,7 +430,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
 			// NODE: operations returning Xdocument for example for Report
 			if (result.ResultData?.GetType() == typeof(XDocument)) {
-				ApplyNewData(result.ResultData, operationDetails.OperationName, (Dictionary<string, object>)result.OperationArgs.OperationParams, updateOnlyView: !forceUpdateAll);
+				ApplyNewData(result.ResultData, operationDetails.OperationName, (Dictionary<string, object>)result.OperationArgs.OperationParams, true, !forceUpdateAll);
 			}
 
 			DoFinalizeOperation(result, uiItem);

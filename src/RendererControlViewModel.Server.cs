@@ -275,7 +275,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 				if (!this.CreatedForCache && metadataExt.UpdateOnNewOperation && GetRecordId().Equals(0))
 				{
 					var operation = "UpdateWithoutValidation";
-					var operationParams = GetOperationParams(operation, editMode: editMode);
+					var operationParams = GetOperationParams(operation, isEdited: editMode);
 
 					var args = new ExecuteOperationArgs(
 						dataXPath: loadedDataXPath,
@@ -310,7 +310,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 			var dataXPath = XPathExtensions.JoinWithRoot(dataName);
 			// Input parameters are stored synchronously before the background load starts, so the
 			// load can read them.
-			StoreValues(inputParams, inInit: true);
+			StoreValues(inputParams, clear: true);
 			this.isControlInCache = this.CreatedForCache;
 			var result = Task.Run(() => LoadContent(dataXPath, () => LoadData(dataXPath, id, inputParams), editMode));
 			HandleExceptionFromTask(result);

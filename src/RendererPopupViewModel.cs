@@ -164,7 +164,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                         using (new UpdateManagerScope(calculatingConditionsManagers,
                             allowPartialUpdates: true, allowRecursiveCalls: true))
                         {
-                            AddUIItem(metadataEx, loadedData);
+                            AddUIItem(metadataEx, loadedData, false);
                             UpdateUIItemsWithUIMetadata();
                             PrepareUIItemsAfterCreate();
                             SetSettingsKey();

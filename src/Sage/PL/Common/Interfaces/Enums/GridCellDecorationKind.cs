@@ -1,0 +1,9 @@
+namespace Sage.PL.Common.Interfaces.Enums
+{
+    public enum GridCellDecorationKind
+    {
+        Background,
+        Foreground,
+        FontWeight
+    }
+}

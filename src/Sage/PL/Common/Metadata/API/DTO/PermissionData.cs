@@ -1,0 +1,9 @@
+namespace Sage.PL.Common.Metadata.API.DTO
+{
+    public class PermissionData
+    {
+        public string Id { get; set; }
+
+        public bool Access { get; set; }
+    }
+}

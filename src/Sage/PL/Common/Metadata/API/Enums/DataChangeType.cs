@@ -1,0 +1,10 @@
+namespace Sage.PL.Common.Metadata.API.Enums
+{
+    public enum DataChangeType
+    {
+        Added,
+        Updated,
+        Removed,
+        Locked
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sage.PL.Common.Metadata.API.Metadata
+{
+    public class ModifiableRule
+    {
+        public string Expression { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sage.PL.Common.Metadata.API.Services
+{
+    public interface IMainDataOperationsService : IDataOperationsService
+    {
+    }
+}

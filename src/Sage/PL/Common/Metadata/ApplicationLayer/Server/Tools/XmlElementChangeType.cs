@@ -1,0 +1,11 @@
+namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
+{
+    public enum XmlElementChangeType
+    {
+        None,
+        Added,
+        Modified,
+        Replaced,
+        Removed
+    }
+}

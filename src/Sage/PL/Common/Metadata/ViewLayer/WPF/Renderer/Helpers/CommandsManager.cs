@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Prism.Commands;
+using Sage.PL.App.Interfaces.Commands;
+using Sage.PL.App.Interfaces.DTO;
+using Sage.PL.Common.Controls.Commands;
+using Sage.PL.Common.Metadata.API.DTO;
+using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
+using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
+
+namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
+{
+    /// <summary>
+    /// Creates the commands of buttons, menu entries and shortcuts: execute calls the view model's execute callback,
+    /// can-execute reads the OperationResult of its can-execute callback and is re-queried when the form's state changes.
+    /// </summary>
+    public class CommandsManager
+    {
+        private readonly object sync = new object();
+        private readonly List<(DelegateCommandBase Command, string RelatedXPath)> commands = new List<(DelegateCommandBase, string)>();
+        private Action<UIItem, DataOperation, CardIndexCommandParam> execute;
+        private Func<UIItem, UIDataOperation, OperationResult> canExecute;
+
+        public void Initialize(IFormDataProvider provider, Action<UIItem, DataOperation, CardIndexCommandParam> execute, Func<UIItem, UIDataOperation, OperationResult> canExecute)
+        {
+            this.execute = execute;
+            this.canExecute = canExecute;
+        }
+
+        /// <param name="owner">Set as the Parent of a parameter-less execution.</param>
+        /// <param name="externalHandling">Runs after each execution.</param>
+        /// <param name="relatedXPath">A change of business data under this path re-queries can-execute.</param>
+        public DelegateCommand<CardIndexCommandParam> CreateCommand(UIItem item, UIDataOperation operation, object owner = null, Action externalHandling = null, string relatedXPath = null)
+        {
+            var command = new DelegateCommand<CardIndexCommandParam>(
+                p =>
+                {
+                    this.execute?.Invoke(item, operation, p ?? new CardIndexCommandParam { Parent = owner });
+                    externalHandling?.Invoke();
+                },
+                p => CanExecute(item, operation));
+            lock (this.sync)
+                this.commands.Add((command, relatedXPath));
+            return command;
+        }
+
+        /// <summary>A toolbar command (or split button with contextMenu) wrapping CreateCommand's command; onInit gives its initial state.</summary>
+        public ICommandPlugin CreateCommandPlugin(UIItem item, UIDataOperation operation, object contextMenu, object owner, Func<bool?> onInit = null, Action externalHandling = null, string relatedXPath = null)
+        {
+            var command = CreateCommand(item, operation, owner, externalHandling, relatedXPath);
+            return new RendererControlCommandWrapperPlugin<RendererControlViewModel>(command, KeyGestureHelper.ConvertFromString(operation.KeyGestureText))
+            {
+                ContextMenu = contextMenu,
+                StateInitializer = onInit
+            };
+        }
+
+        private bool CanExecute(UIItem item, UIDataOperation operation)
+        {
+            var result = this.canExecute?.Invoke(item, operation);
+            if (result == null || result.IsError)
+                return false;
+            if (result.ResultData is CanExecuteOperationResultData data)
+                return data.Result;
+            return result.ResultData as bool? ?? false;
+        }
+
+        /// <summary>Re-queries can-execute: every command on a state change, else those whose related path changed.</summary>
+        internal void Recalculate(CalculatingConditionsManagers.Change change)
+        {
+            List<DelegateCommandBase> stale;
+            bool all = change.Structural || change.Names.Count > 0;
+            lock (this.sync)
+                stale = this.commands.Where(c => all || (c.RelatedXPath != null && change.Paths.Any(p => IsRelated(p, c.RelatedXPath)))).Select(c => c.Command).ToList();
+            foreach (var command in stale)
+                command.RaiseCanExecuteChanged();
+        }
+
+        internal void Clear()
+        {
+            lock (this.sync)
+                this.commands.Clear();
+        }
+
+        private static bool IsRelated(string changedPath, string relatedXPath)
+        {
+            return changedPath != null && (changedPath.StartsWith(relatedXPath, StringComparison.OrdinalIgnoreCase) || relatedXPath.StartsWith(changedPath, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
+
+namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces
+{
+    /// <summary>The loaded form's data and state, as expressions and managers read them.</summary>
+    public interface IFormDataProvider
+    {
+        bool IsCacheMode { get; }
+
+        string DataName { get; }
+
+        ComplexUIItem RootUIItem { get; }
+
+        bool IsNewData { get; }
+
+        bool IsEditMode { get; }
+
+        string ModuleCode { get; }
+
+        object GetValueByXPath(string xPath);
+
+        void SetValueByXPath(string xPath, object value, bool includeUI);
+
+        string NameSeparator { get; }
+
+        object GetValueByName(string name);
+
+        object GetDictValue(string name);
+
+        object InvokeDataFunction(string function, string parameter);
+
+        bool TryGetVariableValue(string name, out object value);
+    }
+}

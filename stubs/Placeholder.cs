@@ -1,1 +1,0 @@
-namespace Prism.Events { public interface IEventAggregator { } }
