@@ -54,7 +54,7 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Managers
             foreach (var a in applied)
                 a.Apply(a.Value);
             if (!inInit && (clear || values?.Count > 0))
-                this.managers?.SetDictionaryValue(null);
+                this.managers?.DictionaryChanged();
         }
 
         /// <summary>Copies the stored values into target; with onlyMissing, keys target already has are kept.</summary>
@@ -100,7 +100,7 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Managers
                 this.values[name] = value;
             }
             if (notify)
-                this.managers?.SetDictionaryValue(name);
+                this.managers?.DictionaryChanged();
         }
 
         /// <summary>Makes name part of the user settings; apply restores a stored setting.</summary>

@@ -81,8 +81,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             Flush();
         }
 
-        /// <summary>A form-state dictionary value changed.</summary>
-        public void SetDictionaryValue(string key)
+        /// <summary>A form-state dictionary value changed ($Dictionary reads it).</summary>
+        internal void DictionaryChanged()
         {
             lock (this.sync)
                 this.pending.Names.Add("$Dictionary");
