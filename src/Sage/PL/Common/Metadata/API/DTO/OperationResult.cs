@@ -5,10 +5,7 @@ using Sage.PL.Common.Metadata.API.Services;
 
 namespace Sage.PL.Common.Metadata.API.DTO
 {
-    /// <summary>
-    /// The outcome of an operation: data (a whole record or changed values), directives for the
-    /// form (ResultValues) and messages.
-    /// </summary>
+    /// <summary>The outcome of an operation: record data, directives for the form (ResultValues) and messages.</summary>
     public class OperationResult
     {
         readonly HashSet<string> mergedOperations = new HashSet<string>();
@@ -65,11 +62,7 @@ namespace Sage.PL.Common.Metadata.API.DTO
         /// <summary>True when a result of the operation was merged into this one.</summary>
         public bool MergedOperationResults(string operationName) => operationName != null && this.mergedOperations.Contains(operationName);
 
-        /// <summary>
-        /// Merges a following result into this one: messages (without duplicates), error and break flags,
-        /// result values and changed data (other wins); other's record replaces this one, otherwise its
-        /// changed values are written into this record. Returns this.
-        /// </summary>
+        /// <summary>Merges a following result into this one (messages, flags, values, changed data, record) and returns this.</summary>
         public OperationResult Merge(OperationResult other, IDataToValuesService dataToValuesService)
         {
             if (other == null)

@@ -4,10 +4,7 @@ using Sage.PL.Common.Metadata.API.Enums;
 
 namespace Sage.PL.Common.Metadata.API.DTO
 {
-    /// <summary>
-    /// The attributes of one node of the UI metadata XML; property names are the attribute names.
-    /// DropDownListOptions and Decorations are read from child elements of the same name.
-    /// </summary>
+    /// <summary>One node of the UI metadata XML: property = attribute name; DropDownListOptions, Decorations and AttributeModifiers come from child elements.</summary>
     public class UIMetadata
     {
         public string Name { get; set; }

@@ -14,7 +14,5 @@ namespace Sage.PL.Common.Metadata.API.DTO
         public XPathType Type { get; }
 
         public static bool IsNullOrEmpty(XPath xPath) => string.IsNullOrEmpty(xPath?.Path);
-
-        public override string ToString() => this.Path;
     }
 }

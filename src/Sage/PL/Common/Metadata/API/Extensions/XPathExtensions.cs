@@ -9,10 +9,7 @@ using Sage.PL.Common.Metadata.API.Enums;
 
 namespace Sage.PL.Common.Metadata.API.Extensions
 {
-    /// <summary>
-    /// One path format for data and UI paths: "/Root/Child/Item[2]/Field". Indexes are 1-based and
-    /// written only when an element has same-named siblings; "Name" and "Name[1]" select the same element.
-    /// </summary>
+    /// <summary>One path format for data and UI paths: "/Root/Child/Item[2]/Field" (1-based index only where same-named siblings exist).</summary>
     public static class XPathExtensions
     {
         public const string Separator = "/";

@@ -7,11 +7,7 @@ namespace Sage.PL.Common.Metadata.API.Metadata
     /// <summary>A node of the data metadata tree; XPath is the path without indexes.</summary>
     public abstract class DataMetadata
     {
-        public string Name { get; set; }
-
         public string XPath { get; set; }
-
-        public DataMetadata Parent { get; set; }
 
         /// <summary>The field is copied from a template record into a new one.</summary>
         public bool Template { get; set; }

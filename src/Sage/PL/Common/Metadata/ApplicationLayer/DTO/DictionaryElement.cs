@@ -3,8 +3,6 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.DTO
     /// <summary>An entry of a dictionary list.</summary>
     public class DictionaryElement
     {
-        public int Id { get; set; }
-
         public string Title { get; set; }
     }
 }

@@ -12,12 +12,7 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
 {
     public static class XDocumentObjectExtensions
     {
-        /// <summary>
-        /// Builds a T from the element at xPath: each attribute sets the property of the same name
-        /// (ignoring case; [XmlAttribute] renames, [XmlIgnore] skips); a class or List property is
-        /// read from the child element of its name (a list holds one item per grandchild).
-        /// Null when there is no such element.
-        /// </summary>
+        /// <summary>Builds a T from the element at xPath (null when there is none); its node name and 1-based index among same-named siblings go out.</summary>
         public static T GetObject<T>(this XDocument document, string xPath, out string nodeName, out int nodeIndex) where T : class, new()
         {
             var element = document.GetElement(xPath);
@@ -28,6 +23,8 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
 
         static object Fill(Type type, XElement element)
         {
+            // An attribute sets the property of its name (ignoring case; [XmlAttribute] renames, [XmlIgnore] skips);
+            // a class or List property is read from the child element of its name (a list: one item per grandchild).
             var obj = Activator.CreateInstance(type);
             foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {

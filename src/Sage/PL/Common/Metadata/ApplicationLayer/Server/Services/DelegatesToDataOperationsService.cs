@@ -6,10 +6,7 @@ using Sage.PL.Common.Metadata.API.Services;
 
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
 {
-    /// <summary>
-    /// Operations served by delegates, registered per data path and operation name (ignoring case);
-    /// everything else goes to the fallback service, if any.
-    /// </summary>
+    /// <summary>Operations served by delegates, registered per data path and name (ignoring case); the rest go to the fallback service.</summary>
     public class DelegatesToDataOperationsService : IDataOperationsService
     {
         readonly IDataOperationsService fallback;

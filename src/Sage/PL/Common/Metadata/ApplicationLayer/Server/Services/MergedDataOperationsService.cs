@@ -7,12 +7,7 @@ using Sage.PL.Common.Metadata.API.Services;
 
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
 {
-    /// <summary>
-    /// The operations of a local form (e.g. a popup): paths for which isLocalPath holds are served by
-    /// the local service and the delegates together, other paths by the main service. An operation
-    /// offered by several services runs in each of them, highest ExecutionPriority first, and the
-    /// later results are merged into the first; an error or BreakOperationsSequence stops the chain.
-    /// </summary>
+    /// <summary>Local paths are served by the local service and the delegates together, other paths by the main service.</summary>
     public class MergedDataOperationsService : IDataOperationsService
     {
         readonly Func<string, bool> isLocalPath;
@@ -60,6 +55,8 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
             if (serving.Count == 0)
                 return this.Services(args.DataXPath).FirstOrDefault()?.ExecuteOperation(args);
 
+            // Every service offering the operation runs, highest priority first; later results are merged into the
+            // first, and an error or BreakOperationsSequence stops the chain.
             OperationResult result = null;
             foreach (var (service, _) in serving)
             {

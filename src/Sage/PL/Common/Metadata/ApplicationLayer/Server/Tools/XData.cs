@@ -3,10 +3,7 @@ using System.Xml.Linq;
 
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
 {
-    /// <summary>
-    /// Holds one XML document and its text. Doc is always the same instance until the next Assign;
-    /// Str is the text as assigned (or the serialised document) until AcceptChanges re-serialises it.
-    /// </summary>
+    /// <summary>One XML document (always the same instance until the next Assign) and its text as assigned, until AcceptChanges.</summary>
     public class XData
     {
         readonly object sync = new object();

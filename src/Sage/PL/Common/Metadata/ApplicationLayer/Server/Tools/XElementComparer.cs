@@ -6,13 +6,7 @@ using Sage.PL.Common.Metadata.API.Extensions;
 
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
 {
-    /// <summary>
-    /// Tells which parts of a record changed. Children are paired by name and by position among
-    /// same-named siblings, and each change is keyed by its data path (the XPathExtensions format,
-    /// with an index when either tree has same-named siblings). Added and Removed elements are not
-    /// looked into; a leaf that gained elements or lost them while holding text is Replaced; a leaf
-    /// whose text was cleared is Removed under "path/#"; other value or attribute changes are Modified.
-    /// </summary>
+    /// <summary>Tells which parts of a record changed, keyed by data path (XPathExtensions format).</summary>
     public class XElementComparer
     {
         const string ChangeStatus = "ChangeStatus";
@@ -37,13 +31,7 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
         public Dictionary<string, (XmlElementChangeType changeType, XElement element)> CompareXml(XElement newRoot, XElement oldRoot) =>
             this.Diff(newRoot, oldRoot).ToDictionary(c => c.Key, c => (c.Type, c.New ?? c.Old));
 
-        /// <summary>
-        /// A copy of <paramref name="current"/> holding only the changed elements and their ancestors,
-        /// each with its attributes. A change inside a collection row (an element with same-named
-        /// siblings) sends the whole row, so the row keeps its identifying fields. Removed elements are
-        /// added from <paramref name="stored"/> with ChangeStatus="Removed". <paramref name="selectedElements"/>
-        /// (names or paths; null = all) limits the changes.
-        /// </summary>
+        /// <summary>A copy of current holding only the changed elements (whole rows inside collections) and their ancestors, with removed ones marked.</summary>
         public XElement GetXmlWithChangedOnlyAndAttribs(XElement current, XElement stored, string[] selectedElements)
         {
             var result = new XElement(current.Name, current.Attributes());
@@ -85,10 +73,7 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
             return result;
         }
 
-        /// <summary>
-        /// A full copy of <paramref name="current"/> whose changed elements carry ChangeStatus
-        /// (Added, Modified, Replaced); removed elements are put back from <paramref name="stored"/> with ChangeStatus="Removed".
-        /// </summary>
+        /// <summary>A full copy of current whose changed elements carry ChangeStatus; removed elements are put back from stored, marked Removed.</summary>
         public XDocument CreateXmlWithChangeStatus(XDocument current, XDocument stored, string[] selectedElements)
         {
             var result = new XDocument(current);
@@ -140,6 +125,8 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
 
         void Compare(XElement n, XElement o, string key, List<Change> changes)
         {
+            // Pairs children by name and position among same-named siblings. Added/Removed elements are not looked into;
+            // a leaf that gained or lost elements while holding text is Replaced; a cleared leaf is Removed as "path/#".
             bool nComplex = n.HasElements, oComplex = o.HasElements;
             if (nComplex != oComplex && !string.IsNullOrEmpty((nComplex ? o : n).Value))
             {

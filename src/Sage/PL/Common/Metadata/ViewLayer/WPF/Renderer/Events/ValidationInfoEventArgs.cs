@@ -4,10 +4,7 @@ using Sage.PL.Common.Metadata.API.DTO;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Events
 {
-    /// <summary>
-    /// Validation messages to show. The handler sets Cancel synchronously, calls FocusItem with a
-    /// message's path and Closed with the user's answer; OnlyClose means the user cannot continue.
-    /// </summary>
+    /// <summary>Validation messages to show; the handler sets Cancel synchronously and OnlyClose means the user cannot continue.</summary>
     public class ValidationInfoEventArgs : EventArgs
     {
         public ValidationInfoEventArgs(DataFieldMessagesList messages, Action<XPath> focusItem, Action<MessageResult> closed, bool onlyClose, string title)
