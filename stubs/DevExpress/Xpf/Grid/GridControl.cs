@@ -12,14 +12,22 @@ namespace DevExpress.Xpf.Grid
 {
     public class GridControl : Control
     {
-        private readonly ObservableCollection<object> selectedItems = new ObservableCollection<object>();
+        // ItemsSource, CurrentItem and SelectedItems are dependency properties, as in DevExpress, so a view can bind them.
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(object), typeof(GridControl),
+            new PropertyMetadata(null, (d, e) => ((GridControl)d).ItemsSourceChanged?.Invoke(d, new ItemsSourceChangedEventArgs())));
+
+        public static readonly DependencyProperty CurrentItemProperty = DependencyProperty.Register(nameof(CurrentItem), typeof(object), typeof(GridControl),
+            new PropertyMetadata(null, (d, e) => ((GridControl)d).OnCurrentItemChanged()));
+
+        // A bound list is the selection itself: the grid adds to and removes from it, and its changes raise SelectionChanged.
+        public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register(nameof(SelectedItems), typeof(IList), typeof(GridControl),
+            new PropertyMetadata(null, (d, e) => ((GridControl)d).OnSelectedItemsChanged(e)));
+
         private DataViewBase view;
-        private object itemsSource;
-        private object currentItem;
 
         public GridControl()
         {
-            this.selectedItems.CollectionChanged += this.SelectedItems_CollectionChanged;
+            this.SelectedItems = new ObservableCollection<object>();
         }
 
         public event CurrentItemChangedEventHandler CurrentItemChanged;
@@ -52,45 +60,37 @@ namespace DevExpress.Xpf.Grid
         // No sort or filter engine: row handle = visible index = index in the items source.
         public object ItemsSource
         {
-            get => this.itemsSource;
-            set
-            {
-                this.itemsSource = value;
-                this.ItemsSourceChanged?.Invoke(this, new ItemsSourceChangedEventArgs());
-            }
+            get => this.GetValue(ItemsSourceProperty);
+            set => this.SetValue(ItemsSourceProperty, value);
         }
 
-        public IList VisibleItems => this.itemsSource as IList ?? (this.itemsSource as IEnumerable)?.Cast<object>().ToList();
+        public IList VisibleItems => this.ItemsSource as IList ?? (this.ItemsSource as IEnumerable)?.Cast<object>().ToList();
 
         public object CurrentItem
         {
-            get => this.currentItem;
-            set
-            {
-                if (object.Equals(this.currentItem, value))
-                    return;
-                this.currentItem = value;
-                if (this.view != null)
-                    this.view.focusedRowHandle = this.GetRowHandle(value);
-                this.CurrentItemChanged?.Invoke(this, new CurrentItemChangedEventArgs());
-            }
+            get => this.GetValue(CurrentItemProperty);
+            set => this.SetValue(CurrentItemProperty, value);
         }
 
-        public object CurrentCellValue => this.currentItem == null || this.CurrentColumn == null ? null
-            : TypeDescriptor.GetProperties(this.currentItem)[this.CurrentColumn.FieldName]?.GetValue(this.currentItem);
+        public object CurrentCellValue => this.CurrentItem == null || this.CurrentColumn == null ? null
+            : TypeDescriptor.GetProperties(this.CurrentItem)[this.CurrentColumn.FieldName]?.GetValue(this.CurrentItem);
 
         public MultiSelectMode SelectionMode { get; set; }
 
-        public IList SelectedItems => this.selectedItems;
+        public IList SelectedItems
+        {
+            get => (IList)this.GetValue(SelectedItemsProperty);
+            set => this.SetValue(SelectedItemsProperty, value);
+        }
 
         public object SelectedItem
         {
-            get => this.selectedItems.Count > 0 ? this.selectedItems[0] : null;
+            get => this.SelectedItems?.Count > 0 ? this.SelectedItems[0] : null;
             set
             {
-                this.selectedItems.Clear();
+                this.SelectedItems.Clear();
                 if (value != null)
-                    this.selectedItems.Add(value);
+                    this.SelectedItems.Add(value);
             }
         }
 
@@ -104,13 +104,13 @@ namespace DevExpress.Xpf.Grid
 
         public int GetListIndexByRowHandle(int rowHandle) => this.IsValidRowHandle(rowHandle) ? rowHandle : -1;
 
-        public void UnselectAll() => this.selectedItems.Clear();
+        public void UnselectAll() => this.SelectedItems.Clear();
 
         public void SelectItem(int rowHandle)
         {
             object row = this.GetRow(rowHandle);
-            if (row != null && !this.selectedItems.Contains(row))
-                this.selectedItems.Add(row);
+            if (row != null && !this.SelectedItems.Contains(row))
+                this.SelectedItems.Add(row);
         }
 
         public void SelectRange(int startRowHandle, int endRowHandle)
@@ -119,12 +119,27 @@ namespace DevExpress.Xpf.Grid
                 this.SelectItem(h);
         }
 
-        public int[] GetSelectedRowHandles() => this.selectedItems.Select(this.GetRowHandle).Where(this.IsValidRowHandle).OrderBy(h => h).ToArray();
+        public int[] GetSelectedRowHandles() => this.SelectedItems.Cast<object>().Select(this.GetRowHandle).Where(this.IsValidRowHandle).OrderBy(h => h).ToArray();
 
         private int GetRowHandle(object item)
         {
             int index = item == null ? -1 : this.VisibleItems?.IndexOf(item) ?? -1;
             return index < 0 ? int.MinValue : index;
+        }
+
+        private void OnCurrentItemChanged()
+        {
+            if (this.view != null)
+                this.view.focusedRowHandle = this.GetRowHandle(this.CurrentItem);
+            this.CurrentItemChanged?.Invoke(this, new CurrentItemChangedEventArgs());
+        }
+
+        private void OnSelectedItemsChanged(DependencyPropertyChangedEventArgs e)
+        {
+            if (e.OldValue is INotifyCollectionChanged oldList)
+                oldList.CollectionChanged -= this.SelectedItems_CollectionChanged;
+            if (e.NewValue is INotifyCollectionChanged newList)
+                newList.CollectionChanged += this.SelectedItems_CollectionChanged;
         }
 
         private void SelectedItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
