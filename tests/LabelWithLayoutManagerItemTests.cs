@@ -42,11 +42,8 @@ namespace Renderer.Tests
             public ComplexUIItem RootUIItem => null;
             public bool IsNewData => false;
             public bool IsEditMode => false;
-            public string NameSeparator => ".";
-            public object GetValueByXPath(string xPath) => null;
             public void SetValueByXPath(string xPath, object value, bool includeUI) { }
             public object GetValueByName(string name) => null;
-            public object GetDictValue(string name) => null;
             public object InvokeDataFunction(string function, string parameter) => null;
             public bool TryGetVariableValue(string name, out object value) { value = null; return false; }
         }

@@ -1,5 +1,5 @@
-// Stand-in for DevExpress's DefaultBoolean: a three-state flag where Default defers to an owner's setting.
+// Stand-in for DevExpress's DefaultBoolean: a flag where Default defers to an owner's setting (src/ uses only False and Default).
 namespace DevExpress.Utils
 {
-    public enum DefaultBoolean { True, False, Default }
+    public enum DefaultBoolean { False, Default }
 }

@@ -1,9 +1,7 @@
-// Stand-in for Prism's PubSubEvent<T>: subscribe (weakly unless kept alive, filtered, per thread option), publish, unsubscribe.
+// Stand-in for Prism's PubSubEvent<T>: subscribe (weakly unless kept alive, filtered), publish on the publisher's thread, unsubscribe by token.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace Prism.Events
 {
@@ -14,7 +12,7 @@ namespace Prism.Events
         public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption = ThreadOption.PublisherThread,
             bool keepSubscriberReferenceAlive = false, Predicate<TPayload> filter = null)
         {
-            var s = new Subscription(action, threadOption, keepSubscriberReferenceAlive, filter) { Token = new SubscriptionToken(this.Unsubscribe) };
+            var s = new Subscription(action, keepSubscriberReferenceAlive, filter) { Token = new SubscriptionToken(this.Unsubscribe) };
             lock (this.subscriptions)
             {
                 this.subscriptions.Add(s);
@@ -22,17 +20,9 @@ namespace Prism.Events
             return s.Token;
         }
 
-        public void Unsubscribe(SubscriptionToken token)
-        {
-            lock (this.subscriptions)
-            {
-                this.subscriptions.RemoveAll(s => s.Token == token);
-            }
-        }
-
         public void Publish(TPayload payload)
         {
-            var calls = new List<(Action<TPayload> Action, ThreadOption Option)>();
+            var calls = new List<Action<TPayload>>();
             lock (this.subscriptions)
             {
                 for (int i = this.subscriptions.Count - 1; i >= 0; i--)
@@ -41,23 +31,18 @@ namespace Prism.Events
                     if (a == null)
                         this.subscriptions.RemoveAt(i);
                     else if (this.subscriptions[i].Filter?.Invoke(payload) ?? true)
-                        calls.Insert(0, (a, this.subscriptions[i].Option));
+                        calls.Insert(0, a);
                 }
             }
-            foreach (var (action, option) in calls)
+            foreach (var action in calls)
+                action(payload);
+        }
+
+        private void Unsubscribe(SubscriptionToken token)
+        {
+            lock (this.subscriptions)
             {
-                switch (option)
-                {
-                    case ThreadOption.UIThread:
-                        (this.Context ?? new SynchronizationContext()).Post(_ => action(payload), null);
-                        break;
-                    case ThreadOption.BackgroundThread:
-                        Task.Run(() => action(payload));
-                        break;
-                    default:
-                        action(payload);
-                        break;
-                }
+                this.subscriptions.RemoveAll(s => s.Token == token);
             }
         }
 
@@ -67,7 +52,7 @@ namespace Prism.Events
             private readonly WeakReference target;
             private readonly MethodInfo method;
 
-            public Subscription(Action<TPayload> action, ThreadOption option, bool keepAlive, Predicate<TPayload> filter)
+            public Subscription(Action<TPayload> action, bool keepAlive, Predicate<TPayload> filter)
             {
                 if (keepAlive || action.Target == null)
                     this.strong = action;
@@ -76,12 +61,10 @@ namespace Prism.Events
                     this.target = new WeakReference(action.Target);
                     this.method = action.Method;
                 }
-                this.Option = option;
                 this.Filter = filter;
             }
 
             public SubscriptionToken Token { get; set; }
-            public ThreadOption Option { get; }
             public Predicate<TPayload> Filter { get; }
 
             public Action<TPayload> GetAction()

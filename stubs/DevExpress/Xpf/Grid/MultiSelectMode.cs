@@ -1,5 +1,5 @@
-// Stand-in for DevExpress's MultiSelectMode: how many rows or cells a grid selects.
+// Stand-in for DevExpress's MultiSelectMode: how a grid selects rows (src/ uses only None).
 namespace DevExpress.Xpf.Grid
 {
-    public enum MultiSelectMode { None, Row, MultipleRow, Cell }
+    public enum MultiSelectMode { None }
 }

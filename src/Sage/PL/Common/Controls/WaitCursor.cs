@@ -7,34 +7,25 @@ namespace Sage.PL.Common.Controls
     public sealed class WaitCursor : IDisposable
     {
         private readonly Cursor previous;
-        private bool disposed;
 
         public WaitCursor()
         {
-            Run(() =>
+            this.previous = Run(() =>
             {
                 var old = Mouse.OverrideCursor;
                 Mouse.OverrideCursor = Cursors.Wait;
                 return old;
-            }, out this.previous);
+            });
         }
 
         public void Dispose()
         {
-            if (this.disposed)
-                return;
-            this.disposed = true;
-            var old = this.previous;
-            Run(() => Mouse.OverrideCursor = old, out _);
+            Run(() => Mouse.OverrideCursor = this.previous);
         }
 
-        private static void Run(Func<Cursor> action, out Cursor result)
+        private static Cursor Run(Func<Cursor> action)
         {
-            result = null;
-            var dispatcher = System.Windows.Application.Current?.Dispatcher;
-            if (dispatcher == null)
-                return;
-            result = dispatcher.CheckAccess() ? action() : dispatcher.Invoke(action);
+            return System.Windows.Application.Current?.Dispatcher.Invoke(action);
         }
     }
 }

@@ -2,7 +2,7 @@ using Sage.PL.Common.Interfaces.Enums;
 
 namespace Sage.PL.Common.Interfaces
 {
-    /// <summary>A conditional look of grid rows or cells; Condition refers to fields as "[Field]".</summary>
+    /// <summary>A conditional look of grid rows; Condition refers to fields as "[Field]".</summary>
     public class GridCellDecoration
     {
         public GridCellDecorationKind Kind { get; set; }
@@ -12,7 +12,5 @@ namespace Sage.PL.Common.Interfaces
         public string Color { get; set; }
 
         public string GroupPropertyName { get; set; }
-
-        public string FieldName { get; set; }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
@@ -10,59 +9,39 @@ namespace Sage.PL.Common.Tools
     {
         private static readonly object sync = new object();
         private static int count;
-        private static int generation;
 
         public static void Show(int delayMs)
         {
-            int current;
             lock (sync)
-            {
                 count++;
-                current = generation;
-            }
             if (delayMs > 0)
-                Task.Delay(delayMs).ContinueWith(_ => Apply(current));
+                Task.Delay(delayMs).ContinueWith(_ => Apply(true));
             else
-                Apply(current);
+                Apply(true);
         }
 
         public static void Hide()
         {
             lock (sync)
             {
-                if (count == 0)
+                if (count == 0 || --count > 0)
                     return;
-                if (--count > 0)
-                    return;
-                generation++;
             }
-            Dispatch(() =>
+            Apply(false);
+        }
+
+        /// <summary>Sets (or clears) the cursor on the UI thread unless the count has since turned the other way.</summary>
+        private static void Apply(bool wait)
+        {
+            Action action = () =>
             {
                 lock (sync)
                 {
-                    if (count > 0)
+                    if ((count > 0) != wait)
                         return;
                 }
-                Mouse.OverrideCursor = null;
-            });
-        }
-
-        private static void Apply(int showGeneration)
-        {
-            Dispatch(() =>
-            {
-                lock (sync)
-                {
-                    // A Hide that reached zero since this Show cancels it.
-                    if (count == 0 || generation != showGeneration)
-                        return;
-                }
-                Mouse.OverrideCursor = Cursors.Wait;
-            });
-        }
-
-        private static void Dispatch(Action action)
-        {
+                Mouse.OverrideCursor = wait ? Cursors.Wait : null;
+            };
             var dispatcher = System.Windows.Application.Current?.Dispatcher;
             if (dispatcher == null)
                 return;

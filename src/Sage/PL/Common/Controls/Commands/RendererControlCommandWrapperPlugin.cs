@@ -22,8 +22,7 @@ namespace Sage.PL.Common.Controls.Commands
         {
             this.command = command;
             this.KeyGesture = keyGesture;
-            if (command != null)
-                command.CanExecuteChanged += (s, e) => CanExecuteChanged?.Invoke(this, e);
+            command.CanExecuteChanged += (s, e) => CanExecuteChanged?.Invoke(this, e);
         }
 
         public event EventHandler CanExecuteChanged;
@@ -79,9 +78,9 @@ namespace Sage.PL.Common.Controls.Commands
             }
         }
 
-        public bool CanExecute(object parameter) => this.isEnabled && (this.command?.CanExecute(parameter) ?? false);
+        public bool CanExecute(object parameter) => this.isEnabled && this.command.CanExecute(parameter);
 
-        public void Execute(object parameter) => this.command?.Execute(parameter);
+        public void Execute(object parameter) => this.command.Execute(parameter);
 
         public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 

@@ -4,7 +4,7 @@ using System.Windows.Media;
 
 namespace Sage.PL.Common.Controls.Helpers
 {
-    /// <summary>A grid decoration ready to apply: kind, brush, grouping field, target field and compiled condition.</summary>
+    /// <summary>A grid decoration ready to apply: kind, brush, grouping field and compiled row condition.</summary>
     public class ConditionalDecoration
     {
         public GridCellDecorationKind DecorationKind { get; set; }
@@ -12,9 +12,6 @@ namespace Sage.PL.Common.Controls.Helpers
         public Brush Color { get; set; }
 
         public string GroupPropertyName { get; set; }
-
-        /// <summary>The decorated field; null for the whole row.</summary>
-        public string FieldName { get; set; }
 
         /// <summary>True for the rows the decoration applies to.</summary>
         public Func<object, bool> Condition { get; set; }

@@ -17,11 +17,7 @@ namespace Sage.PL.Common.Wpf.Services
                     return uiTaskScheduler;
                 var dispatcher = System.Windows.Application.Current?.Dispatcher;
                 if (dispatcher != null)
-                {
-                    return uiTaskScheduler = dispatcher.CheckAccess()
-                        ? TaskScheduler.FromCurrentSynchronizationContext()
-                        : dispatcher.Invoke(() => TaskScheduler.FromCurrentSynchronizationContext());
-                }
+                    return uiTaskScheduler = dispatcher.Invoke(() => TaskScheduler.FromCurrentSynchronizationContext());
                 return SynchronizationContext.Current != null ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Default;
             }
         }

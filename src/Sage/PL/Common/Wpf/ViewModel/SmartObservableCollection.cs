@@ -4,9 +4,7 @@ using System.ComponentModel;
 
 namespace Sage.PL.Common.Wpf.ViewModel
 {
-    /// <summary>
-    /// Observable collection whose change events can be held back; turning that off raises one Reset.
-    /// </summary>
+    /// <summary>Observable collection whose change events can be held back; turning that off raises one Reset.</summary>
     public class SmartObservableCollection<T> : ObservableCollection<T>
     {
         private bool suppressNotifications, changedWhileSuppressed;

@@ -9,7 +9,7 @@ namespace Sage.PL.Common.Metadata.API.DTO
         {
         }
 
-        public DataFieldMessagesList(IEnumerable<DataFieldMessage> messages) : base(messages ?? Enumerable.Empty<DataFieldMessage>())
+        public DataFieldMessagesList(IEnumerable<DataFieldMessage> messages) : base(messages)
         {
         }
 
@@ -18,7 +18,7 @@ namespace Sage.PL.Common.Metadata.API.DTO
         /// <summary>Adds the message unless an equal one is already present.</summary>
         public void Merge(DataFieldMessage message)
         {
-            if (message != null && !this.Contains(message))
+            if (!this.Contains(message))
                 this.Add(message);
         }
     }

@@ -16,7 +16,7 @@ namespace Sage.PL.Common.Metadata.API.DTO
         {
             this.DataXPath = dataXPath;
             this.OperationName = operationName;
-            this.Tags = tags as string ?? tags?.ToString();
+            this.Tags = tags?.ToString();
         }
 
         public string DataXPath { get; set; }

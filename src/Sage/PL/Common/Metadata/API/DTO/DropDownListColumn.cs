@@ -1,14 +1,7 @@
 namespace Sage.PL.Common.Metadata.API.DTO
 {
-    /// <summary>A column of a drop-down list's popup.</summary>
+    /// <summary>A column of a drop-down list's popup; only their count is read (a server-mode list needs at least one).</summary>
     public class DropDownListColumn
     {
-        public string FieldName { get; set; }
-
-        public string Header { get; set; }
-
-        public int Width { get; set; }
-
-        public bool IsVisible { get; set; } = true;
     }
 }

@@ -41,19 +41,15 @@ namespace Sage.PL.Common.Metadata.API.DTO
                 value = t;
                 return true;
             }
-            if (obj is IConvertible)
+            try
             {
-                try
-                {
-                    var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-                    value = (T)(type.IsEnum ? Enum.Parse(type, obj.ToString(), true) : Convert.ChangeType(obj, type, CultureInfo.InvariantCulture));
-                    return true;
-                }
-                catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException || e is ArgumentException)
-                {
-                }
+                value = (T)Convert.ChangeType(obj, typeof(T), CultureInfo.InvariantCulture);
+                return true;
             }
-            return false;
+            catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException)
+            {
+                return false;
+            }
         }
     }
 }

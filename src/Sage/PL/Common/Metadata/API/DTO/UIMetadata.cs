@@ -20,8 +20,6 @@ namespace Sage.PL.Common.Metadata.API.DTO
 
         public bool IsReadOnly { get; set; }
 
-        public bool IsRequired { get; set; }
-
         public string VisibleName { get; set; }
 
         public string Description { get; set; }

@@ -7,6 +7,5 @@ namespace Sage.PL.Common.Metadata.API.Enums
         AddNew,
         Append,
         Change,
-        Remove,
     }
 }

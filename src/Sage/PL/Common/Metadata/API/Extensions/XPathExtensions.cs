@@ -96,7 +96,7 @@ namespace Sage.PL.Common.Metadata.API.Extensions
             return Root + string.Join(Separator, names);
         }
 
-        internal static string GetSegment(XElement e)
+        static string GetSegment(XElement e)
         {
             var name = e.Name.LocalName;
             if (e.Parent == null || e.Parent.Elements(e.Name).Count() < 2)

@@ -28,7 +28,7 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
             var obj = Activator.CreateInstance(type);
             foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
-                if (!property.CanWrite || property.GetIndexParameters().Length > 0 || property.IsDefined(typeof(XmlIgnoreAttribute)))
+                if (!property.CanWrite || property.IsDefined(typeof(XmlIgnoreAttribute)))
                     continue;
                 var name = property.GetCustomAttribute<XmlAttributeAttribute>()?.AttributeName;
                 if (string.IsNullOrEmpty(name))
@@ -43,7 +43,7 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
                 }
 
                 var type2 = property.PropertyType;
-                if (type2 == typeof(string) || !type2.IsClass || type2 == typeof(object) || type2 == typeof(Type))
+                if (type2 == typeof(string) || !type2.IsClass)
                     continue;
                 var child = element.Elements().FirstOrDefault(e => string.Equals(e.Name.LocalName, name, StringComparison.OrdinalIgnoreCase));
                 if (child == null)
@@ -56,7 +56,7 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
                         list.Add(Fill(itemType, item));
                     property.SetValue(obj, list);
                 }
-                else if (type2.GetConstructor(Type.EmptyTypes) != null)
+                else
                 {
                     property.SetValue(obj, Fill(type2, child));
                 }
@@ -88,8 +88,6 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
             }
             if (target.IsEnum)
                 return Enum.TryParse(target, text, true, out value);
-            if (!typeof(IConvertible).IsAssignableFrom(target))
-                return false;
             try
             {
                 value = Convert.ChangeType(text, target, CultureInfo.InvariantCulture);

@@ -6,10 +6,7 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Managers
 {
-    /// <summary>
-    /// The form-state dictionary (operation result values, input parameters, toggle states); the keys registered as
-    /// setting items are the form's share of the user settings.
-    /// </summary>
+    /// <summary>The form-state dictionary (result values, input parameters, toggle states); its setting items go to the user settings.</summary>
     public class FormStateDictionaryManager : IUserSettingsSubscriber
     {
         private readonly object sync = new object();
@@ -121,15 +118,9 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Managers
 
         public void SetUserSettings(Dictionary<string, object> settings)
         {
-            var stored = new Dictionary<string, object>();
+            Dictionary<string, object> stored;
             lock (this.sync)
-            {
-                foreach (var s in settings ?? new Dictionary<string, object>())
-                {
-                    if (this.settingItems.ContainsKey(s.Key))
-                        stored[s.Key] = s.Value;
-                }
-            }
+                stored = settings.Where(s => this.settingItems.ContainsKey(s.Key)).ToDictionary(s => s.Key, s => s.Value);
             StoreValues(stored, false, false);
         }
     }

@@ -10,32 +10,23 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
     public class DelegatesToDataOperationsService : IDataOperationsService
     {
         readonly IDataOperationsService fallback;
-        readonly List<(DataOperation operation, Func<ExecuteOperationArgs, OperationResult> execute, Func<ExecuteOperationArgs, OperationResult> canExecute)> operations =
-            new List<(DataOperation, Func<ExecuteOperationArgs, OperationResult>, Func<ExecuteOperationArgs, OperationResult>)>();
+        readonly List<Entry> operations = new List<Entry>();
 
         public DelegatesToDataOperationsService(IDataOperationsService fallback)
         {
             this.fallback = fallback;
         }
 
-        public void AddOperation(DataOperation operation, Func<ExecuteOperationArgs, OperationResult> execute, Func<ExecuteOperationArgs, OperationResult> canExecute)
-        {
-            lock (this.operations)
-                this.operations.Add((operation, execute, canExecute));
-        }
+        public void AddOperation(DataOperation operation, Func<ExecuteOperationArgs, OperationResult> execute, Func<ExecuteOperationArgs, OperationResult> canExecute) =>
+            this.operations.Add(new Entry(operation, execute, canExecute));
 
-        List<(DataOperation operation, Func<ExecuteOperationArgs, OperationResult> execute, Func<ExecuteOperationArgs, OperationResult> canExecute)> Registered(string dataXPath, string operationName = null)
-        {
-            lock (this.operations)
-            {
-                return this.operations.Where(o => string.Equals(o.operation.DataXPath, dataXPath, StringComparison.OrdinalIgnoreCase)
-                    && (operationName == null || string.Equals(o.operation.OperationName, operationName, StringComparison.OrdinalIgnoreCase))).ToList();
-            }
-        }
+        IEnumerable<Entry> Registered(string dataXPath, string operationName = null) =>
+            this.operations.Where(o => string.Equals(o.Operation.DataXPath, dataXPath, StringComparison.OrdinalIgnoreCase)
+                && (operationName == null || string.Equals(o.Operation.OperationName, operationName, StringComparison.OrdinalIgnoreCase)));
 
         public IList<DataOperation> GetOperations(string dataXPath)
         {
-            var result = this.Registered(dataXPath).Select(o => o.operation).ToList();
+            var result = this.Registered(dataXPath).Select(o => o.Operation).ToList();
             var others = this.fallback?.GetOperations(dataXPath);
             if (others != null)
                 result.AddRange(others);
@@ -43,23 +34,21 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
         }
 
         public DataOperation GetOperation(string dataXPath, string operationName = null) =>
-            this.Registered(dataXPath, operationName).Select(o => o.operation).FirstOrDefault() ?? this.fallback?.GetOperation(dataXPath, operationName);
+            this.Registered(dataXPath, operationName).FirstOrDefault()?.Operation ?? this.fallback?.GetOperation(dataXPath, operationName);
 
         public OperationResult ExecuteOperation(ExecuteOperationArgs args)
         {
-            var registered = this.Registered(args.DataXPath, args.OperationName);
-            if (registered.Count == 0)
-                return this.fallback?.ExecuteOperation(args);
-            return registered[0].execute?.Invoke(args);
+            var registered = this.Registered(args.DataXPath, args.OperationName).FirstOrDefault();
+            return registered == null ? this.fallback?.ExecuteOperation(args) : registered.Execute(args);
         }
 
         /// <summary>A registered operation without a canExecute delegate can always run.</summary>
         public OperationResult CanExecuteOperation(ExecuteOperationArgs args)
         {
-            var registered = this.Registered(args.DataXPath, args.OperationName);
-            if (registered.Count == 0)
+            var registered = this.Registered(args.DataXPath, args.OperationName).FirstOrDefault();
+            if (registered == null)
                 return this.fallback?.CanExecuteOperation(args);
-            return registered[0].canExecute?.Invoke(args) ?? new OperationResult(args) { ResultData = true };
+            return registered.CanExecute?.Invoke(args) ?? new OperationResult(args) { ResultData = true };
         }
 
         public T ReadUserSettings<T>(string moduleCode, string key, string description) where T : class =>
@@ -67,5 +56,7 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
 
         public void UpdateUserSettings(string moduleCode, string key, string description, object settings) =>
             this.fallback?.UpdateUserSettings(moduleCode, key, description, settings);
+
+        record Entry(DataOperation Operation, Func<ExecuteOperationArgs, OperationResult> Execute, Func<ExecuteOperationArgs, OperationResult> CanExecute);
     }
 }

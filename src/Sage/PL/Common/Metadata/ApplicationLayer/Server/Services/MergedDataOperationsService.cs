@@ -10,21 +10,21 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
     /// <summary>Local paths are served by the local service and the delegates together, other paths by the main service.</summary>
     public class MergedDataOperationsService : IDataOperationsService
     {
+        readonly IServiceFactory serviceFactory;
         readonly Func<string, bool> isLocalPath;
         readonly IDataOperationsService[] localServices;
-        readonly Lazy<IDataOperationsService> mainService;
-        readonly Lazy<IDataToValuesService> dataToValuesService;
 
         public MergedDataOperationsService(IServiceFactory serviceFactory, Func<string, bool> isLocalPath, IDataOperationsService local, IDataOperationsService delegates)
         {
+            this.serviceFactory = serviceFactory;
             this.isLocalPath = isLocalPath;
             this.localServices = new[] { local, delegates }.Where(s => s != null).ToArray();
-            this.mainService = new Lazy<IDataOperationsService>(() => serviceFactory.Resolve<IMainDataOperationsService>());
-            this.dataToValuesService = new Lazy<IDataToValuesService>(() => serviceFactory.Resolve<IDataToValuesService>());
         }
 
+        IDataOperationsService MainService => this.serviceFactory.Resolve<IMainDataOperationsService>();
+
         IEnumerable<IDataOperationsService> Services(string dataXPath) =>
-            this.isLocalPath(dataXPath) ? this.localServices : new[] { this.mainService.Value }.Where(s => s != null);
+            this.isLocalPath(dataXPath) ? this.localServices : new[] { this.MainService };
 
         /// <summary>The services offering the operation with their declaration, highest priority first (stable on ties).</summary>
         List<(IDataOperationsService service, DataOperation operation)> Serving(string dataXPath, string operationName) =>
@@ -47,7 +47,7 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
         }
 
         public DataOperation GetOperation(string dataXPath, string operationName = null) =>
-            operationName == null ? this.GetOperations(dataXPath).FirstOrDefault() : this.Serving(dataXPath, operationName).Select(x => x.operation).FirstOrDefault();
+            this.Serving(dataXPath, operationName).Select(x => x.operation).FirstOrDefault();
 
         public OperationResult ExecuteOperation(ExecuteOperationArgs args)
         {
@@ -61,7 +61,7 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
             foreach (var (service, _) in serving)
             {
                 var next = service.ExecuteOperation(args);
-                result = result == null ? next : result.Merge(next, this.dataToValuesService.Value);
+                result = result == null ? next : result.Merge(next, this.serviceFactory.Resolve<IDataToValuesService>());
                 if (next != null && (next.IsError || next.BreakOperationsSequence))
                     break;
             }
@@ -76,9 +76,9 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
         }
 
         public T ReadUserSettings<T>(string moduleCode, string key, string description) where T : class =>
-            this.mainService.Value?.ReadUserSettings<T>(moduleCode, key, description);
+            this.MainService.ReadUserSettings<T>(moduleCode, key, description);
 
         public void UpdateUserSettings(string moduleCode, string key, string description, object settings) =>
-            this.mainService.Value?.UpdateUserSettings(moduleCode, key, description, settings);
+            this.MainService.UpdateUserSettings(moduleCode, key, description, settings);
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Linq;
 using Sage.PL.Common.Metadata.API.Monitoring;
 
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
@@ -10,24 +9,20 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
     {
         private readonly string name;
         private readonly string args;
-        private Stopwatch stopwatch;
+        private readonly Stopwatch stopwatch;
 
         public PerformanceMeterMAScope(string name, params string[] args)
         {
             this.name = name;
-            this.args = string.Join(",", (args ?? new string[0]).Select(a => a ?? string.Empty));
+            this.args = string.Join(",", args);
             if (!PerformanceMeterMA.IsExcluded(name, this.args))
                 this.stopwatch = Stopwatch.StartNew();
         }
 
         public void Dispose()
         {
-            var sw = this.stopwatch;
-            this.stopwatch = null;
-            if (sw == null)
-                return;
-            sw.Stop();
-            PerformanceMeterMA.Record(this.name, this.args, sw.Elapsed);
+            if (this.stopwatch != null)
+                PerformanceMeterMA.Record(this.name, this.args, this.stopwatch.Elapsed);
         }
     }
 }

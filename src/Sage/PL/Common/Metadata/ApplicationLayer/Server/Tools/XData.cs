@@ -19,9 +19,6 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
             this.Assign(xml);
         }
 
-        /// <summary>Raised by AcceptChanges when asked to notify.</summary>
-        public event EventHandler Changed;
-
         public XDocument Doc
         {
             get
@@ -75,13 +72,11 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
 
         public bool IsEmpty() => this.Doc == null;
 
-        /// <summary>Re-serialises the text after the document was edited in place.</summary>
+        /// <summary>Re-serialises the text after the document was edited in place; nothing in this library listens, so notify changes nothing.</summary>
         public void AcceptChanges(bool notify = true)
         {
             lock (this.sync)
                 this.str = this.doc?.ToString();
-            if (notify)
-                this.Changed?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -18,8 +18,6 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.DTO
         /// <summary>Takes over the entries of the newer settings and keeps the others.</summary>
         public void Update(FormUserSettings newer)
         {
-            if (newer?.Items == null)
-                return;
             foreach (var item in newer.Items)
                 this.Items[item.Key] = item.Value;
         }

@@ -5,10 +5,7 @@ using Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.DTO
 {
-    /// <summary>
-    /// What building an item tree needs: the data, the UI metadata document, the change handler
-    /// given to every item and the edit mode of the built containers (null keeps their default).
-    /// </summary>
+    /// <summary>What building an item tree needs: data, UI metadata, the items' change handler and the containers' edit mode (null = default).</summary>
     public class ItemCreatingContext
     {
         public object data;

@@ -7,10 +7,7 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
-    /// <summary>
-    /// Applies the attribute rules of the UI metadata (AttributeModifier: Attribute, Condition, Value) to their items
-    /// through the item's CanModifyAttribute/ModifyAttribute, again whenever what they read changes.
-    /// </summary>
+    /// <summary>Applies the items' attribute rules (Attribute, Condition, Value) through ModifyAttribute, again whenever what they read changes.</summary>
     public class AttributeModificationManager
     {
         private readonly object sync = new object();
@@ -43,9 +40,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 this.rules.RemoveAll(r => ReferenceEquals(r.Item, item));
                 this.rules.AddRange(added);
             }
-            if (this.managers != null && this.managers.DefersRegistration)
-                this.managers.Defer();
-            else
+            if (this.managers?.DeferRegistration() != true)
                 Apply(added, false);
             return true;
         }

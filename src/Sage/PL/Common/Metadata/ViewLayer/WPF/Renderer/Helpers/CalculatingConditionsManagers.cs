@@ -1,13 +1,9 @@
-using System;
 using System.Collections.Generic;
 using Sage.PL.App.Interfaces.Enums;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
-    /// <summary>
-    /// The form's state (statuses, changed business data, dictionary keys) behind the commands, attribute rules and
-    /// expressions; a change recalculates the three managers, deferred while an UpdateManagerScope is open.
-    /// </summary>
+    /// <summary>The form's state behind commands, attribute rules and expressions; a change recalculates them, deferred while a scope is open.</summary>
     public class CalculatingConditionsManagers
     {
         private const int MaxPasses = 10;
@@ -19,10 +15,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         private AttributeModificationManager attributes;
         private ExpressionsManager expressions;
         private int depth;
-        private int flushing;
+        private bool flushing;
         private int suspended;
         private int partial;
-        private int recursive;
 
         public CalculatingConditionsManagers()
         {
@@ -114,41 +109,34 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 return new Dictionary<string, object>(this.statuses);
         }
 
-        /// <summary>True when a new registration must wait for the flush of the open scope.</summary>
-        internal bool DefersRegistration
+        /// <summary>True when a new registration must wait for the flush of the open scope, which then evaluates it.</summary>
+        internal bool DeferRegistration()
         {
-            get
+            lock (this.sync)
             {
-                lock (this.sync)
-                    return this.depth > 0 && this.partial == 0;
+                if (this.depth == 0 || this.partial > 0)
+                    return false;
+                this.pending.Registrations = true;
+                return true;
             }
         }
 
-        /// <summary>Asks the next flush to evaluate registrations made while deferred.</summary>
-        internal void Defer()
-        {
-            lock (this.sync)
-                this.pending.Registrations = true;
-        }
-
-        internal void BeginUpdate(bool allowPartialUpdates, bool allowRecursiveCalls, bool suspended)
+        internal void BeginUpdate(bool allowPartialUpdates, bool suspended)
         {
             lock (this.sync)
             {
                 this.depth++;
                 if (allowPartialUpdates) this.partial++;
-                if (allowRecursiveCalls) this.recursive++;
                 if (suspended) this.suspended++;
             }
         }
 
-        internal void EndUpdate(bool allowPartialUpdates, bool allowRecursiveCalls, bool suspended, bool structuralChange)
+        internal void EndUpdate(bool allowPartialUpdates, bool suspended, bool structuralChange)
         {
             lock (this.sync)
             {
                 this.depth--;
                 if (allowPartialUpdates) this.partial--;
-                if (allowRecursiveCalls) this.recursive--;
                 if (suspended) this.suspended--;
                 if (structuralChange) this.pending.Structural = true;
             }
@@ -174,14 +162,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             this.statuses["$Position"] = CardIndexPosition.None;
         }
 
-        /// <summary>Recalculates expressions, then attribute rules, then commands, pass after pass while changes come in.</summary>
+        /// <summary>Recalculates expressions, then attribute rules, then commands; changes raised meanwhile wait for the next pass.</summary>
         private void Flush()
         {
             lock (this.sync)
             {
-                if (this.depth > 0 || (this.flushing > 0 && this.recursive == 0))
+                if (this.depth > 0 || this.flushing)
                     return;
-                this.flushing++;
+                this.flushing = true;
             }
             try
             {
@@ -203,7 +191,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             finally
             {
                 lock (this.sync)
-                    this.flushing--;
+                    this.flushing = false;
             }
         }
 

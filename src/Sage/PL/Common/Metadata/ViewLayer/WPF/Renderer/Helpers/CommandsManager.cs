@@ -11,10 +11,7 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
-    /// <summary>
-    /// Creates the commands of buttons, menu entries and shortcuts: execute calls the view model's execute callback,
-    /// can-execute reads the OperationResult of its can-execute callback and is re-queried when the form's state changes.
-    /// </summary>
+    /// <summary>Creates the form's operation commands over the view model's callbacks; can-execute is re-queried when the form's state changes.</summary>
     public class CommandsManager
     {
         private readonly object sync = new object();
@@ -28,9 +25,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             this.canExecute = canExecute;
         }
 
-        /// <param name="owner">Set as the Parent of a parameter-less execution.</param>
-        /// <param name="externalHandling">Runs after each execution.</param>
-        /// <param name="relatedXPath">A change of business data under this path re-queries can-execute.</param>
+        /// <summary>owner is the Parent of a parameter-less execution; externalHandling runs after each; data changed under relatedXPath re-queries can-execute.</summary>
         public DelegateCommand<CardIndexCommandParam> CreateCommand(UIItem item, UIDataOperation operation, object owner = null, Action externalHandling = null, string relatedXPath = null)
         {
             var command = new DelegateCommand<CardIndexCommandParam>(

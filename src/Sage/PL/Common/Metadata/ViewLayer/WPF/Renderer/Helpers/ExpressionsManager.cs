@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
@@ -11,7 +10,6 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
     {
         private readonly object sync = new object();
         private readonly List<Registration> registrations = new List<Registration>();
-        private readonly HashSet<Registration> evaluating = new HashSet<Registration>();
         private IFormDataProvider provider;
         private CalculatingConditionsManagers managers;
 
@@ -36,9 +34,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 this.registrations.RemoveAll(r => ReferenceEquals(r.Item, item));
                 this.registrations.Add(registration);
             }
-            if (this.managers != null && this.managers.DefersRegistration)
-                this.managers.Defer();
-            else
+            if (this.managers?.DeferRegistration() != true)
                 Evaluate(new List<Registration> { registration });
         }
 
@@ -63,29 +59,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             var statuses = this.managers?.GetStatuses() ?? new Dictionary<string, object>();
             foreach (var r in selected)
             {
-                lock (this.sync)
-                {
-                    // A write that leads back to the same expression does not evaluate it again.
-                    if (!this.evaluating.Add(r))
-                        continue;
-                }
-                try
-                {
-                    r.Evaluated = true;
-                    if (r.Provider == null || !r.Expression.TryEvaluate(r.Provider, statuses, out object value))
-                        continue;
-                    if (r.Written && Equals(r.LastValue, value))
-                        continue;
-                    r.LastValue = value;
-                    r.Written = true;
-                    r.Provider.SetValueByXPath(r.Item.XPath, value, false);
-                    r.Provider.SetValueByXPath(r.Item.XPath, value, true);
-                }
-                finally
-                {
-                    lock (this.sync)
-                        this.evaluating.Remove(r);
-                }
+                // An unchanged result is not written again, and the managers' pass limit ends cycles.
+                r.Evaluated = true;
+                if (!r.Expression.TryEvaluate(r.Provider, statuses, out object value) || (r.Written && Equals(r.LastValue, value)))
+                    continue;
+                r.LastValue = value;
+                r.Written = true;
+                r.Provider.SetValueByXPath(r.Item.XPath, value, false);
+                r.Provider.SetValueByXPath(r.Item.XPath, value, true);
             }
         }
 

@@ -7,11 +7,7 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
-    /// <summary>
-    /// A condition or value expression of the UI metadata, evaluated by DynamicExpresso over the form's values:
-    /// <c>A.B</c> is a data field (GetValueByName), <c>$Name</c> a form variable, <c>$Fn(x)</c> a data function
-    /// (InvokeDataFunction, e.g. $Dictionary("Key")).
-    /// </summary>
+    /// <summary>A UI metadata expression for DynamicExpresso: A.B is a data field, $Name a form variable, $Fn(x) a data function.</summary>
     internal sealed class FormExpression
     {
         private static readonly Regex Tokens = new Regex(@"""(?:[^""\\]|\\.)*""|'(?:[^'\\]|\\.)*'|\$(?<var>\w+)(?<call>\s*\()?|(?<![\w.$])(?<name>[A-Za-z_]\w*(?:\.[A-Za-z_]\w*)*)(?<call>\s*\()?", RegexOptions.Compiled);

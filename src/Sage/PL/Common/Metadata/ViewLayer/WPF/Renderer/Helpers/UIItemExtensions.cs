@@ -8,10 +8,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
     /// <summary>Walks over item trees.</summary>
     public static class UIItemExtensions
     {
-        /// <summary>
-        /// Every item of the trees that is a T, depth-first with parents before children. Command
-        /// containers and their items are included unless turned off; grid row templates only on request.
-        /// </summary>
+        /// <summary>Every item of the trees that is a T, parents first; with command containers unless off, grid row templates on request.</summary>
         public static IEnumerable<T> GetAllUIItemsOfType<T>(this IEnumerable<UIItem> items, bool includeCommandContainers = true, bool includeGridColumns = false)
         {
             foreach (var item in items)

@@ -7,31 +7,22 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
     {
         private readonly CalculatingConditionsManagers managers;
         private readonly bool allowPartialUpdates;
-        private readonly bool allowRecursiveCalls;
         private readonly bool suspended;
         private readonly bool treatUpdateAsStructuralChange;
-        private bool disposed;
 
-        /// <param name="allowPartialUpdates">Registrations made inside the scope are evaluated at once.</param>
-        /// <param name="allowRecursiveCalls">A recalculation may start while another one runs.</param>
-        /// <param name="suspended">Business data set inside the scope is not recorded as a change.</param>
-        /// <param name="treatUpdateAsStructuralChange">The recalculation at the end re-evaluates everything.</param>
+        /// <summary>Partial updates evaluate new registrations at once; recursive calls need nothing, as a later pass takes up changes raised in a recalculation.</summary>
         public UpdateManagerScope(CalculatingConditionsManagers managers, bool allowPartialUpdates = false, bool allowRecursiveCalls = false, bool suspended = false, bool treatUpdateAsStructuralChange = false)
         {
             this.managers = managers;
             this.allowPartialUpdates = allowPartialUpdates;
-            this.allowRecursiveCalls = allowRecursiveCalls;
             this.suspended = suspended;
             this.treatUpdateAsStructuralChange = treatUpdateAsStructuralChange;
-            managers?.BeginUpdate(allowPartialUpdates, allowRecursiveCalls, suspended);
+            managers.BeginUpdate(allowPartialUpdates, suspended);
         }
 
         public void Dispose()
         {
-            if (this.disposed)
-                return;
-            this.disposed = true;
-            this.managers?.EndUpdate(this.allowPartialUpdates, this.allowRecursiveCalls, this.suspended, this.treatUpdateAsStructuralChange);
+            this.managers.EndUpdate(this.allowPartialUpdates, this.suspended, this.treatUpdateAsStructuralChange);
         }
     }
 }

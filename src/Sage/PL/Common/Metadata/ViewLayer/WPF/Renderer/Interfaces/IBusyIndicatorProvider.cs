@@ -2,13 +2,9 @@ using System;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces
 {
-    /// <summary>Shows and hides the form's busy indicator.</summary>
+    /// <summary>Tells when the form's busy indicator shows (true) or hides (false).</summary>
     public interface IBusyIndicatorProvider
     {
         event Action<bool> BusyIndicatorVisibilityChanged;
-
-        void ShowBusyIndicator();
-
-        void HideBusyIndicator();
     }
 }

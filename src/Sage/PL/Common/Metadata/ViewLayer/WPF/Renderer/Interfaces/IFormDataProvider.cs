@@ -17,15 +17,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces
 
         string ModuleCode { get; }
 
-        object GetValueByXPath(string xPath);
-
         void SetValueByXPath(string xPath, object value, bool includeUI);
 
-        string NameSeparator { get; }
-
         object GetValueByName(string name);
-
-        object GetDictValue(string name);
 
         object InvokeDataFunction(string function, string parameter);
 

@@ -2,9 +2,7 @@ using Sage.PL.Common.Metadata.API.DTO;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Providers
 {
-    /// <summary>
-    /// Host's server-side queryable list of a data relation, resolved by data source name.
-    /// </summary>
+    /// <summary>Host's server-side queryable list of a data relation, resolved by data source name.</summary>
     public interface IServerModeQueryableSource
     {
         Sage.PL.Common.Application.WorkingContext WorkingContext { get; set; }

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Providers
 {
-    /// <summary>
-    /// Ids whose rows a server-mode drop-down shows without querying its source; shared per relation.
-    /// </summary>
+    /// <summary>Ids whose rows a server-mode drop-down shows without querying its source; shared per relation.</summary>
     public class ServerModePreloadedSource
     {
         private readonly HashSet<int> ids = new HashSet<int>();
@@ -18,14 +16,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Providers
 
         public void Preload(IEnumerable<int> ids)
         {
-            lock (this.ids)
-                this.ids.UnionWith(ids);
+            this.ids.UnionWith(ids);
         }
 
         public bool Contains(int id)
         {
-            lock (this.ids)
-                return this.ids.Contains(id);
+            return this.ids.Contains(id);
         }
     }
 }

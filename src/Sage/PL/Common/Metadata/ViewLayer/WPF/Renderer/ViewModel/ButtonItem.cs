@@ -3,23 +3,18 @@ using Sage.PL.Common.Metadata.API.DTO;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>
-    /// Button running an operation; its name is the operation's name.
-    /// </summary>
+    /// <summary>Button running an operation; its name is the operation's name.</summary>
     public class ButtonItem : UIItem
     {
         public ButtonItem(string name, string displayName, ICommand command, UIDataOperation operation, UIMetadata uiMetadata) : base(name, null, uiMetadata, null)
         {
             this.DisplayName = displayName;
             this.Command = command;
-            this.Operation = operation;
         }
 
         public string DisplayName { get; set; }
 
         public ICommand Command { get; set; }
-
-        public UIDataOperation Operation { get; }
 
         public string Style { get; set; }
 

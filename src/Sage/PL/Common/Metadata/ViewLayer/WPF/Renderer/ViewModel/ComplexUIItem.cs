@@ -8,9 +8,7 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>
-    /// Item holding other items (form, panel, row template, tab page, toolbar), laid out in columns.
-    /// </summary>
+    /// <summary>Item holding other items (form, panel, row template, tab page, toolbar), laid out in columns.</summary>
     public class ComplexUIItem : UIItem, IUIItemWithSubItems
     {
         private ObservableCollection<ICommandPlugin> commands;
@@ -47,7 +45,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>Child items followed by the command containers.</summary>
-        public virtual IList<UIItem> SubItems => this.AllItems.Concat(this.CommandContainers).ToList();
+        public IList<UIItem> SubItems => this.AllItems.Concat(this.CommandContainers).ToList();
 
         /// <summary>Commands of the form's toolbar, created on first use.</summary>
         public ObservableCollection<ICommandPlugin> Commands => this.commands ??= new ObservableCollection<ICommandPlugin>();

@@ -3,7 +3,7 @@ using System.Data;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>A grid row; carries the alternate-row flag and a version that refreshes the row's look.</summary>
+    /// <summary>A grid row; carries the alternate-row flag and announces changes of its look.</summary>
     public class GridDataRow : DataRow, INotifyPropertyChanged
     {
         private bool isAlternateRow;
@@ -31,13 +31,10 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             }
         }
 
-        public int RowVersion { get; private set; }
-
-        /// <summary>Bumps RowVersion so bindings on it re-evaluate the row's look.</summary>
+        /// <summary>Announces a new version of the row, so every binding on it re-evaluates the row's look.</summary>
         public void ChangeRowVersion()
         {
-            this.RowVersion++;
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.RowVersion)));
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
         }
     }
 }

@@ -21,10 +21,7 @@ using System.Xml.Linq;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>
-    /// A grid: columns from the row template's items, rows from the elements named ItemName under the grid's XML.
-    /// Row i of Items is element i + 1; a cell edit is announced as the property "Items[i].Field".
-    /// </summary>
+    /// <summary>A grid: columns from the row template, row i from XML element ItemName[i + 1]; a cell edit is announced as "Items[i].Field".</summary>
     public class GridUIItem : ComplexUIItem, ILayoutSubscriber, IAttributeModificationSubscriber, IFormCache
     {
         private static readonly Regex CellPropertyName = new Regex(@"^Items\[(\d+)\]\.(.+)$");
@@ -231,10 +228,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 this.OnPropertyChanged($"Items[{index}].{column.FieldName}");
         }
 
-        /// <summary>
-        /// Decodes an "Items[i].Field" change: the cell value (an empty cell as empty text, as in the XML), the cell's
-        /// data path and the column's UI path.
-        /// </summary>
+        /// <summary>Decodes "Items[i].Field" into the cell value (empty cell: empty text), the cell's data path and the column's UI path.</summary>
         public bool GetGridChangedParameters(string propertyName, out object newValue, out string xPath, out string gridPath)
         {
             newValue = null;
@@ -290,10 +284,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         #endregion
 
         #region Updates from data
-        /// <summary>
-        /// Takes the rows from the grid's XML. With rowsToUpdate (0-based) and an unchanged row count only those rows
-        /// are re-read; otherwise all rows are, and the current and selected rows are found again by keyFieldName.
-        /// </summary>
+        /// <summary>Re-reads the rows (only rowsToUpdate, 0-based, if the count is unchanged); keyFieldName finds current and selected rows again.</summary>
         public void UpdateItemsFromXml(XElement xml, List<int> rowsToUpdate = null, string keyFieldName = null)
         {
             var elements = this.RowElements(xml);
@@ -740,64 +731,21 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                     this.FirePropertyChanged(name);
             }
 
-            /// <summary>Applies an IColumnModifyAPI attribute to the column and its UI metadata; false for other attributes.</summary>
+            /// <summary>Writes an IColumnModifyAPI attribute to the UI metadata and takes it back; false for other attributes.</summary>
             internal bool ModifyAttribute(string attribute, object value)
             {
-                var uiMetadata = this.DefaultUIMetadata;
-                bool isFlag = bool.TryParse(value?.ToString(), out var flag);
-                var text = value as string;
-                string property;
-                switch (attribute)
+                var property = typeof(IColumnModifyAPI).GetProperty(attribute ?? string.Empty);
+                if (property == null)
+                    return false;
+
+                // A supported attribute with an unusable value leaves the column as it is.
+                object typed = property.PropertyType == typeof(bool) ? (bool.TryParse(value?.ToString(), out var flag) ? (object)flag : null) : value as string;
+                if (typed != null && this.DefaultUIMetadata != null)
                 {
-                    case nameof(IColumnModifyAPI.IsVisible) when isFlag:
-                        this.Visible = flag;
-                        if (uiMetadata != null)
-                            uiMetadata.IsVisible = flag;
-                        property = nameof(this.Visible);
-                        break;
-                    case nameof(IColumnModifyAPI.IsReadOnly) when isFlag:
-                        this.ReadOnly = flag;
-                        if (uiMetadata != null)
-                            uiMetadata.IsReadOnly = flag;
-                        property = nameof(this.ReadOnly);
-                        break;
-                    case nameof(IColumnModifyAPI.ShowInColumnChooser) when isFlag:
-                        this.ShowInColumnChooser = flag;
-                        if (uiMetadata != null)
-                            uiMetadata.ShowInColumnChooser = flag;
-                        property = nameof(this.ShowInColumnChooser);
-                        break;
-                    case nameof(IColumnModifyAPI.VisibleName) when text != null:
-                        this.Header = text;
-                        if (uiMetadata != null)
-                            uiMetadata.VisibleName = text;
-                        property = nameof(this.Header);
-                        break;
-                    case nameof(IColumnModifyAPI.Description) when text != null:
-                        this.ToolTip = text;
-                        if (uiMetadata != null)
-                            uiMetadata.Description = text;
-                        property = nameof(this.ToolTip);
-                        break;
-                    case nameof(IColumnModifyAPI.ErrorMessage) when text != null:
-                        this.ErrorMessage = text;
-                        if (uiMetadata != null)
-                            uiMetadata.ErrorMessage = text;
-                        property = nameof(this.ErrorMessage);
-                        break;
-                    case nameof(IColumnModifyAPI.IsVisible):
-                    case nameof(IColumnModifyAPI.IsReadOnly):
-                    case nameof(IColumnModifyAPI.ShowInColumnChooser):
-                    case nameof(IColumnModifyAPI.VisibleName):
-                    case nameof(IColumnModifyAPI.Description):
-                    case nameof(IColumnModifyAPI.ErrorMessage):
-                        // A supported attribute with an unusable value leaves the column as it is.
-                        return true;
-                    default:
-                        return false;
+                    typeof(UIMetadata).GetProperty(attribute).SetValue(this.DefaultUIMetadata, typed);
+                    this.ApplyUIMetadata(this.DefaultUIMetadata);
                 }
 
-                this.FirePropertyChanged(property);
                 return true;
             }
         }

@@ -13,9 +13,7 @@ using Prism.Events;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>
-    /// Value chosen from a list read through the items-source function for the item's data relation.
-    /// </summary>
+    /// <summary>Value chosen from a list read through the items-source function for the item's data relation.</summary>
     public class LabelWithValueAndDropDownList<T> : LabelWithValueItem<T>, IDropWithDisplayAndSelectionSources, ILoadDataInUIItem, IPrepareUIItemAfterCreate
     {
         private readonly Func<object, bool, object> itemsSourceFunc;
@@ -63,12 +61,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         public bool? AutoPopup => this.UIMetadata?.AutoPopup;
 
-        /// <summary>Grid row being edited (-1 when unknown).</summary>
-        public int GridRowIndex { get; private set; } = -1;
-
+        /// <summary>Nothing to do: no filter of the list depends on the grid row being edited.</summary>
         public void ConfigureGridRow(int rowIndex)
         {
-            this.GridRowIndex = rowIndex;
         }
 
         public ObservableCollection<ButtonItem> DropButtonItems { get; } = new ObservableCollection<ButtonItem>();
@@ -88,10 +83,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             return string.IsNullOrEmpty(this.ValueMember) ? item : item?.GetType().GetProperty(this.ValueMember)?.GetValue(item);
         }
 
-        /// <summary>
-        /// Reads the list on a worker thread and sets ItemsSource there, before the task completes;
-        /// no synchronization context is captured, so a caller may block on it from the UI thread.
-        /// </summary>
+        /// <summary>Reads the list and sets ItemsSource on a worker thread, capturing no context, so the UI thread may block on it.</summary>
         public async Task ReadDataAsync(bool ignoreCacheValues)
         {
             this.IsBusy = true;

@@ -5,9 +5,7 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>
-    /// Drop-down showing its list in columns; it may add an entry typed by the user.
-    /// </summary>
+    /// <summary>Drop-down showing its list in columns; it may add an entry typed by the user.</summary>
     public class LabelWithValueAndLookUpEdit<T> : LabelWithValueAndDropDownList<T>, ILabelWithValueAndDropDownList
     {
         public LabelWithValueAndLookUpEdit(T value, DataMetadataExt metadata, UIMetadata uiMetadata, UIItem parent, Func<object, bool, object> itemsSourceFunc, IEnumerable<DropDownListColumn> columns) : base(value, metadata, uiMetadata, parent, itemsSourceFunc)

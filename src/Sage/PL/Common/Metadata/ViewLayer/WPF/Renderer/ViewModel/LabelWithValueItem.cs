@@ -5,10 +5,7 @@ using Sage.PL.Common.Metadata.API.DTO;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>
-    /// Item holding a typed value. A change made by the user is announced as "Value"; a value read
-    /// from the data is announced tagged "OnlyForWPF", so the view model does not treat it as an edit.
-    /// </summary>
+    /// <summary>Item holding a typed value: a user change raises "Value", a value read from the data raises it tagged "OnlyForWPF".</summary>
     public class LabelWithValueItem<T> : UIItem
     {
         private T value;

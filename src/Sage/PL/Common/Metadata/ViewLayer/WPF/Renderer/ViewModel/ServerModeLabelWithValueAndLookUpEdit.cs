@@ -9,10 +9,7 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Providers;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>
-    /// Drop-down whose list is queried on the server as needed; chosen ids are preloaded so their rows
-    /// show without a query. An optional filter panel feeds the query's parameters.
-    /// </summary>
+    /// <summary>Drop-down queried on the server; chosen ids are preloaded, and an optional filter panel feeds the query.</summary>
     public abstract class ServerModeLabelWithValueAndLookUpEdit : LabelWithValueItem<int?>, IDropWithDisplayAndSelectionSources, IServerModeLabelWithValueAndDropDownList, IUIItemWithSubItems
     {
         protected ServerModeLabelWithValueAndLookUpEdit(string name, int? value, DataMetadataExt metadata, UIMetadata uiMetadata, UIItem parent, DropDownListOptions options, IServerModeQueryableSource queryableSource, ServerModePreloadedSource preloadedSource) : base(value, metadata, uiMetadata, parent)
@@ -43,12 +40,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         public bool? AutoPopup => this.UIMetadata?.AutoPopup;
 
-        /// <summary>Grid row being edited (-1 when unknown).</summary>
-        public int GridRowIndex { get; private set; } = -1;
-
+        /// <summary>Nothing to do: no filter of the list depends on the grid row being edited.</summary>
         public void ConfigureGridRow(int rowIndex)
         {
-            this.GridRowIndex = rowIndex;
         }
 
         public ObservableCollection<ButtonItem> DropButtonItems { get; } = new ObservableCollection<ButtonItem>();

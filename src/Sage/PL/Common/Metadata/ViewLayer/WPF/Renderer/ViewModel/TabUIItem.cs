@@ -4,20 +4,13 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>
-    /// Tab panel whose pages are its items; the first page is selected at the start.
-    /// </summary>
+    /// <summary>Tab panel whose pages are its items; the first page is selected at the start.</summary>
     public class TabUIItem : ComplexUIItem
     {
         private int selectedIndex;
 
         public TabUIItem(string name, DataMetadataExt metadata, UIMetadata uiMetadata, UIItem parent, IMetadataViewModel viewModel) : base(name, metadata, uiMetadata, parent)
         {
-        }
-
-        public void AddItem(ComplexUIItem page)
-        {
-            base.AddItem(page);
         }
 
         /// <summary>Index of the shown page; changes are ignored while StickyTabMode holds the current page.</summary>

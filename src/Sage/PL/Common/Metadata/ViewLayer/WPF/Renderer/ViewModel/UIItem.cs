@@ -5,14 +5,13 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using Sage.PL.Common.Metadata.API.DTO;
+using Sage.PL.Common.Metadata.API.Extensions;
 using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 using Sage.PL.Common.Wpf.Prism;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>
-    /// Element of the form's item tree, bound to a data path (XPath) and a UI metadata node (XPathUI).
-    /// </summary>
+    /// <summary>Element of the form's item tree, bound to a data path (XPath) and a UI metadata node (XPathUI).</summary>
     public class UIItem : INotifyPropertyChanged, IDisposable, IAttributeModificationSubscriber, IUserSettingsSubscriber
     {
         private readonly object validationLock = new object();
@@ -154,16 +153,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         public virtual Type ValueType => null;
 
         /// <summary>Type of the bound data: the metadata type (nullable when the data is), else ValueType.</summary>
-        public Type DataValueType
-        {
-            get
-            {
-                var type = this.Metadata?.Type;
-                if (type == null)
-                    return this.ValueType;
-                return this.Metadata.IsNullable && type.IsValueType && Nullable.GetUnderlyingType(type) == null ? typeof(Nullable<>).MakeGenericType(type) : type;
-            }
-        }
+        public Type DataValueType => this.Metadata?.Type?.MakeNullable(this.Metadata.IsNullable) ?? this.ValueType;
 
         public virtual bool TrimValueAfterUpdate => false;
 
@@ -242,12 +232,11 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             }
         }
 
-        /// <summary>Checks one value against the item's rule (a required field must not be empty); true when no error remains.</summary>
+        /// <summary>Turns the item's error message (UI metadata ErrorMessage, set by the form's rules) into its own Error; true when no error remains.</summary>
         public virtual bool Validate(object value, bool fireMessages)
         {
-            DataFieldMessage message = null;
-            if (this.UIMetadata?.IsRequired == true && (value == null || value is string text && text.Length == 0))
-                message = new DataFieldMessage(this.XPath, $"{this.Description ?? this.Name}: pole jest wymagane", MessageSeverity.Error);
+            var errorMessage = this.UIMetadata?.ErrorMessage;
+            var message = string.IsNullOrEmpty(errorMessage) ? null : new DataFieldMessage(this.XPath, $"{this.Description ?? this.Name}: {errorMessage}", MessageSeverity.Error);
             lock (this.validationLock)
             {
                 if (this.localMessage != null)
@@ -299,10 +288,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             return this.RelatedAttributeModificationSubscriber?.CanModifyAttribute(parameters) ?? true;
         }
 
-        /// <summary>
-        /// Hands the change to the related subscriber (which rewrites the UI metadata), adopts the
-        /// refreshed UI metadata it returns, and otherwise sets the same-named property of the item.
-        /// </summary>
+        /// <summary>Hands on to the related subscriber, adopts the UI metadata it returns, else sets the same-named property.</summary>
         public virtual bool ModifyAttribute(string attribute, object value, Dictionary<string, object> parameters)
         {
             if (!parameters.ContainsKey("Source"))
