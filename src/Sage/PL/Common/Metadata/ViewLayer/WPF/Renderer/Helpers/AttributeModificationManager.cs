@@ -41,7 +41,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 this.rules.AddRange(added);
             }
             if (this.managers?.DeferRegistration() != true)
+            {
                 Apply(added, false);
+                // An item is linked to its subscriber after its rules are registered: what it could not take yet waits for the next flush.
+                if (added.Any(r => !r.Evaluated))
+                {
+                    this.managers?.RetryRegistration();
+                }
+            }
             return true;
         }
 
@@ -89,18 +96,38 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             {
                 statuses["$LayoutName"] = LayoutNameFor(rule.Item.XPathUI);
                 rule.Evaluated = true;
-                if (!rule.TryGetValue(this.provider, statuses, out object value))
+                if (!rule.TryGetValue(this.provider, statuses, out object value, out bool restore))
                     continue;
+                if (restore)
+                {
+                    // The Condition stopped holding: the attribute goes back to what it was before the rule applied.
+                    if (rule.Applied && Modify(rule, rule.Original))
+                    {
+                        rule.Applied = false;
+                    }
+                    continue;
+                }
                 if (!force && rule.Applied && Equals(rule.LastValue, value))
                     continue;
-                var parameters = new Dictionary<string, object> { { "Source", rule.Item } };
-                if (rule.Item.CanModifyAttribute(parameters))
+                object original = rule.Applied ? rule.Original : rule.Item.GetAttribute(rule.Attribute);
+                // A rule counts as applied only when its item took it; else it is evaluated again at the next recalculation.
+                rule.Evaluated = Modify(rule, value);
+                if (rule.Evaluated)
                 {
-                    rule.Item.ModifyAttribute(rule.Attribute, value, parameters);
+                    rule.Original = original;
                     rule.LastValue = value;
                     rule.Applied = true;
                 }
             }
+        }
+
+        /// <summary>
+        /// Hands the value to the rule's item; true when the item took it.
+        /// </summary>
+        private static bool Modify(Rule rule, object value)
+        {
+            var parameters = new Dictionary<string, object> { { "Source", rule.Item } };
+            return rule.Item.CanModifyAttribute(parameters) && rule.Item.ModifyAttribute(rule.Attribute, value, parameters);
         }
 
         private string LayoutNameFor(string xPathUI)
@@ -129,14 +156,20 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             public bool Applied { get; set; }
             public object LastValue { get; set; }
 
+            /// <summary>
+            /// The attribute's value before the rule applied.
+            /// </summary>
+            public object Original { get; set; }
+
             public bool Reads(string name) => (this.condition?.Names.Contains(name) ?? false) || (this.value?.Names.Contains(name) ?? false);
 
             public bool DependsOn(CalculatingConditionsManagers.Change change) => (this.condition?.DependsOn(change) ?? false) || (this.value?.DependsOn(change) ?? false);
 
-            /// <summary>The value to apply: Value when the Condition holds (or is absent), else the Condition's own result when there is no Value.</summary>
-            public bool TryGetValue(IFormDataProvider provider, IDictionary<string, object> variables, out object result)
+            /// <summary>The value to apply: Value when the Condition holds (or is absent), else the Condition's own result when there is no Value; restore when a Condition with a Value does not hold.</summary>
+            public bool TryGetValue(IFormDataProvider provider, IDictionary<string, object> variables, out object result, out bool restore)
             {
                 result = null;
+                restore = false;
                 object holds = true;
                 if (this.condition != null && !this.condition.TryEvaluate(provider, variables, out holds))
                     return false;
@@ -145,7 +178,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                     result = holds;
                     return true;
                 }
-                return true.Equals(holds) && this.value.TryEvaluate(provider, variables, out result);
+                restore = !true.Equals(holds);
+                return restore || this.value.TryEvaluate(provider, variables, out result);
             }
         }
     }

@@ -21,6 +21,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 
         public CalculatingConditionsManagers()
         {
+            this.statuses["$Linked"] = false;
+            this.statuses["$Navigation"] = false;
             ResetStatuses();
         }
 
@@ -84,7 +86,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             Flush();
         }
 
-        /// <summary>Resets the statuses and drops pending changes; registrations stay.</summary>
+        /// <summary>Resets the record's statuses and drops pending changes; registrations, $Linked and $Navigation stay.</summary>
         public void SetInitialState()
         {
             lock (this.sync)
@@ -118,6 +120,17 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                     return false;
                 this.pending.Registrations = true;
                 return true;
+            }
+        }
+
+        /// <summary>
+        /// A registration its item could not take yet: the next flush evaluates it again.
+        /// </summary>
+        internal void RetryRegistration()
+        {
+            lock (this.sync)
+            {
+                this.pending.Registrations = true;
             }
         }
 
@@ -157,7 +170,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 
         private void ResetStatuses()
         {
-            foreach (var name in new[] { "$IsEdited", "$IsNew", "$Modified", "$Linked", "$Navigation" })
+            // $Linked and $Navigation describe the frame, not the record: a load keeps them.
+            foreach (var name in new[] { "$IsEdited", "$IsNew", "$Modified" })
                 this.statuses[name] = false;
             this.statuses["$Position"] = CardIndexPosition.None;
         }

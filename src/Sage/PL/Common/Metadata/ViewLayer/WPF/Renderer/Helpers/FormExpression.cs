@@ -3,20 +3,23 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DynamicExpresso;
+using Sage.PL.Common.Metadata.ApplicationLayer.Server.Filtering;
 using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
-    /// <summary>A UI metadata expression for DynamicExpresso: A.B is a data field, $Name a form variable, $Fn(x) a data function.</summary>
+    /// <summary>A UI metadata expression for DynamicExpresso: A.B is a data field, $Name a form variable, $Fn(x) a data function, 'text' a string with OData escapes.</summary>
     internal sealed class FormExpression
     {
-        private static readonly Regex Tokens = new Regex(@"""(?:[^""\\]|\\.)*""|'(?:[^'\\]|\\.)*'|\$(?<var>\w+)(?<call>\s*\()?|(?<![\w.$])(?<name>[A-Za-z_]\w*(?:\.[A-Za-z_]\w*)*)(?<call>\s*\()?", RegexOptions.Compiled);
+        private static readonly Regex Tokens = new Regex(@"""(?:[^""\\]|\\.)*""|'(?<text>(?:[^']|'')*)'|\$(?<var>\w+)(?:\s*\(\s*'(?<arg>(?:[^']|'')*)'\s*\)|(?<call>\s*\())?|(?<![\w.$])(?<name>[A-Za-z_]\w*(?:\.[A-Za-z_]\w*)*)(?<call>\s*\()?", RegexOptions.Compiled);
         private static readonly HashSet<string> Reserved = new HashSet<string>(new Interpreter().ReferencedTypes.Select(t => t.Name).Concat(new[] { "true", "false", "null", "new", "typeof", "is", "as", "default" }));
 
         private readonly string text;
         private readonly Dictionary<string, string> fields = new Dictionary<string, string>();
         private readonly Dictionary<string, string> variables = new Dictionary<string, string>();
         private readonly HashSet<string> functions = new HashSet<string>();
+        private readonly Dictionary<string, string> texts = new Dictionary<string, string>();
+        private readonly Dictionary<string, KeyValuePair<string, string>> calls = new Dictionary<string, KeyValuePair<string, string>>();
 
         private FormExpression(string source)
         {
@@ -53,6 +56,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                         provider.TryGetVariableValue(v.Key, out value);
                     interpreter.SetVariable(v.Value, value);
                 }
+                foreach (var t in this.texts)
+                {
+                    interpreter.SetVariable(t.Value, t.Key);
+                }
+                foreach (var c in this.calls)
+                {
+                    interpreter.SetVariable(c.Key, provider.InvokeDataFunction(c.Value.Key, c.Value.Value));
+                }
                 foreach (var fn in this.functions)
                     interpreter.SetFunction("_fn_" + fn, new Func<object, object>(p => provider.InvokeDataFunction("$" + fn, p?.ToString())));
                 result = interpreter.Eval(this.text);
@@ -67,10 +78,22 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         private string Rewrite(Match m)
         {
             bool call = m.Groups["call"].Success;
+            if (m.Groups["text"].Success)
+            {
+                // Single-quoted text is a string with OData escapes, as $Permission('P1') writes it.
+                return Alias(this.texts, ODataParseHelper.TranslateEscapeSequence(m.Groups["text"].Value), "_txt");
+            }
             if (m.Groups["var"].Success)
             {
                 string name = "$" + m.Groups["var"].Value;
                 this.Names.Add(name);
+                if (m.Groups["arg"].Success)
+                {
+                    // A call with a text argument is made before the evaluation, so that its result keeps its runtime type.
+                    string alias = "_call" + this.calls.Count;
+                    this.calls[alias] = new KeyValuePair<string, string>(name, ODataParseHelper.TranslateEscapeSequence(m.Groups["arg"].Value));
+                    return alias;
+                }
                 if (call)
                 {
                     this.functions.Add(m.Groups["var"].Value);

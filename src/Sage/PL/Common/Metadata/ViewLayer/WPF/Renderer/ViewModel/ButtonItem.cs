@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows.Input;
 using Sage.PL.Common.Metadata.API.DTO;
 
@@ -26,5 +27,21 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         public object KeyGesture { get; set; }
 
         public MultiButtonItem MultiButtonParent { get; set; }
+
+        /// <summary>
+        /// Sets the same-named property of the command first (its IsEnabled and IsVisible decide the button's), else hands on as any item does.
+        /// </summary>
+        public override bool ModifyAttribute(string attribute, object value, Dictionary<string, object> parameters)
+        {
+            return SetPropertyValue(this.Command, attribute, value) || base.ModifyAttribute(attribute, value, parameters);
+        }
+
+        /// <summary>
+        /// The same-named property of the command, else as any item reads it.
+        /// </summary>
+        public override object GetAttribute(string attribute)
+        {
+            return TryGetPropertyValue(this.Command, attribute, out object value) ? value : base.GetAttribute(attribute);
+        }
     }
 }

@@ -20,5 +20,13 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         {
             return SetPropertyValue(this.command, attribute, value) || base.ModifyAttribute(attribute, value, parameters);
         }
+
+        /// <summary>
+        /// The same-named property of the command, else as any item reads it.
+        /// </summary>
+        public override object GetAttribute(string attribute)
+        {
+            return TryGetPropertyValue(this.command, attribute, out object value) ? value : base.GetAttribute(attribute);
+        }
     }
 }

@@ -294,12 +294,31 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             if (!parameters.ContainsKey("Source"))
                 parameters["Source"] = this;
             bool result = this.RelatedAttributeModificationSubscriber?.ModifyAttribute(attribute, value, parameters) ?? false;
-            if (parameters.TryGetValue("UIMetadata", out var fresh) && fresh is UIMetadata freshUIMetadata)
+            bool adopted = parameters.TryGetValue("UIMetadata", out var fresh) && fresh is UIMetadata;
+            if (adopted)
             {
-                this.UIMetadata = freshUIMetadata;
+                this.UIMetadata = (UIMetadata)fresh;
                 this.OnUIMetadataReady();
             }
-            return result || SetPropertyValue(this, attribute, value);
+            return result || SetPropertyValue(this, attribute, value) || adopted;
+        }
+
+        /// <summary>
+        /// The attribute's current value: the same-named property of the UI metadata, else of the item.
+        /// </summary>
+        public virtual object GetAttribute(string attribute)
+        {
+            return TryGetPropertyValue(this.UIMetadata, attribute, out object value) || TryGetPropertyValue(this, attribute, out value) ? value : null;
+        }
+
+        /// <summary>
+        /// Reads a public property by name; false when there is none.
+        /// </summary>
+        protected static bool TryGetPropertyValue(object target, string propertyName, out object value)
+        {
+            var property = target?.GetType().GetProperty(propertyName);
+            value = property?.GetValue(target);
+            return property != null;
         }
 
         /// <summary>Sets a public writable property by name, converting the value to its type; false when there is none.</summary>
