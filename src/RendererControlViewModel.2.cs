@@ -407,7 +407,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 // Dalsza część ewentualnych operacji (AfterDataRead i AfterContentRead) w głównym wątku
                 await task.ContinueWith(t =>
                 {
-                    DoFinalizeLoadingContent(isNewData == true);
+                    DoFinalizeLoadingContent(isNewData == true, null, null);
                     DirtyFlag = false;
                 }, uiTaskScheduler);
 

@@ -333,7 +333,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                         // Data is read on the calling thread. Applying it to the UI items runs on
                         // uiTaskScheduler.
                         result = LoadDataInt(loadedDataXPath, id);
-                        await Task.Factory.StartNew(() => ApplyNewData(result.data, OperationNames.Read, result.operationParams, true), CancellationToken.None, TaskCreationOptions.None, uiTaskScheduler);
+                        await Task.Factory.StartNew(() => ApplyNewData(result.data, OperationNames.Read, result.operationParams, true, reloading: false), CancellationToken.None, TaskCreationOptions.None, uiTaskScheduler);
                     }
                     finally
                     {

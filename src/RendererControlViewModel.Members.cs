@@ -56,7 +56,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         /// <summary>
         /// Synchronous body of ReloadContentAsync: loads the record of the current data path again and rebuilds the
-        /// form for it, as LoadContent does, then ends the loading. On failure the form is cleared and loadedData stays null.
+        /// form for it, as LoadContent does; the loading ends on the UI scheduler. On failure the form is cleared and loadedData stays null.
         /// </summary>
         private void InternalReloadContentSync(Func<object> loadDataFunc, bool editMode, out bool? isNewData)
         {
@@ -105,7 +105,6 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                     UpdateHeaderAndHelpTopic();
 
                     isNewData = IsNewData();
-                    EndLoadingContent();
                 }
                 catch (Exception ex)
                 {
@@ -154,7 +153,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             }
         }
 
-        /// <summary>End of a successful LoadContent, on the UI scheduler: ends the loading, runs uiAction and raises FinalizeLoadingContent.</summary>
+        /// <summary>End of a successful LoadContent or reload, on the UI scheduler: ends the loading, runs uiAction and raises FinalizeLoadingContent.</summary>
         protected void DoFinalizeLoadingContent(bool load, Action uiAction, XPath focusedUIItemXPath)
         {
             if (IsDisposed)

@@ -223,7 +223,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             // continuation runs only when the task has faulted, so on success the returned task
             // simply completes.
             AsyncWaitCursor.Hide();
-            return Task.Run(() =>
+            var load = Task.Run(() =>
             {
                 var dataOperationName = GetDefaultDataOperation(objectId);
                 this.dataOperationsService = dataOperationsService;
@@ -286,13 +286,15 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
                         return uiOpRes?.UIMetadata ?? uiMetadata;
                     }, valuesDict, possibleButtons, closeAction);
-            }).ContinueWith(t =>
+            });
+            load.ContinueWith(t =>
                 {
                     OnErrorOccured(new MessageEventArgs(t.Exception.ToString(), MessageType.Error));
                 },
                 CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted,
                 uiTaskScheduler
             );
+            return load;
         }
 
         private void ExecutePopupOperation(string operationName, Dictionary<string, object> additionalParameters)

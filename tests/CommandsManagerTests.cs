@@ -24,5 +24,20 @@ namespace Renderer.Tests
             bool CanExecute(string name) => ((ICommand)commands.CreateCommand(null, new UIDataOperation { OperationName = name })).CanExecute(null);
             Assert.Equal((true, true, false, false), (CanExecute("Data"), CanExecute("Bool"), CanExecute("Error"), CanExecute("Null")));
         }
+
+        [Fact]
+        public void ACommandWithoutARelatedPathIsRequeriedAfterADataChange()
+        {
+            var commands = new CommandsManager();
+            commands.Initialize(null, null, (item, operation) => null);
+            var managers = new CalculatingConditionsManagers();
+            managers.Initialize(commands, null, null);
+            int requeried = 0;
+            commands.CreateCommand(null, new UIDataOperation { OperationName = "Print" }).CanExecuteChanged += (s, e) => requeried++;
+
+            managers.SetBusinessData("/Doc/Name", "Ann");
+            managers.MarkChangedBusinessData(new[] { "/Doc/City" });
+            Assert.Equal(2, requeried);
+        }
     }
 }

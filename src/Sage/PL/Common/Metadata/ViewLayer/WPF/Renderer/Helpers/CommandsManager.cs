@@ -15,7 +15,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
     public class CommandsManager
     {
         private readonly object sync = new object();
-        private readonly List<(DelegateCommandBase Command, string RelatedXPath)> commands = new List<(DelegateCommandBase, string)>();
+        private readonly List<DelegateCommandBase> commands = new List<DelegateCommandBase>();
         private Action<UIItem, DataOperation, CardIndexCommandParam> execute;
         private Func<UIItem, UIDataOperation, OperationResult> canExecute;
 
@@ -25,7 +25,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             this.canExecute = canExecute;
         }
 
-        /// <summary>owner is the Parent of a parameter-less execution; externalHandling runs after each; data changed under relatedXPath re-queries can-execute.</summary>
+        /// <summary>owner is the Parent of a parameter-less execution; externalHandling runs after each; relatedXPath is not needed, as every change re-queries can-execute.</summary>
         public DelegateCommand<CardIndexCommandParam> CreateCommand(UIItem item, UIDataOperation operation, object owner = null, Action externalHandling = null, string relatedXPath = null)
         {
             var command = new DelegateCommand<CardIndexCommandParam>(
@@ -36,7 +36,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 },
                 p => CanExecute(item, operation));
             lock (this.sync)
-                this.commands.Add((command, relatedXPath));
+                this.commands.Add(command);
             return command;
         }
 
@@ -61,13 +61,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             return result.ResultData as bool? ?? false;
         }
 
-        /// <summary>Re-queries can-execute: every command on a state change, else those whose related path changed.</summary>
+        /// <summary>Re-queries can-execute of every command on any change: the host's CanExecuteOperation is given the whole data.</summary>
         internal void Recalculate(CalculatingConditionsManagers.Change change)
         {
             List<DelegateCommandBase> stale;
-            bool all = change.Structural || change.Names.Count > 0;
             lock (this.sync)
-                stale = this.commands.Where(c => all || (c.RelatedXPath != null && change.Paths.Any(p => IsRelated(p, c.RelatedXPath)))).Select(c => c.Command).ToList();
+                stale = this.commands.ToList();
             foreach (var command in stale)
                 command.RaiseCanExecuteChanged();
         }
@@ -76,11 +75,6 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         {
             lock (this.sync)
                 this.commands.Clear();
-        }
-
-        private static bool IsRelated(string changedPath, string relatedXPath)
-        {
-            return changedPath != null && (changedPath.StartsWith(relatedXPath, StringComparison.OrdinalIgnoreCase) || relatedXPath.StartsWith(changedPath, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

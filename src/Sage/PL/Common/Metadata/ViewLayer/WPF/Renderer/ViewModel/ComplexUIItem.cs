@@ -128,6 +128,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             return item?.DataValueType;
         }
 
+        /// <summary>
+        /// A container holds no value of its own: the item below it with the path is refreshed.
+        /// </summary>
+        public override void RefreshValue(string xPath, bool updateOnlyView)
+        {
+            this.FindItemByXPath(xPath)?.RefreshValue(xPath, updateOnlyView);
+        }
+
         public override void OnUIMetadataReady()
         {
             base.OnUIMetadataReady();
