@@ -1,4 +1,4 @@
-// Stand-in for DevExpress's DataViewBase: a grid view's navigation, focused row, visible columns and editing state; draws nothing.
+// Stand-in for DevExpress's DataViewBase: a grid view's navigation, focused row, visible columns, editing state and editor events; draws nothing.
 using DevExpress.Xpf.Editors;
 using System;
 using System.Collections.Generic;
@@ -13,7 +13,14 @@ namespace DevExpress.Xpf.Grid
 
         public GridControl DataControl { get; internal set; }
 
-        public bool IsFocusedView => this.IsKeyboardFocusWithin;
+        public event EventHandler<EditorEventArgs> ShownEditor;
+
+        public event EventHandler<EditorEventArgs> HiddenEditor;
+
+        /// <summary>
+        /// The view is drawn by no one, so its focus is that of the grid control that owns it.
+        /// </summary>
+        public bool IsFocusedView => this.DataControl?.IsKeyboardFocusWithin ?? false;
 
         public IEnumerable<ColumnBase> ColumnChooserColumns => this.Columns.Where(c => !c.Visible);
 
@@ -57,12 +64,22 @@ namespace DevExpress.Xpf.Grid
 
         public void ShowEditor(bool selectAll = false)
         {
+            bool shown = !this.IsEditing;
             this.IsEditing = this.DataControl?.CurrentColumn != null && this.DataControl.IsValidRowHandle(this.focusedRowHandle);
+            if (shown && this.IsEditing)
+            {
+                this.ShownEditor?.Invoke(this, new EditorEventArgs(this.ActiveEditor));
+            }
         }
 
         public void HideEditor()
         {
+            bool hidden = this.IsEditing;
             this.IsEditing = false;
+            if (hidden)
+            {
+                this.HiddenEditor?.Invoke(this, new EditorEventArgs(this.ActiveEditor));
+            }
         }
 
         private IEnumerable<GridColumn> Columns => (IEnumerable<GridColumn>)this.DataControl?.Columns ?? Array.Empty<GridColumn>();

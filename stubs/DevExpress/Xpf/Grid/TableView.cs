@@ -1,4 +1,5 @@
 // Stand-in for DevExpress's TableView: moves the focused row; draws no rows, so no hit test finds a row or column.
+using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -8,6 +9,10 @@ namespace DevExpress.Xpf.Grid
     public class TableView : DataViewBase
     {
         public Brush AlternateRowBackground { get; set; }
+
+#pragma warning disable CS0067 // the stand-in has no cell editor, so no cell value changes in it and this is never raised
+        public event EventHandler<CellValueChangedEventArgs> CellValueChanged;
+#pragma warning restore CS0067
 
         public TableViewHitInfo CalcHitInfo(DependencyObject d) => null;
 

@@ -3,6 +3,7 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls;
 using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
 {
@@ -14,13 +15,73 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
             this.InitializeComponent();
         }
 
-        /// <summary>Gives the hosted grid one column per model column, in the model's order, with the model column as DataContext.</summary>
+        /// <summary>
+        /// Follows the new view model's AddMenuOperationsInputBindings and shows what it has built so far.
+        /// </summary>
+        private void View_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (e.OldValue is RendererControlViewModel oldModel)
+            {
+                oldModel.AddMenuOperationsInputBindings -= this.Model_AddMenuOperationsInputBindings;
+            }
+            if (e.NewValue is RendererControlViewModel newModel)
+            {
+                newModel.AddMenuOperationsInputBindings += this.Model_AddMenuOperationsInputBindings;
+            }
+            this.Model_AddMenuOperationsInputBindings();
+        }
+
+        /// <summary>
+        /// Shows the form's commands and gives each shortcut a key binding that runs its command, in place of the last load's.
+        /// </summary>
+        private void Model_AddMenuOperationsInputBindings()
+        {
+            var model = this.DataContext as RendererControlViewModel;
+            this.CommandsBar.ItemsSource = model?.Commands;
+            this.InputBindings.Clear();
+            if (model == null)
+            {
+                return;
+            }
+            foreach (var shortcut in model.KeyboardShortsuts)
+            {
+                if (shortcut.HotKey != null)
+                {
+                    this.InputBindings.Add(new KeyBinding(shortcut.Command, shortcut.HotKey));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Fills the context menu with the entries shown over the form; with none, no menu opens.
+        /// </summary>
+        private void View_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            var model = this.DataContext as RendererControlViewModel;
+            model?.PrepereVisibleContextMenuItems();
+            model?.RefreshContextMenu();
+            if (model == null || model.ContextMenuItems.Count == 0)
+            {
+                e.Handled = true;
+            }
+        }
+
+        /// <summary>Gives the hosted grid one column per model column, in the model's order, with the model column as DataContext; hooks the grid's editing handlers to its view.</summary>
         private void GridHost_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             var control = (MetaDataGridControl)((Border)sender).Child;
             control.Columns.Clear();
             if (e.NewValue is GridUIItem grid)
             {
+                var view = (TableView)control.View;
+                view.CellValueChanged -= control.TableView_CellValueChanged;
+                view.CellValueChanged += control.TableView_CellValueChanged;
+                view.ShownEditor -= control.TableView_ShownEditor;
+                view.ShownEditor += control.TableView_ShownEditor;
+                view.HiddenEditor -= control.TableView_HiddenEditor;
+                view.HiddenEditor += control.TableView_HiddenEditor;
+                view.Loaded -= control.TableView_Loaded;
+                view.Loaded += control.TableView_Loaded;
                 foreach (var column in grid.Columns)
                 {
                     control.Columns.Add(new GridColumn

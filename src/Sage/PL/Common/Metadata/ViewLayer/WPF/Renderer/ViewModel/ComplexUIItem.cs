@@ -52,6 +52,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         public IEnumerable<TopToolbarContainer> TopToolbars => this.CommandContainers.OfType<TopToolbarContainer>();
 
+        public IEnumerable<BottomToolbarContainer> BottomToolbars => this.CommandContainers.OfType<BottomToolbarContainer>();
+
         public string HelpTopic => this.UIMetadata?.HelpTopic;
 
         public object BackgroundColor => this.UIMetadata?.BackgroundColor;
