@@ -30,13 +30,17 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 dataProvider(metadata, dataRelation as DataRelation ?? metadata.DataRelation, ignoreCacheValues, null);
         }
 
-        /// <summary>Items of a script line: the field (column) names of the parent metadata; both arguments are ignored.</summary>
+        /// <summary>
+        /// Items of a script line: the field (column) names of the parent metadata; both arguments are ignored.
+        /// </summary>
         protected Func<object, bool, object> CreateColumnNamesSource(DataMetadataExt parentMetadata, UIMetadata uiMetadata, UIItem parent)
         {
             return (dataRelation, ignoreCacheValues) => parentMetadata?.Fields.Select(x => x.Name).ToArray();
         }
 
-        /// <summary>Adds a dictionary entry for the typed text with "New" on the relation's data type and returns it.</summary>
+        /// <summary>
+        /// Adds a dictionary entry for the typed text with "New" on the relation's data type and returns it.
+        /// </summary>
         protected object NewDictionaryValue(DataMetadataExt metadata, object newItemNamePath)
         {
             try
@@ -64,7 +68,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             using (new PerformanceMeterMAScope(nameof(InternalReloadContentSync), loadedDataXPath))
             {
                 if (IsDisposed)
+                {
                     return;
+                }
 
                 try
                 {
@@ -76,7 +82,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
                     loadedData = loadDataFunc();
                     if (loadedData == null)
+                    {
                         return;
+                    }
 
                     xUIMetadata = null;
                     string operation = IsNewData() ? "New" : "Read";
@@ -98,7 +106,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
                     // A record reopened for editing runs Edit; when that fails the form stays in view mode.
                     if (editMode && !IsNewData() && !ExecuteEditOnLoad())
+                    {
                         IsEditMode = false;
+                    }
 
                     CheckAndUpdateWorkingContext(IsNewData(), operation, true);
                     UpdateWidgetPermissions();
@@ -123,7 +133,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             try
             {
                 if (IsDisposed || workingContext == null || !IsDataOperationAvailable(loadedDataXPath, UpdateWorkingContextOperation))
+                {
                     return;
+                }
 
                 var operationParams = GetOperationParams(UpdateWorkingContextOperation, new Dictionary<string, object>
                 {
@@ -146,25 +158,33 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         protected virtual void UpdateWidgetPermissions()
         {
             if (IsDisposed)
+            {
                 return;
+            }
 
             using (new UpdateManagerScope(calculatingConditionsManagers, treatUpdateAsStructuralChange: true))
             {
             }
         }
 
-        /// <summary>End of a successful LoadContent or reload, on the UI scheduler: ends the loading, runs uiAction and raises FinalizeLoadingContent.</summary>
+        /// <summary>
+        /// End of a successful LoadContent or reload, on the UI scheduler: ends the loading, runs uiAction and raises FinalizeLoadingContent.
+        /// </summary>
         protected void DoFinalizeLoadingContent(bool load, Action uiAction, XPath focusedUIItemXPath)
         {
             if (IsDisposed)
+            {
                 return;
+            }
 
             EndLoadingContent();
             uiAction?.Invoke();
             DoFinalizeLoadingContent(load, focusedUIItemXPath);
         }
 
-        /// <summary>End of a successful popup load: the popup has done the rest, so loading ends and FinalizeLoadingContent is raised.</summary>
+        /// <summary>
+        /// End of a successful popup load: the popup has done the rest, so loading ends and FinalizeLoadingContent is raised.
+        /// </summary>
         protected void DoFinalizeLoadingContent()
         {
             LoadingData = false;
@@ -182,9 +202,13 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 RestoreUserSettings();
                 // Leaving edit mode would end a client link, so a form in view mode only refreshes its new status.
                 if (IsEditMode)
+                {
                     SetUIEditMode(true);
+                }
                 else
+                {
                     RefreshNewStatus();
+                }
                 AddFormCommandItems(UIItems);
                 UpdateCardIndexPosition();
             }
@@ -193,7 +217,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         #endregion
 
-        /// <summary>Activates this form when a link it opened (AnonymousLink) is closed.</summary>
+        /// <summary>
+        /// Activates this form when a link it opened (AnonymousLink) is closed.
+        /// </summary>
         internal void ActivateFromLink()
         {
             DoActivate();

@@ -14,9 +14,13 @@ namespace Prism.Commands
         public void RaiseCanExecuteChanged()
         {
             if (this.context != null && this.context != SynchronizationContext.Current)
+            {
                 this.context.Post(_ => this.CanExecuteChanged?.Invoke(this, EventArgs.Empty), null);
+            }
             else
+            {
                 this.CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            }
         }
 
         protected abstract void Execute(object parameter);

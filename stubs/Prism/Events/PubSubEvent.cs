@@ -29,13 +29,19 @@ namespace Prism.Events
                 {
                     Action<TPayload> a = this.subscriptions[i].GetAction();
                     if (a == null)
+                    {
                         this.subscriptions.RemoveAt(i);
+                    }
                     else if (this.subscriptions[i].Filter?.Invoke(payload) ?? true)
+                    {
                         calls.Insert(0, a);
+                    }
                 }
             }
             foreach (var action in calls)
+            {
                 action(payload);
+            }
         }
 
         private void Unsubscribe(SubscriptionToken token)
@@ -55,7 +61,9 @@ namespace Prism.Events
             public Subscription(Action<TPayload> action, bool keepAlive, Predicate<TPayload> filter)
             {
                 if (keepAlive || action.Target == null)
+                {
                     this.strong = action;
+                }
                 else
                 {
                     this.target = new WeakReference(action.Target);
@@ -70,7 +78,9 @@ namespace Prism.Events
             public Action<TPayload> GetAction()
             {
                 if (this.strong != null)
+                {
                     return this.strong;
+                }
                 object t = this.target.Target;
                 return t == null ? null : (Action<TPayload>)this.method.CreateDelegate(typeof(Action<TPayload>), t);
             }

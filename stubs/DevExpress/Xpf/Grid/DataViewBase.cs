@@ -31,7 +31,9 @@ namespace DevExpress.Xpf.Grid
                 // Columns with a VisibleIndex come in its order, the others after them in collection order.
                 List<ColumnBase> list = this.Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex < 0 ? int.MaxValue : c.VisibleIndex).ToList<ColumnBase>();
                 foreach (var c in this.Columns)
+                {
                     c.ActualVisibleIndex = list.IndexOf(c);
+                }
                 return list;
             }
         }
@@ -52,7 +54,9 @@ namespace DevExpress.Xpf.Grid
                 object row = this.DataControl?.GetRow(value);
                 this.focusedRowHandle = row == null ? int.MinValue : value;
                 if (this.DataControl != null)
+                {
                     this.DataControl.CurrentItem = row;
+                }
             }
         }
 

@@ -49,7 +49,9 @@ namespace DevExpress.Xpf.Grid
             {
                 this.view = value;
                 if (value != null)
+                {
                     value.DataControl = this;
+                }
             }
         }
 
@@ -90,7 +92,9 @@ namespace DevExpress.Xpf.Grid
             {
                 this.SelectedItems.Clear();
                 if (value != null)
+                {
                     this.SelectedItems.Add(value);
+                }
             }
         }
 
@@ -110,13 +114,17 @@ namespace DevExpress.Xpf.Grid
         {
             object row = this.GetRow(rowHandle);
             if (row != null && !this.SelectedItems.Contains(row))
+            {
                 this.SelectedItems.Add(row);
+            }
         }
 
         public void SelectRange(int startRowHandle, int endRowHandle)
         {
             for (int h = Math.Min(startRowHandle, endRowHandle); h <= Math.Max(startRowHandle, endRowHandle); h++)
+            {
                 this.SelectItem(h);
+            }
         }
 
         public int[] GetSelectedRowHandles() => this.SelectedItems.Cast<object>().Select(this.GetRowHandle).Where(this.IsValidRowHandle).OrderBy(h => h).ToArray();
@@ -130,26 +138,38 @@ namespace DevExpress.Xpf.Grid
         private void OnCurrentItemChanged()
         {
             if (this.view != null)
+            {
                 this.view.focusedRowHandle = this.GetRowHandle(this.CurrentItem);
+            }
             this.CurrentItemChanged?.Invoke(this, new CurrentItemChangedEventArgs());
         }
 
         private void OnSelectedItemsChanged(DependencyPropertyChangedEventArgs e)
         {
             if (e.OldValue is INotifyCollectionChanged oldList)
+            {
                 oldList.CollectionChanged -= this.SelectedItems_CollectionChanged;
+            }
             if (e.NewValue is INotifyCollectionChanged newList)
+            {
                 newList.CollectionChanged += this.SelectedItems_CollectionChanged;
+            }
         }
 
         private void SelectedItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.Action == NotifyCollectionChangedAction.Add)
+            {
                 this.SelectionChanged?.Invoke(this, new GridSelectionChangedEventArgs(CollectionChangeAction.Add, this.GetRowHandle(e.NewItems[0])));
+            }
             else if (e.Action == NotifyCollectionChangedAction.Remove)
+            {
                 this.SelectionChanged?.Invoke(this, new GridSelectionChangedEventArgs(CollectionChangeAction.Remove, this.GetRowHandle(e.OldItems[0])));
+            }
             else
+            {
                 this.SelectionChanged?.Invoke(this, new GridSelectionChangedEventArgs(CollectionChangeAction.Refresh, int.MinValue));
+            }
         }
     }
 }

@@ -32,7 +32,9 @@ namespace DevExpress.Xpf.Grid
         public void MoveFocusedRow(int visibleIndex)
         {
             if (this.DataControl?.IsValidRowHandle(visibleIndex) == true)
+            {
                 this.FocusedRowHandle = visibleIndex;
+            }
         }
     }
 }

@@ -1,6 +1,8 @@
 namespace Sage.PL.App.Interfaces
 {
-    /// <summary>Content of a frame that the host tells when the frame closes.</summary>
+    /// <summary>
+    /// Content of a frame that the host tells when the frame closes.
+    /// </summary>
     public interface IClosingFrame
     {
         void ClosingFrame();

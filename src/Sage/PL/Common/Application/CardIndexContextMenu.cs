@@ -2,7 +2,9 @@ using Sage.PL.Common.Metadata.ApplicationLayer.Services;
 
 namespace Sage.PL.Common.Application
 {
-    /// <summary>Drop-down menu of a split button: its entries, name and header.</summary>
+    /// <summary>
+    /// Drop-down menu of a split button: its entries, name and header.
+    /// </summary>
     public class CardIndexContextMenu
     {
         public CardIndexContextMenu(MenuOperationsRegister operations, string name, string header)

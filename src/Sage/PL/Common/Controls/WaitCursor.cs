@@ -3,7 +3,9 @@ using System.Windows.Input;
 
 namespace Sage.PL.Common.Controls
 {
-    /// <summary>Shows the wait cursor until disposed, then restores the previous one.</summary>
+    /// <summary>
+    /// Shows the wait cursor until disposed, then restores the previous one.
+    /// </summary>
     public sealed class WaitCursor : IDisposable
     {
         private readonly Cursor previous;

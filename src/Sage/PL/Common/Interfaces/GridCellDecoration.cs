@@ -2,7 +2,9 @@ using Sage.PL.Common.Interfaces.Enums;
 
 namespace Sage.PL.Common.Interfaces
 {
-    /// <summary>A conditional look of grid rows; Condition refers to fields as "[Field]".</summary>
+    /// <summary>
+    /// A conditional look of grid rows; Condition refers to fields as "[Field]".
+    /// </summary>
     public class GridCellDecoration
     {
         public GridCellDecorationKind Kind { get; set; }

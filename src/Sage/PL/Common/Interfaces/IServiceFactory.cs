@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Interfaces
 {
-    /// <summary>The host's service container.</summary>
+    /// <summary>
+    /// The host's service container.
+    /// </summary>
     public interface IServiceFactory
     {
         T Resolve<T>();

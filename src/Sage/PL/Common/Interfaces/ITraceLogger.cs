@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Interfaces
 {
-    /// <summary>The host's log.</summary>
+    /// <summary>
+    /// The host's log.
+    /// </summary>
     public interface ITraceLogger
     {
         void LogInfo(string message);

@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Interfaces
 {
-    /// <summary>The button sets of a dialog.</summary>
+    /// <summary>
+    /// The button sets of a dialog.
+    /// </summary>
     public enum PossibleResults
     {
         OK,

@@ -5,7 +5,9 @@ using System.Windows.Input;
 
 namespace Sage.PL.App.Interfaces.Commands
 {
-    /// <summary>A command the host shows on the form's toolbar.</summary>
+    /// <summary>
+    /// A command the host shows on the form's toolbar.
+    /// </summary>
     public interface ICommandPlugin : ICommand, INotifyPropertyChanged
     {
         string HeaderInfo { get; set; }
@@ -21,7 +23,9 @@ namespace Sage.PL.App.Interfaces.Commands
         object ToolbarTipContent { get; set; }
         KeyGesture KeyGesture { get; }
 
-        /// <summary>Makes the host query CanExecute again.</summary>
+        /// <summary>
+        /// Makes the host query CanExecute again.
+        /// </summary>
         void RaiseCanExecuteChanged();
     }
 }

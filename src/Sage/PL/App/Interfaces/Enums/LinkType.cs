@@ -1,6 +1,8 @@
 namespace Sage.PL.App.Interfaces.Enums
 {
-    /// <summary>Kind of link between a client form and the form serving it; ForceId is 4 (the server-mode drop fallback).</summary>
+    /// <summary>
+    /// Kind of link between a client form and the form serving it; ForceId is 4 (the server-mode drop fallback).
+    /// </summary>
     public enum LinkType
     {
         Undefined = 0,

@@ -2,7 +2,9 @@ using System;
 
 namespace Sage.PL.App.Interfaces.Links
 {
-    /// <summary>A form (or anonymous link) that receives the record chosen in another form.</summary>
+    /// <summary>
+    /// A form (or anonymous link) that receives the record chosen in another form.
+    /// </summary>
     public interface ILinkClient
     {
         void Client_SetLink(ILinkClientProxy control);

@@ -3,7 +3,9 @@ using Sage.PL.App.Interfaces.Enums;
 
 namespace Sage.PL.App.Interfaces.Links
 {
-    /// <summary>The host's side of a link as seen by the client form.</summary>
+    /// <summary>
+    /// The host's side of a link as seen by the client form.
+    /// </summary>
     public interface ILinkClientProxy
     {
         Guid GetLinkId();

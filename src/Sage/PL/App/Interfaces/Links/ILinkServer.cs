@@ -1,6 +1,8 @@
 namespace Sage.PL.App.Interfaces.Links
 {
-    /// <summary>A form that serves a link: it hands the chosen record to the linked client.</summary>
+    /// <summary>
+    /// A form that serves a link: it hands the chosen record to the linked client.
+    /// </summary>
     public interface ILinkServer
     {
         bool Server_Connected { get; }

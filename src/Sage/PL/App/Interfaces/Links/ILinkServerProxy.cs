@@ -2,7 +2,9 @@ using Sage.PL.App.Interfaces.Enums;
 
 namespace Sage.PL.App.Interfaces.Links
 {
-    /// <summary>The host's side of a link as seen by the serving form.</summary>
+    /// <summary>
+    /// The host's side of a link as seen by the serving form.
+    /// </summary>
     public interface ILinkServerProxy
     {
         LinkType GetLinkType();

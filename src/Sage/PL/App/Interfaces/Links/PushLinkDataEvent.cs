@@ -2,7 +2,9 @@ using System;
 
 namespace Sage.PL.App.Interfaces.Links
 {
-    /// <summary>Signal: data pushed to the form linked under the given id.</summary>
+    /// <summary>
+    /// Signal: data pushed to the form linked under the given id.
+    /// </summary>
     public class PushLinkDataEvent
     {
         public PushLinkDataEvent(Guid linkId, UseLinkData data)

@@ -2,7 +2,9 @@ using System.Collections.Generic;
 
 namespace Sage.PL.App.Interfaces.Links
 {
-    /// <summary>Record chosen through a link: its id and, for item links, the ids of the chosen items.</summary>
+    /// <summary>
+    /// Record chosen through a link: its id and, for item links, the ids of the chosen items.
+    /// </summary>
     public class UseLinkData
     {
         public UseLinkData(int id)

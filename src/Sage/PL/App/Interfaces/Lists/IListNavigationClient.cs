@@ -1,6 +1,8 @@
 namespace Sage.PL.App.Interfaces.Lists
 {
-    /// <summary>A card navigated through a list held by the host.</summary>
+    /// <summary>
+    /// A card navigated through a list held by the host.
+    /// </summary>
     public interface IListNavigationClient
     {
         IListNavigationServer ListNavigationServer { get; set; }

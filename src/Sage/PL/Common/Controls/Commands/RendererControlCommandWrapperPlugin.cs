@@ -8,7 +8,9 @@ using Sage.PL.App.Interfaces.Commands;
 
 namespace Sage.PL.Common.Controls.Commands
 {
-    /// <summary>Toolbar plugin around a command of a view model of type T.</summary>
+    /// <summary>
+    /// Toolbar plugin around a command of a view model of type T.
+    /// </summary>
     public class RendererControlCommandWrapperPlugin<T> : ICommandPlugin where T : class
     {
         private readonly ICommand command;
@@ -30,10 +32,14 @@ namespace Sage.PL.Common.Controls.Commands
 
         public KeyGesture KeyGesture { get; }
 
-        /// <summary>The split button's menu, if any.</summary>
+        /// <summary>
+        /// The split button's menu, if any.
+        /// </summary>
         public object ContextMenu { get; set; }
 
-        /// <summary>Gives the initial State on its first read; null keeps the current one.</summary>
+        /// <summary>
+        /// Gives the initial State on its first read; null keeps the current one.
+        /// </summary>
         public Func<bool?> StateInitializer { get; set; }
 
         public string HeaderInfo { get => this.headerInfo; set => Set(ref this.headerInfo, value); }
@@ -54,7 +60,9 @@ namespace Sage.PL.Common.Controls.Commands
             set
             {
                 if (Set(ref this.isEnabled, value))
+                {
                     CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+                }
             }
         }
 
@@ -67,7 +75,9 @@ namespace Sage.PL.Common.Controls.Commands
                     this.stateRead = true;
                     var initial = StateInitializer?.Invoke();
                     if (initial.HasValue)
+                    {
                         this.state = initial.Value;
+                    }
                 }
                 return this.state;
             }
@@ -87,7 +97,9 @@ namespace Sage.PL.Common.Controls.Commands
         private bool Set<TValue>(ref TValue field, TValue value, [CallerMemberName] string propertyName = null)
         {
             if (Equals(field, value))
+            {
                 return false;
+            }
             field = value;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
             return true;

@@ -4,7 +4,9 @@ using System.Windows.Media;
 
 namespace Sage.PL.Common.Controls.Helpers
 {
-    /// <summary>A grid decoration ready to apply: kind, brush, grouping field and compiled row condition.</summary>
+    /// <summary>
+    /// A grid decoration ready to apply: kind, brush, grouping field and compiled row condition.
+    /// </summary>
     public class ConditionalDecoration
     {
         public GridCellDecorationKind DecorationKind { get; set; }
@@ -13,7 +15,9 @@ namespace Sage.PL.Common.Controls.Helpers
 
         public string GroupPropertyName { get; set; }
 
-        /// <summary>True for the rows the decoration applies to.</summary>
+        /// <summary>
+        /// True for the rows the decoration applies to.
+        /// </summary>
         public Func<object, bool> Condition { get; set; }
     }
 }

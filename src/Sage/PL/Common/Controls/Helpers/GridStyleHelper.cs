@@ -9,12 +9,16 @@ using System.Windows.Media;
 
 namespace Sage.PL.Common.Controls.Helpers
 {
-    /// <summary>Turns UI-metadata decorations into brushes and compiled row conditions.</summary>
+    /// <summary>
+    /// Turns UI-metadata decorations into brushes and compiled row conditions.
+    /// </summary>
     public static class GridStyleHelper
     {
         private static readonly Regex FieldReference = new Regex(@"\[[^\[\]]+\]");
 
-        /// <summary>One ConditionalDecoration per entry; a condition is a DynamicExpresso (C#) expression whose [Field]s getValue reads.</summary>
+        /// <summary>
+        /// One ConditionalDecoration per entry; a condition is a DynamicExpresso (C#) expression whose [Field]s getValue reads.
+        /// </summary>
         public static IEnumerable<ConditionalDecoration> ConvertDecorations(Type rowType, IEnumerable<GridCellDecoration> decorations, Func<ParameterExpression, string, Expression> getValue)
         {
             return (decorations ?? Enumerable.Empty<GridCellDecoration>()).Select(x => new ConditionalDecoration
@@ -29,18 +33,24 @@ namespace Sage.PL.Common.Controls.Helpers
         private static Brush ToBrush(string color)
         {
             if (string.IsNullOrWhiteSpace(color))
+            {
                 return null;
+            }
 
             var brush = (Brush)new BrushConverter().ConvertFromString(color);
             brush?.Freeze();
             return brush;
         }
 
-        /// <summary>An empty condition always holds; one that fails to evaluate (e.g. on an empty cell) counts as false.</summary>
+        /// <summary>
+        /// An empty condition always holds; one that fails to evaluate (e.g. on an empty cell) counts as false.
+        /// </summary>
         private static Func<object, bool> Compile(Type rowType, string condition, Func<ParameterExpression, string, Expression> getValue)
         {
             if (string.IsNullOrWhiteSpace(condition))
+            {
                 return x => true;
+            }
 
             var arg = Expression.Parameter(typeof(object), "arg");
             var row = Expression.Variable(rowType, "row");

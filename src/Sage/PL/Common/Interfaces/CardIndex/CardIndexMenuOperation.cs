@@ -5,7 +5,9 @@ using System.Windows.Input;
 
 namespace Sage.PL.Common.Interfaces.CardIndex
 {
-    /// <summary>An entry of the form's context menu, split button or keyboard shortcuts.</summary>
+    /// <summary>
+    /// An entry of the form's context menu, split button or keyboard shortcuts.
+    /// </summary>
     public class CardIndexMenuOperation : INotifyPropertyChanged
     {
         private string headerInfo;
@@ -17,14 +19,18 @@ namespace Sage.PL.Common.Interfaces.CardIndex
 
         public ICommand Command { get; set; }
 
-        /// <summary>The item the entry belongs to; the menu shows the entry only over it.</summary>
+        /// <summary>
+        /// The item the entry belongs to; the menu shows the entry only over it.
+        /// </summary>
         public object ExtraObject { get; set; }
 
         public KeyGesture HotKey { get; set; }
 
         public string InputGestureText { get; set; }
 
-        /// <summary>Display names from the top menu down, joined with "~/!".</summary>
+        /// <summary>
+        /// Display names from the top menu down, joined with "~/!".
+        /// </summary>
         public string NameWithHierarchy { get; set; }
 
         public int Order { get; set; }
@@ -40,7 +46,9 @@ namespace Sage.PL.Common.Interfaces.CardIndex
         private void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
             if (Equals(field, value))
+            {
                 return;
+            }
             field = value;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 
 namespace Sage.PL.Common.Wpf.Helpers
 {
-    /// <summary>Reports the kinds of layout changes a user made.</summary>
+    /// <summary>
+    /// Reports the kinds of layout changes a user made.
+    /// </summary>
     public class LayoutChangedEventArgs : EventArgs
     {
         public LayoutChangedEventArgs(ICollection<LayoutChangedType> layoutChangedTypes)

@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Wpf.Helpers
 {
-    /// <summary>What a user changed in a grid layout.</summary>
+    /// <summary>
+    /// What a user changed in a grid layout.
+    /// </summary>
     public enum LayoutChangedType
     {
         ColumnVisibility,

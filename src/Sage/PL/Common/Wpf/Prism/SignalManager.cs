@@ -5,7 +5,9 @@ using Sage.PL.App.Interfaces.Enums;
 
 namespace Sage.PL.Common.Wpf.Prism
 {
-    /// <summary>Typed signals over the event aggregator. Publish without a scope reaches only this manager's subscribers.</summary>
+    /// <summary>
+    /// Typed signals over the event aggregator. Publish without a scope reaches only this manager's subscribers.
+    /// </summary>
     public class SignalManager : IDisposable
     {
         private static readonly List<WeakReference<IEventAggregator>> aggregators = new List<WeakReference<IEventAggregator>>();
@@ -28,7 +30,9 @@ namespace Sage.PL.Common.Wpf.Prism
             {
                 aggregators.RemoveAll(w => !w.TryGetTarget(out _));
                 if (!aggregators.Exists(w => w.TryGetTarget(out var a) && ReferenceEquals(a, aggregator)))
+                {
                     aggregators.Add(new WeakReference<IEventAggregator>(aggregator));
+                }
             }
         }
 
@@ -37,20 +41,28 @@ namespace Sage.PL.Common.Wpf.Prism
             int level = (int)scope;
             var token = this.aggregator.GetEvent<SignalEvent<T>>().Subscribe(handler, threadOption, keepSubscriberReferenceAlive, _ => Reaches(level));
             lock (this.tokens)
+            {
                 this.tokens.Add(token);
+            }
             return token;
         }
 
         public void Unsubscribe(SubscriptionToken token)
         {
             if (token == null)
+            {
                 return;
+            }
             lock (this.tokens)
+            {
                 this.tokens.Remove(token);
+            }
             token.Dispose();
         }
 
-        /// <summary>Publishes to the subscribers of this manager (the view model and its UI items).</summary>
+        /// <summary>
+        /// Publishes to the subscribers of this manager (the view model and its UI items).
+        /// </summary>
         public void Publish<T>(T signal)
         {
             Send(signal, 0, new[] { this.aggregator });
@@ -65,8 +77,12 @@ namespace Sage.PL.Common.Wpf.Prism
                 {
                     var live = new List<IEventAggregator>();
                     foreach (var w in aggregators)
+                    {
                         if (w.TryGetTarget(out var a))
+                        {
                             live.Add(a);
+                        }
+                    }
                     targets = live.ToArray();
                 }
             }
@@ -76,7 +92,9 @@ namespace Sage.PL.Common.Wpf.Prism
         private void Send<T>(T signal, int level, IEventAggregator[] targets)
         {
             if (this.disposed)
+            {
                 return;
+            }
             var previous = publisher;
             var previousLevel = publishLevel;
             try
@@ -95,12 +113,16 @@ namespace Sage.PL.Common.Wpf.Prism
             }
         }
 
-        /// <summary>Whether the signal now being published reaches a subscriber of this manager with the given scope level.</summary>
+        /// <summary>
+        /// Whether the signal now being published reaches a subscriber of this manager with the given scope level.
+        /// </summary>
         private bool Reaches(int subscriberLevel)
         {
             var p = publisher;
             if (p == null || this.disposed)
+            {
                 return false;
+            }
             int distance = ReferenceEquals(p, this) ? 0
                 : !ReferenceEquals(p.aggregator, this.aggregator) ? 3
                 : string.Equals(p.moduleKey, this.moduleKey) ? 1 : 2;
@@ -110,7 +132,9 @@ namespace Sage.PL.Common.Wpf.Prism
         public void Dispose()
         {
             if (this.disposed)
+            {
                 return;
+            }
             this.disposed = true;
             SubscriptionToken[] all;
             lock (this.tokens)
@@ -119,7 +143,9 @@ namespace Sage.PL.Common.Wpf.Prism
                 this.tokens.Clear();
             }
             foreach (var t in all)
+            {
                 t.Dispose();
+            }
         }
 
         private sealed class SignalEvent<T> : PubSubEvent<T>

@@ -4,7 +4,9 @@ using System.ComponentModel;
 
 namespace Sage.PL.Common.Wpf.ViewModel
 {
-    /// <summary>Observable collection whose change events can be held back; turning that off raises one Reset.</summary>
+    /// <summary>
+    /// Observable collection whose change events can be held back; turning that off raises one Reset.
+    /// </summary>
     public class SmartObservableCollection<T> : ObservableCollection<T>
     {
         private bool suppressNotifications, changedWhileSuppressed;
@@ -28,15 +30,21 @@ namespace Sage.PL.Common.Wpf.ViewModel
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             if (this.suppressNotifications)
+            {
                 this.changedWhileSuppressed = true;
+            }
             else
+            {
                 base.OnCollectionChanged(e);
+            }
         }
 
         protected override void OnPropertyChanged(PropertyChangedEventArgs e)
         {
             if (!this.suppressNotifications)
+            {
                 base.OnPropertyChanged(e);
+            }
         }
     }
 }

@@ -6,7 +6,9 @@ using Sage.PL.Common.Wpf.Prism;
 
 namespace Sage.PL.Common.Wpf.ViewModel
 {
-    /// <summary>Base of the view models: property notification, the master signal manager and the dispose protocol.</summary>
+    /// <summary>
+    /// Base of the view models: property notification, the master signal manager and the dispose protocol.
+    /// </summary>
     public abstract class ViewModelBase : INotifyPropertyChanged, IDisposable
     {
         private volatile bool isDisposed;
@@ -17,10 +19,14 @@ namespace Sage.PL.Common.Wpf.ViewModel
 
         public bool IsDisposed => this.isDisposed;
 
-        /// <summary>True while Dispose(bool) runs; IsDisposed becomes true only after it.</summary>
+        /// <summary>
+        /// True while Dispose(bool) runs; IsDisposed becomes true only after it.
+        /// </summary>
         public bool IsDisposing => this.isDisposing;
 
-        /// <summary>Unsaved changes of the frame.</summary>
+        /// <summary>
+        /// Unsaved changes of the frame.
+        /// </summary>
         public bool DirtyFlag
         {
             get => this.dirtyFlag;
@@ -34,7 +40,9 @@ namespace Sage.PL.Common.Wpf.ViewModel
             }
         }
 
-        /// <summary>The view model's signal manager, shared with its UI items; null before creation and after Dispose.</summary>
+        /// <summary>
+        /// The view model's signal manager, shared with its UI items; null before creation and after Dispose.
+        /// </summary>
         protected SignalManager SignalManager { get; private set; }
 
         protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
@@ -48,12 +56,16 @@ namespace Sage.PL.Common.Wpf.ViewModel
             SubscribeSignals();
         }
 
-        /// <summary>Hook for the subscriptions of a derived view model; called once the signal manager exists.</summary>
+        /// <summary>
+        /// Hook for the subscriptions of a derived view model; called once the signal manager exists.
+        /// </summary>
         protected virtual void SubscribeSignals()
         {
         }
 
-        /// <summary>Called by the host when the frame closes.</summary>
+        /// <summary>
+        /// Called by the host when the frame closes.
+        /// </summary>
         public virtual void ClosingFrame()
         {
         }
@@ -61,7 +73,9 @@ namespace Sage.PL.Common.Wpf.ViewModel
         public void Dispose()
         {
             if (this.isDisposed || this.isDisposing)
+            {
                 return;
+            }
             this.isDisposing = true;
             try
             {

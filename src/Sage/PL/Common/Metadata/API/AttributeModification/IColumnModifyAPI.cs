@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Metadata.API.AttributeModification
 {
-    /// <summary>Names of the grid column attributes that rules may modify.</summary>
+    /// <summary>
+    /// Names of the grid column attributes that rules may modify.
+    /// </summary>
     public interface IColumnModifyAPI
     {
         bool IsVisible { get; set; }

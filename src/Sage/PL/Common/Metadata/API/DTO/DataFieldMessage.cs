@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Metadata.API.DTO
 {
-    /// <summary>A message about the field at XPath; an empty XPath makes it a global message.</summary>
+    /// <summary>
+    /// A message about the field at XPath; an empty XPath makes it a global message.
+    /// </summary>
     public class DataFieldMessage
     {
         public DataFieldMessage(string xPath, string message, MessageSeverity severity)

@@ -15,11 +15,15 @@ namespace Sage.PL.Common.Metadata.API.DTO
 
         public MessageSeverity HighestSeverity => this.Count == 0 ? MessageSeverity.OK : this.Max(m => m.Severity);
 
-        /// <summary>Adds the message unless an equal one is already present.</summary>
+        /// <summary>
+        /// Adds the message unless an equal one is already present.
+        /// </summary>
         public void Merge(DataFieldMessage message)
         {
             if (!this.Contains(message))
+            {
                 this.Add(message);
+            }
         }
     }
 }

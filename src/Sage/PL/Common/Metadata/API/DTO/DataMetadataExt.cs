@@ -4,7 +4,9 @@ using Sage.PL.Common.Metadata.API.Metadata;
 
 namespace Sage.PL.Common.Metadata.API.DTO
 {
-    /// <summary>A node of the data metadata joined with its UI metadata node (built by IMergeMetadataService).</summary>
+    /// <summary>
+    /// A node of the data metadata joined with its UI metadata node (built by IMergeMetadataService).
+    /// </summary>
     public class DataMetadataExt
     {
         public DataMetadata DataMetadata { get; set; }
@@ -21,14 +23,18 @@ namespace Sage.PL.Common.Metadata.API.DTO
 
         public Type Type { get; set; }
 
-        /// <summary>The element name of a collection's rows.</summary>
+        /// <summary>
+        /// The element name of a collection's rows.
+        /// </summary>
         public string TargetType { get; set; }
 
         public bool IsComplex { get; set; }
 
         public bool IsNullable { get; set; }
 
-        /// <summary>Another item shows the same data path.</summary>
+        /// <summary>
+        /// Another item shows the same data path.
+        /// </summary>
         public bool HasRelatedObject { get; set; }
 
         public DataRelation DataRelation { get; set; }

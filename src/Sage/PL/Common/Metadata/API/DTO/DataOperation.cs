@@ -5,7 +5,9 @@ using Sage.PL.Common.Metadata.API.Extensions;
 
 namespace Sage.PL.Common.Metadata.API.DTO
 {
-    /// <summary>An operation offered for a data path.</summary>
+    /// <summary>
+    /// An operation offered for a data path.
+    /// </summary>
     public class DataOperation
     {
         public DataOperation()
@@ -33,7 +35,9 @@ namespace Sage.PL.Common.Metadata.API.DTO
 
         public DataTransferMode DataTransferMode { get; set; }
 
-        /// <summary>Comma-separated element names or paths sent in ChangesData/ModificationData mode.</summary>
+        /// <summary>
+        /// Comma-separated element names or paths sent in ChangesData/ModificationData mode.
+        /// </summary>
         public string SelectedDataElements { get; set; }
 
         public int ExecutionPriority { get; set; }

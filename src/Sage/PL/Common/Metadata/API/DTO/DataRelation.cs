@@ -2,7 +2,9 @@ using System.Collections.Generic;
 
 namespace Sage.PL.Common.Metadata.API.DTO
 {
-    /// <summary>Where a drop-down reads its entries: the data type, the value and display fields, filters and source.</summary>
+    /// <summary>
+    /// Where a drop-down reads its entries: the data type, the value and display fields, filters and source.
+    /// </summary>
     public class DataRelation
     {
         public string DataType { get; set; }
@@ -15,7 +17,9 @@ namespace Sage.PL.Common.Metadata.API.DTO
 
         public DataSource DataSource { get; set; }
 
-        /// <summary>The key under which drop-downs of the same relation share a source.</summary>
+        /// <summary>
+        /// The key under which drop-downs of the same relation share a source.
+        /// </summary>
         public string GetName()
         {
             var name = this.DataSource?.Name ?? this.DataType;

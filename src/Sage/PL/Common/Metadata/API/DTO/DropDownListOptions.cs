@@ -6,7 +6,9 @@ namespace Sage.PL.Common.Metadata.API.DTO
     {
         public List<DropDownListColumn> Columns { get; set; }
 
-        /// <summary>The data name of the filter sub-form shown above the list.</summary>
+        /// <summary>
+        /// The data name of the filter sub-form shown above the list.
+        /// </summary>
         public string FilterPanelTemplate { get; set; }
     }
 }

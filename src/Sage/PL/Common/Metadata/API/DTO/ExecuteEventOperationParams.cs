@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Metadata.API.DTO
 {
-    /// <summary>The field change passed to the ValueChanged operation.</summary>
+    /// <summary>
+    /// The field change passed to the ValueChanged operation.
+    /// </summary>
     public class ExecuteEventOperationParams
     {
         public string FieldName { get; set; }

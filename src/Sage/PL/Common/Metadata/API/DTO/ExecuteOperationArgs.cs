@@ -20,7 +20,9 @@ namespace Sage.PL.Common.Metadata.API.DTO
 
         public object Data { get; set; }
 
-        /// <summary>The caller's dictionary itself: the service may write into it and the caller reads it back.</summary>
+        /// <summary>
+        /// The caller's dictionary itself: the service may write into it and the caller reads it back.
+        /// </summary>
         public Dictionary<string, object> OperationParams { get; }
 
         public ExecuteOperationArgs AddParam(string key, object value)
@@ -35,7 +37,9 @@ namespace Sage.PL.Common.Metadata.API.DTO
         {
             value = default(T);
             if (!this.OperationParams.TryGetValue(key, out var obj))
+            {
                 return false;
+            }
             if (obj is T t)
             {
                 value = t;

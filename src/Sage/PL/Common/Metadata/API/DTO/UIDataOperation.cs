@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Metadata.API.DTO
 {
-    /// <summary>An operation as declared by a node of the UI metadata (button, menu item, command).</summary>
+    /// <summary>
+    /// An operation as declared by a node of the UI metadata (button, menu item, command).
+    /// </summary>
     public class UIDataOperation : DataOperation
     {
         public string NodeName { get; set; }
@@ -21,7 +23,9 @@ namespace Sage.PL.Common.Metadata.API.DTO
 
         public string KeyGestureDisplayText { get; set; }
 
-        /// <summary>Operations run after this one, separated by spaces or commas; an entry may be "path/Operation".</summary>
+        /// <summary>
+        /// Operations run after this one, separated by spaces or commas; an entry may be "path/Operation".
+        /// </summary>
         public string NextOperations { get; set; }
 
         public bool HasState { get; set; }
@@ -36,7 +40,9 @@ namespace Sage.PL.Common.Metadata.API.DTO
 
         public bool NeedsBusyIndicator { get; set; }
 
-        /// <summary>The UI name of the grid the operation works on.</summary>
+        /// <summary>
+        /// The UI name of the grid the operation works on.
+        /// </summary>
         public string RelativeSource { get; set; }
     }
 }

@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Metadata.API.DTO
 {
-    /// <summary>A UI operation supplied by a caller's operations service.</summary>
+    /// <summary>
+    /// A UI operation supplied by a caller's operations service.
+    /// </summary>
     public class UIDataOperationExt : UIDataOperation
     {
     }

@@ -4,7 +4,9 @@ using Sage.PL.Common.Metadata.API.Enums;
 
 namespace Sage.PL.Common.Metadata.API.DTO
 {
-    /// <summary>One node of the UI metadata XML: property = attribute name; DropDownListOptions, Decorations and AttributeModifiers come from child elements.</summary>
+    /// <summary>
+    /// One node of the UI metadata XML: property = attribute name; DropDownListOptions, Decorations and AttributeModifiers come from child elements.
+    /// </summary>
     public class UIMetadata
     {
         public string Name { get; set; }
@@ -13,7 +15,9 @@ namespace Sage.PL.Common.Metadata.API.DTO
 
         public int NodeIndex { get; set; }
 
-        /// <summary>An absolute path here overrides the data path of the item.</summary>
+        /// <summary>
+        /// An absolute path here overrides the data path of the item.
+        /// </summary>
         public string DataXPath { get; set; }
 
         public bool IsVisible { get; set; } = true;
@@ -54,7 +58,9 @@ namespace Sage.PL.Common.Metadata.API.DTO
 
         public bool UpdateDuringEdit { get; set; }
 
-        /// <summary>Milliseconds; 0 or less updates at once, below 0 asynchronously.</summary>
+        /// <summary>
+        /// Milliseconds; 0 or less updates at once, below 0 asynchronously.
+        /// </summary>
         public int UpdateDuringEditLatency { get; set; }
 
         public bool UpdateOnValueChanged { get; set; }
@@ -91,7 +97,9 @@ namespace Sage.PL.Common.Metadata.API.DTO
 
         public List<GridCellDecoration> Decorations { get; set; }
 
-        /// <summary>A value expression of the item.</summary>
+        /// <summary>
+        /// A value expression of the item.
+        /// </summary>
         public string Expression { get; set; }
 
         public List<AttributeModifier> AttributeModifiers { get; set; }

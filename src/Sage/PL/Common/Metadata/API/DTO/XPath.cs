@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Metadata.API.DTO
 {
-    /// <summary>A path (see XPathExtensions) with the kind of item it names.</summary>
+    /// <summary>
+    /// A path (see XPathExtensions) with the kind of item it names.
+    /// </summary>
     public class XPath
     {
         public XPath(string path, XPathType type)

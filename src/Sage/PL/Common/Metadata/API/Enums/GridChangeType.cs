@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Metadata.API.Enums
 {
-    /// <summary>Kind of change of a grid's rows.</summary>
+    /// <summary>
+    /// Kind of change of a grid's rows.
+    /// </summary>
     public enum GridChangeType
     {
         Reset,

@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Metadata.API.Enums
 {
-    /// <summary>The node names of the UI metadata XML (Enum.TryParse of a node name).</summary>
+    /// <summary>
+    /// The node names of the UI metadata XML (Enum.TryParse of a node name).
+    /// </summary>
     public enum UIMetadataNodes
     {
         Undefined = 0,
@@ -96,10 +98,14 @@ namespace Sage.PL.Common.Metadata.API.Enums
         TreeGrid,
         TreeGridControl,
 
-        /// <summary>The popup's toolbar button: built like an Operation.</summary>
+        /// <summary>
+        /// The popup's toolbar button: built like an Operation.
+        /// </summary>
         Button = Operation,
 
-        /// <summary>The popup's context-menu item: built like a ContextOperation.</summary>
+        /// <summary>
+        /// The popup's context-menu item: built like a ContextOperation.
+        /// </summary>
         MenuItem = ContextOperation
     }
 }

@@ -2,7 +2,9 @@ using System.Collections.Generic;
 
 namespace Sage.PL.Common.Metadata.API.Enums
 {
-    /// <summary>The kinds of UI metadata nodes, as the view model builds them.</summary>
+    /// <summary>
+    /// The kinds of UI metadata nodes, as the view model builds them.
+    /// </summary>
     public static class UIMetadataNodesExtensions
     {
         static readonly HashSet<UIMetadataNodes> StandardDropDownLists = new HashSet<UIMetadataNodes>
@@ -60,7 +62,9 @@ namespace Sage.PL.Common.Metadata.API.Enums
 
         public static bool IsDataless(this UIMetadataNodes node) => Dataless.Contains(node);
 
-        /// <summary>Nodes bound to a single data value (drop-down lists included).</summary>
+        /// <summary>
+        /// Nodes bound to a single data value (drop-down lists included).
+        /// </summary>
         public static bool IsSimple(this UIMetadataNodes node) => SimpleValues.Contains(node) || IsStandardDropDownList(node) || IsServerModeDropDownList(node);
 
         public static bool IsCommandContainer(this UIMetadataNodes node) => CommandContainers.Contains(node);

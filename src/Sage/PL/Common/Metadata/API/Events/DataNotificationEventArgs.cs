@@ -4,7 +4,9 @@ using Sage.PL.Common.Metadata.API.Enums;
 
 namespace Sage.PL.Common.Metadata.API.Events
 {
-    /// <summary>A change of stored data; RelatedData carries the changed data names for definition notifications.</summary>
+    /// <summary>
+    /// A change of stored data; RelatedData carries the changed data names for definition notifications.
+    /// </summary>
     public class DataNotificationEventArgs : EventArgs
     {
         public string DataName { get; set; }

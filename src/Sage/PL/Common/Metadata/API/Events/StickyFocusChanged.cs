@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Metadata.API.Events
 {
-    /// <summary>Signal: the form's sticky focus mode went on or off.</summary>
+    /// <summary>
+    /// Signal: the form's sticky focus mode went on or off.
+    /// </summary>
     public class StickyFocusChanged
     {
         public StickyFocusChanged(bool isSticky)

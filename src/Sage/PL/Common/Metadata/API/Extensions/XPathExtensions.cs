@@ -9,7 +9,9 @@ using Sage.PL.Common.Metadata.API.Enums;
 
 namespace Sage.PL.Common.Metadata.API.Extensions
 {
-    /// <summary>One path format for data and UI paths: "/Root/Child/Item[2]/Field" (1-based index only where same-named siblings exist).</summary>
+    /// <summary>
+    /// One path format for data and UI paths: "/Root/Child/Item[2]/Field" (1-based index only where same-named siblings exist).
+    /// </summary>
     public static class XPathExtensions
     {
         public const string Separator = "/";
@@ -21,12 +23,16 @@ namespace Sage.PL.Common.Metadata.API.Extensions
 
         public static string Join(params string[] parts) => Join((IEnumerable<string>)parts);
 
-        /// <summary>Joins the non-empty parts with the separator; a leading separator of the first part is kept.</summary>
+        /// <summary>
+        /// Joins the non-empty parts with the separator; a leading separator of the first part is kept.
+        /// </summary>
         public static string Join(this IEnumerable<string> parts)
         {
             var list = parts?.Where(p => !string.IsNullOrEmpty(p)).ToList() ?? new List<string>();
             if (list.Count == 0)
+            {
                 return string.Empty;
+            }
             var segments = list.SelectMany(p => p.Split(new[] { Separator }, StringSplitOptions.RemoveEmptyEntries));
             var joined = string.Join(Separator, segments);
             return list[0].StartsWith(Separator) ? Separator + joined : joined;
@@ -45,7 +51,9 @@ namespace Sage.PL.Common.Metadata.API.Extensions
         public static string GetLastElement(this string path)
         {
             if (path == null)
+            {
                 return null;
+            }
             int i = path.LastIndexOf(Separator, StringComparison.Ordinal);
             return i < 0 ? path : path.Substring(i + 1);
         }
@@ -53,7 +61,9 @@ namespace Sage.PL.Common.Metadata.API.Extensions
         public static string Parent(this string path)
         {
             if (path == null)
+            {
                 return null;
+            }
             int i = path.LastIndexOf(Separator, StringComparison.Ordinal);
             return i < 0 ? string.Empty : path.Substring(0, i);
         }
@@ -70,15 +80,21 @@ namespace Sage.PL.Common.Metadata.API.Extensions
 
         public static string MakeElementIndex(string name, int index) => $"{name}[{index}]";
 
-        /// <summary>The index of the last segment named <paramref name="name"/>; -1 when there is none or it has no index.</summary>
+        /// <summary>
+        /// The index of the last segment named <paramref name="name"/>; -1 when there is none or it has no index.
+        /// </summary>
         public static int GetElementIndex(this string path, string name)
         {
             if (path == null)
+            {
                 return -1;
+            }
             foreach (var segment in Segments(path).Reverse())
             {
                 if (NameWithoutIndex(segment) != name)
+                {
                     continue;
+                }
                 var m = Regex.Match(segment, @"\[(\d+)\]$");
                 return m.Success ? int.Parse(m.Groups[1].Value) : -1;
             }
@@ -89,7 +105,9 @@ namespace Sage.PL.Common.Metadata.API.Extensions
 
         public static bool IsOperationWithRead(this string operationName) => operationName != null && OperationsWithRead.Contains(GetLastElement(operationName));
 
-        /// <summary>The path of the element from the root of its tree.</summary>
+        /// <summary>
+        /// The path of the element from the root of its tree.
+        /// </summary>
         public static string GetXPath(this XElement element)
         {
             var names = element.AncestorsAndSelf().Reverse().Select(GetSegment);
@@ -100,14 +118,18 @@ namespace Sage.PL.Common.Metadata.API.Extensions
         {
             var name = e.Name.LocalName;
             if (e.Parent == null || e.Parent.Elements(e.Name).Count() < 2)
+            {
                 return name;
+            }
             return MakeElementIndex(name, e.ElementsBeforeSelf(e.Name).Count() + 1);
         }
 
         public static XElement GetElement(this XDocument document, string xPath)
         {
             if (document == null || string.IsNullOrEmpty(xPath))
+            {
                 return null;
+            }
             try
             {
                 return document.XPathSelectElement(xPath);
@@ -127,9 +149,13 @@ namespace Sage.PL.Common.Metadata.API.Extensions
         public static void Append<TKey, TValue>(this IDictionary<TKey, TValue> target, IDictionary<TKey, TValue> source)
         {
             if (source == null)
+            {
                 return;
+            }
             foreach (var item in source)
+            {
                 target[item.Key] = item.Value;
+            }
         }
     }
 }

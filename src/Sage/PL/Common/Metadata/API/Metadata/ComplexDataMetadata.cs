@@ -6,10 +6,14 @@ namespace Sage.PL.Common.Metadata.API.Metadata
     {
         public List<DataMetadata> Fields { get; set; } = new List<DataMetadata>();
 
-        /// <summary>The name under which data notifications of this record arrive.</summary>
+        /// <summary>
+        /// The name under which data notifications of this record arrive.
+        /// </summary>
         public string NotificationDataName { get; set; }
 
-        /// <summary>Related table name → data path prefix of the RelatedValueChanged operation.</summary>
+        /// <summary>
+        /// Related table name → data path prefix of the RelatedValueChanged operation.
+        /// </summary>
         public Dictionary<string, string> RelatedNotifications { get; set; }
 
         public int LockOwner { get; set; }

@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Metadata.API.Services
 {
-    /// <summary>A host service only passed on to the UI items.</summary>
+    /// <summary>
+    /// A host service only passed on to the UI items.
+    /// </summary>
     public interface ICustomizeIntellisenseService
     {
     }

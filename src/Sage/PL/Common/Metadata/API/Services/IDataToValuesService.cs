@@ -2,7 +2,9 @@ using System;
 
 namespace Sage.PL.Common.Metadata.API.Services
 {
-    /// <summary>Reads and writes values of a record by data path; type XElement returns the element itself.</summary>
+    /// <summary>
+    /// Reads and writes values of a record by data path; type XElement returns the element itself.
+    /// </summary>
     public interface IDataToValuesService
     {
         object GetValueByXPath(object data, string xPath, Type type = null);

@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Metadata.ApplicationLayer.DTO
 {
-    /// <summary>A stored setting (e.g. a saved grid layout); member names are the OData field names.</summary>
+    /// <summary>
+    /// A stored setting (e.g. a saved grid layout); member names are the OData field names.
+    /// </summary>
     public class UserSettingsElement
     {
         public string App { get; set; }

@@ -4,7 +4,9 @@ using Sage.PL.Common.Interfaces.CardIndex;
 
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Services
 {
-    /// <summary>The entries of a split button's menu.</summary>
+    /// <summary>
+    /// The entries of a split button's menu.
+    /// </summary>
     public class MenuOperationsRegister
     {
         public MenuOperationsRegister(IEnumerable<CardIndexMenuOperation> operations)

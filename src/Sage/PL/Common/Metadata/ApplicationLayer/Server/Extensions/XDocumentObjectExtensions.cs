@@ -12,7 +12,9 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
 {
     public static class XDocumentObjectExtensions
     {
-        /// <summary>Builds a T from the element at xPath (null when there is none); its node name and 1-based index among same-named siblings go out.</summary>
+        /// <summary>
+        /// Builds a T from the element at xPath (null when there is none); its node name and 1-based index among same-named siblings go out.
+        /// </summary>
         public static T GetObject<T>(this XDocument document, string xPath, out string nodeName, out int nodeIndex) where T : class, new()
         {
             var element = document.GetElement(xPath);
@@ -29,31 +31,43 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
             foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (!property.CanWrite || property.IsDefined(typeof(XmlIgnoreAttribute)))
+                {
                     continue;
+                }
                 var name = property.GetCustomAttribute<XmlAttributeAttribute>()?.AttributeName;
                 if (string.IsNullOrEmpty(name))
+                {
                     name = property.Name;
+                }
 
                 var attribute = element.Attributes().FirstOrDefault(a => string.Equals(a.Name.LocalName, name, StringComparison.OrdinalIgnoreCase));
                 if (attribute != null)
                 {
                     if (TryConvert(attribute.Value, property.PropertyType, out var value))
+                    {
                         property.SetValue(obj, value);
+                    }
                     continue;
                 }
 
                 var type2 = property.PropertyType;
                 if (type2 == typeof(string) || !type2.IsClass)
+                {
                     continue;
+                }
                 var child = element.Elements().FirstOrDefault(e => string.Equals(e.Name.LocalName, name, StringComparison.OrdinalIgnoreCase));
                 if (child == null)
+                {
                     continue;
+                }
                 if (type2.IsGenericType && type2.GetGenericTypeDefinition() == typeof(List<>))
                 {
                     var itemType = type2.GetGenericArguments()[0];
                     var list = (IList)Activator.CreateInstance(type2);
                     foreach (var item in child.Elements())
+                    {
                         list.Add(Fill(itemType, item));
+                    }
                     property.SetValue(obj, list);
                 }
                 else
@@ -64,7 +78,9 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
             return obj;
         }
 
-        /// <summary>Invariant-culture conversion of attribute text; false leaves the property unset.</summary>
+        /// <summary>
+        /// Invariant-culture conversion of attribute text; false leaves the property unset.
+        /// </summary>
         static bool TryConvert(string text, Type type, out object value)
         {
             value = null;
@@ -82,12 +98,16 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
                     return true;
                 }
                 if (!bool.TryParse(text, out var b))
+                {
                     return false;
+                }
                 value = b;
                 return true;
             }
             if (target.IsEnum)
+            {
                 return Enum.TryParse(target, text, true, out value);
+            }
             try
             {
                 value = Convert.ChangeType(text, target, CultureInfo.InvariantCulture);

@@ -6,7 +6,9 @@ using Sage.PL.Common.Metadata.API.Services;
 
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
 {
-    /// <summary>Operations served by delegates, registered per data path and name (ignoring case); the rest go to the fallback service.</summary>
+    /// <summary>
+    /// Operations served by delegates, registered per data path and name (ignoring case); the rest go to the fallback service.
+    /// </summary>
     public class DelegatesToDataOperationsService : IDataOperationsService
     {
         readonly IDataOperationsService fallback;
@@ -29,7 +31,9 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
             var result = this.Registered(dataXPath).Select(o => o.Operation).ToList();
             var others = this.fallback?.GetOperations(dataXPath);
             if (others != null)
+            {
                 result.AddRange(others);
+            }
             return result;
         }
 
@@ -42,12 +46,16 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
             return registered == null ? this.fallback?.ExecuteOperation(args) : registered.Execute(args);
         }
 
-        /// <summary>A registered operation without a canExecute delegate can always run.</summary>
+        /// <summary>
+        /// A registered operation without a canExecute delegate can always run.
+        /// </summary>
         public OperationResult CanExecuteOperation(ExecuteOperationArgs args)
         {
             var registered = this.Registered(args.DataXPath, args.OperationName).FirstOrDefault();
             if (registered == null)
+            {
                 return this.fallback?.CanExecuteOperation(args);
+            }
             return registered.CanExecute?.Invoke(args) ?? new OperationResult(args) { ResultData = true };
         }
 

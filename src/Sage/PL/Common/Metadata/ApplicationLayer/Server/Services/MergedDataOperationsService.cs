@@ -7,7 +7,9 @@ using Sage.PL.Common.Metadata.API.Services;
 
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
 {
-    /// <summary>Local paths are served by the local service and the delegates together, other paths by the main service.</summary>
+    /// <summary>
+    /// Local paths are served by the local service and the delegates together, other paths by the main service.
+    /// </summary>
     public class MergedDataOperationsService : IDataOperationsService
     {
         readonly IServiceFactory serviceFactory;
@@ -26,12 +28,16 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
         IEnumerable<IDataOperationsService> Services(string dataXPath) =>
             this.isLocalPath(dataXPath) ? this.localServices : new[] { this.MainService };
 
-        /// <summary>The services offering the operation with their declaration, highest priority first (stable on ties).</summary>
+        /// <summary>
+        /// The services offering the operation with their declaration, highest priority first (stable on ties).
+        /// </summary>
         List<(IDataOperationsService service, DataOperation operation)> Serving(string dataXPath, string operationName) =>
             this.Services(dataXPath).Select(s => (service: s, operation: s.GetOperation(dataXPath, operationName)))
                 .Where(x => x.operation != null).OrderByDescending(x => x.operation.ExecutionPriority).ToList();
 
-        /// <summary>One operation per name: the declaration with the highest priority, the first service on a tie.</summary>
+        /// <summary>
+        /// One operation per name: the declaration with the highest priority, the first service on a tie.
+        /// </summary>
         public IList<DataOperation> GetOperations(string dataXPath)
         {
             var result = new List<DataOperation>();
@@ -39,9 +45,13 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
             {
                 int i = result.FindIndex(o => o.OperationName == operation.OperationName);
                 if (i < 0)
+                {
                     result.Add(operation);
+                }
                 else if (operation.ExecutionPriority > result[i].ExecutionPriority)
+                {
                     result[i] = operation;
+                }
             }
             return result;
         }
@@ -53,7 +63,9 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
         {
             var serving = this.Serving(args.DataXPath, args.OperationName);
             if (serving.Count == 0)
+            {
                 return this.Services(args.DataXPath).FirstOrDefault()?.ExecuteOperation(args);
+            }
 
             // Every service offering the operation runs, highest priority first; later results are merged into the
             // first, and an error or BreakOperationsSequence stops the chain.
@@ -63,12 +75,16 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
                 var next = service.ExecuteOperation(args);
                 result = result == null ? next : result.Merge(next, this.serviceFactory.Resolve<IDataToValuesService>());
                 if (next != null && (next.IsError || next.BreakOperationsSequence))
+                {
                     break;
+                }
             }
             return result;
         }
 
-        /// <summary>Asked of the service whose declaration wins.</summary>
+        /// <summary>
+        /// Asked of the service whose declaration wins.
+        /// </summary>
         public OperationResult CanExecuteOperation(ExecuteOperationArgs args)
         {
             var service = this.Serving(args.DataXPath, args.OperationName).Select(x => x.service).FirstOrDefault() ?? this.Services(args.DataXPath).FirstOrDefault();

@@ -3,7 +3,9 @@ using System.Xml.Linq;
 
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
 {
-    /// <summary>One XML document (always the same instance until the next Assign) and its text as assigned, until AcceptChanges.</summary>
+    /// <summary>
+    /// One XML document (always the same instance until the next Assign) and its text as assigned, until AcceptChanges.
+    /// </summary>
     public class XData
     {
         readonly object sync = new object();
@@ -24,7 +26,9 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
             get
             {
                 lock (this.sync)
+                {
                     return this.doc;
+                }
             }
         }
 
@@ -33,11 +37,15 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
             get
             {
                 lock (this.sync)
+                {
                     return this.str ??= this.doc?.ToString();
+                }
             }
         }
 
-        /// <summary>Takes an XDocument (kept as is), an XElement (wrapped in a new document), XML text or null (clears).</summary>
+        /// <summary>
+        /// Takes an XDocument (kept as is), an XElement (wrapped in a new document), XML text or null (clears).
+        /// </summary>
         public void Assign(object data)
         {
             switch (data)
@@ -72,11 +80,15 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
 
         public bool IsEmpty() => this.Doc == null;
 
-        /// <summary>Re-serialises the text after the document was edited in place; nothing in this library listens, so notify changes nothing.</summary>
+        /// <summary>
+        /// Re-serialises the text after the document was edited in place; nothing in this library listens, so notify changes nothing.
+        /// </summary>
         public void AcceptChanges(bool notify = true)
         {
             lock (this.sync)
+            {
                 this.str = this.doc?.ToString();
+            }
         }
     }
 }

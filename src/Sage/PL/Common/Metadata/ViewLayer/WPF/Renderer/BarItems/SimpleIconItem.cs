@@ -3,7 +3,9 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.BarItems
 {
-    /// <summary>Icon not bound to data.</summary>
+    /// <summary>
+    /// Icon not bound to data.
+    /// </summary>
     public class SimpleIconItem : UIItem
     {
         public SimpleIconItem(DataMetadataExt metadata, UIMetadata uiMetadata, UIItem parent) : base(metadata, uiMetadata, parent)

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.DTO
 {
-    /// <summary>The stored settings of a form: the properties of each subscriber by its name.</summary>
+    /// <summary>
+    /// The stored settings of a form: the properties of each subscriber by its name.
+    /// </summary>
     [Serializable]
     public class FormUserSettings
     {
@@ -15,11 +17,15 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.DTO
 
         public bool HasUIItemProps(string name) => this.Items.ContainsKey(name);
 
-        /// <summary>Takes over the entries of the newer settings and keeps the others.</summary>
+        /// <summary>
+        /// Takes over the entries of the newer settings and keeps the others.
+        /// </summary>
         public void Update(FormUserSettings newer)
         {
             foreach (var item in newer.Items)
+            {
                 this.Items[item.Key] = item.Value;
+            }
         }
     }
 }

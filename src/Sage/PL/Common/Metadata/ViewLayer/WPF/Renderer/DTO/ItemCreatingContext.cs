@@ -5,7 +5,9 @@ using Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.DTO
 {
-    /// <summary>What building an item tree needs: data, UI metadata, the items' change handler and the containers' edit mode (null = default).</summary>
+    /// <summary>
+    /// What building an item tree needs: data, UI metadata, the items' change handler and the containers' edit mode (null = default).
+    /// </summary>
     public class ItemCreatingContext
     {
         public object data;

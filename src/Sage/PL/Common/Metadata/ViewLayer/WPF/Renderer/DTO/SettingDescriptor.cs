@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.DTO
 {
-    /// <summary>An item whose user settings are about to be applied.</summary>
+    /// <summary>
+    /// An item whose user settings are about to be applied.
+    /// </summary>
     public class SettingDescriptor
     {
         public string Name { get; set; }

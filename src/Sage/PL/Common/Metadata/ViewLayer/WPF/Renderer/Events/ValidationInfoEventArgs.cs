@@ -4,7 +4,9 @@ using Sage.PL.Common.Metadata.API.DTO;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Events
 {
-    /// <summary>Validation messages to show; the handler sets Cancel synchronously and OnlyClose means the user cannot continue.</summary>
+    /// <summary>
+    /// Validation messages to show; the handler sets Cancel synchronously and OnlyClose means the user cannot continue.
+    /// </summary>
     public class ValidationInfoEventArgs : EventArgs
     {
         public ValidationInfoEventArgs(DataFieldMessagesList messages, Action<XPath> focusItem, Action<MessageResult> closed, bool onlyClose, string title)

@@ -7,7 +7,9 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
-    /// <summary>Applies the items' attribute rules (Attribute, Condition, Value) through ModifyAttribute, again whenever what they read changes.</summary>
+    /// <summary>
+    /// Applies the items' attribute rules (Attribute, Condition, Value) through ModifyAttribute, again whenever what they read changes.
+    /// </summary>
     public class AttributeModificationManager
     {
         private readonly object sync = new object();
@@ -26,7 +28,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             this.managers = calculatingConditionsManagers;
         }
 
-        /// <summary>Registers the item's rules; false when its UI metadata has none.</summary>
+        /// <summary>
+        /// Registers the item's rules; false when its UI metadata has none.
+        /// </summary>
         public bool RegisterModifier(UIItem item)
         {
             var added = (item?.UIMetadata?.AttributeModifiers ?? Enumerable.Empty<AttributeModifier>())
@@ -34,7 +38,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 .Select(m => new Rule(item, m.Attribute, FormExpression.Create(m.Condition), FormExpression.Create(m.Value)))
                 .ToList();
             if (added.Count == 0)
+            {
                 return false;
+            }
             lock (this.sync)
             {
                 this.rules.RemoveAll(r => ReferenceEquals(r.Item, item));
@@ -52,18 +58,24 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             return true;
         }
 
-        /// <summary>Re-applies at once the rules of the attribute, of every item or of the given one only.</summary>
+        /// <summary>
+        /// Re-applies at once the rules of the attribute, of every item or of the given one only.
+        /// </summary>
         public void Raise(string attribute, object source = null)
         {
             Apply(Select(r => r.Attribute == attribute && (source == null || ReferenceEquals(r.Item, source))), true);
         }
 
-        /// <summary>The layout chosen for the items under relatedXPathUI; rules read it as $LayoutName.</summary>
+        /// <summary>
+        /// The layout chosen for the items under relatedXPathUI; rules read it as $LayoutName.
+        /// </summary>
         public void SetLayoutName(string layoutName, string relatedXPathUI)
         {
             relatedXPathUI = relatedXPathUI ?? string.Empty;
             lock (this.sync)
+            {
                 this.layoutNames[relatedXPathUI] = layoutName;
+            }
             Apply(Select(r => (r.Item.XPathUI ?? string.Empty).StartsWith(relatedXPathUI) && r.Reads("$LayoutName")), false);
         }
 
@@ -84,20 +96,26 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         private List<Rule> Select(Func<Rule, bool> predicate)
         {
             lock (this.sync)
+            {
                 return this.rules.Where(predicate).ToList();
+            }
         }
 
         private void Apply(List<Rule> selected, bool force)
         {
             if (selected.Count == 0 || this.provider == null)
+            {
                 return;
+            }
             var statuses = this.managers?.GetStatuses() ?? new Dictionary<string, object>();
             foreach (var rule in selected)
             {
                 statuses["$LayoutName"] = LayoutNameFor(rule.Item.XPathUI);
                 rule.Evaluated = true;
                 if (!rule.TryGetValue(this.provider, statuses, out object value, out bool restore))
+                {
                     continue;
+                }
                 if (restore)
                 {
                     // The Condition stopped holding: the attribute goes back to what it was before the rule applied.
@@ -108,7 +126,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                     continue;
                 }
                 if (!force && rule.Applied && Equals(rule.LastValue, value))
+                {
                     continue;
+                }
                 object original = rule.Applied ? rule.Original : rule.Item.GetAttribute(rule.Attribute);
                 // A rule counts as applied only when its item took it; else it is evaluated again at the next recalculation.
                 rule.Evaluated = Modify(rule, value);
@@ -134,7 +154,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         {
             xPathUI = xPathUI ?? string.Empty;
             lock (this.sync)
+            {
                 return this.layoutNames.Where(l => xPathUI.StartsWith(l.Key)).OrderByDescending(l => l.Key.Length).Select(l => l.Value).FirstOrDefault();
+            }
         }
 
         private sealed class Rule
@@ -165,14 +187,18 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 
             public bool DependsOn(CalculatingConditionsManagers.Change change) => (this.condition?.DependsOn(change) ?? false) || (this.value?.DependsOn(change) ?? false);
 
-            /// <summary>The value to apply: Value when the Condition holds (or is absent), else the Condition's own result when there is no Value; restore when a Condition with a Value does not hold.</summary>
+            /// <summary>
+            /// The value to apply: Value when the Condition holds (or is absent), else the Condition's own result when there is no Value; restore when a Condition with a Value does not hold.
+            /// </summary>
             public bool TryGetValue(IFormDataProvider provider, IDictionary<string, object> variables, out object result, out bool restore)
             {
                 result = null;
                 restore = false;
                 object holds = true;
                 if (this.condition != null && !this.condition.TryEvaluate(provider, variables, out holds))
+                {
                     return false;
+                }
                 if (this.value == null)
                 {
                     result = holds;

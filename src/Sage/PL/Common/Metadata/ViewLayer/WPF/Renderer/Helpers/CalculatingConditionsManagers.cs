@@ -3,7 +3,9 @@ using Sage.PL.App.Interfaces.Enums;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
-    /// <summary>The form's state behind commands, attribute rules and expressions; a change recalculates them, deferred while a scope is open.</summary>
+    /// <summary>
+    /// The form's state behind commands, attribute rules and expressions; a change recalculates them, deferred while a scope is open.
+    /// </summary>
     public class CalculatingConditionsManagers
     {
         private const int MaxPasses = 10;
@@ -26,7 +28,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             ResetStatuses();
         }
 
-        /// <summary>Registers the three managers, each already initialized with its view model.</summary>
+        /// <summary>
+        /// Registers the three managers, each already initialized with its view model.
+        /// </summary>
         public void Initialize(CommandsManager commandsManager, AttributeModificationManager attributeModificationManager, ExpressionsManager expressionsManager)
         {
             this.commands = commandsManager;
@@ -53,13 +57,17 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 
         public void SetNavigationPosition(CardIndexPosition position) => SetStatus("$Position", position);
 
-        /// <summary>A user's change of business data; in edit mode it marks the form modified. Ignored inside a suspended scope.</summary>
+        /// <summary>
+        /// A user's change of business data; in edit mode it marks the form modified. Ignored inside a suspended scope.
+        /// </summary>
         public void SetBusinessData(string xPath, object value)
         {
             lock (this.sync)
             {
                 if (this.suspended > 0)
+                {
                     return;
+                }
                 this.pending.Paths.Add(xPath);
                 if (true.Equals(this.statuses["$IsEdited"]) && !true.Equals(this.statuses["$Modified"]))
                 {
@@ -70,23 +78,33 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             Flush();
         }
 
-        /// <summary>Business data replaced from outside (server results); counted even inside a suspended scope.</summary>
+        /// <summary>
+        /// Business data replaced from outside (server results); counted even inside a suspended scope.
+        /// </summary>
         public void MarkChangedBusinessData(IEnumerable<string> xPaths)
         {
             lock (this.sync)
+            {
                 this.pending.Paths.AddRange(xPaths);
+            }
             Flush();
         }
 
-        /// <summary>A form-state dictionary value changed ($Dictionary reads it).</summary>
+        /// <summary>
+        /// A form-state dictionary value changed ($Dictionary reads it).
+        /// </summary>
         internal void DictionaryChanged()
         {
             lock (this.sync)
+            {
                 this.pending.Names.Add("$Dictionary");
+            }
             Flush();
         }
 
-        /// <summary>Resets the record's statuses and drops pending changes; registrations, $Linked and $Navigation stay.</summary>
+        /// <summary>
+        /// Resets the record's statuses and drops pending changes; registrations, $Linked and $Navigation stay.
+        /// </summary>
         public void SetInitialState()
         {
             lock (this.sync)
@@ -96,7 +114,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             }
         }
 
-        /// <summary>Forgets every registration of the managers, then resets the state.</summary>
+        /// <summary>
+        /// Forgets every registration of the managers, then resets the state.
+        /// </summary>
         public void Clear()
         {
             this.commands?.Clear();
@@ -108,16 +128,22 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         internal Dictionary<string, object> GetStatuses()
         {
             lock (this.sync)
+            {
                 return new Dictionary<string, object>(this.statuses);
+            }
         }
 
-        /// <summary>True when a new registration must wait for the flush of the open scope, which then evaluates it.</summary>
+        /// <summary>
+        /// True when a new registration must wait for the flush of the open scope, which then evaluates it.
+        /// </summary>
         internal bool DeferRegistration()
         {
             lock (this.sync)
             {
                 if (this.depth == 0 || this.partial > 0)
+                {
                     return false;
+                }
                 this.pending.Registrations = true;
                 return true;
             }
@@ -139,8 +165,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             lock (this.sync)
             {
                 this.depth++;
-                if (allowPartialUpdates) this.partial++;
-                if (suspended) this.suspended++;
+                if (allowPartialUpdates)
+                {
+                    this.partial++;
+                }
+                if (suspended)
+                {
+                    this.suspended++;
+                }
             }
         }
 
@@ -149,9 +181,18 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             lock (this.sync)
             {
                 this.depth--;
-                if (allowPartialUpdates) this.partial--;
-                if (suspended) this.suspended--;
-                if (structuralChange) this.pending.Structural = true;
+                if (allowPartialUpdates)
+                {
+                    this.partial--;
+                }
+                if (suspended)
+                {
+                    this.suspended--;
+                }
+                if (structuralChange)
+                {
+                    this.pending.Structural = true;
+                }
             }
             Flush();
         }
@@ -161,7 +202,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             lock (this.sync)
             {
                 if (Equals(this.statuses[name], value))
+                {
                     return;
+                }
                 this.statuses[name] = value;
                 this.pending.Names.Add(name);
             }
@@ -172,17 +215,23 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         {
             // $Linked and $Navigation describe the frame, not the record: a load keeps them.
             foreach (var name in new[] { "$IsEdited", "$IsNew", "$Modified" })
+            {
                 this.statuses[name] = false;
+            }
             this.statuses["$Position"] = CardIndexPosition.None;
         }
 
-        /// <summary>Recalculates expressions, then attribute rules, then commands; changes raised meanwhile wait for the next pass.</summary>
+        /// <summary>
+        /// Recalculates expressions, then attribute rules, then commands; changes raised meanwhile wait for the next pass.
+        /// </summary>
         private void Flush()
         {
             lock (this.sync)
             {
                 if (this.depth > 0 || this.flushing)
+                {
                     return;
+                }
                 this.flushing = true;
             }
             try
@@ -193,7 +242,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                     lock (this.sync)
                     {
                         if (this.pending.IsEmpty)
+                        {
                             break;
+                        }
                         change = this.pending;
                         this.pending = new Change();
                     }
@@ -205,11 +256,15 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             finally
             {
                 lock (this.sync)
+                {
                     this.flushing = false;
+                }
             }
         }
 
-        /// <summary>What changed since the last recalculation.</summary>
+        /// <summary>
+        /// What changed since the last recalculation.
+        /// </summary>
         internal sealed class Change
         {
             public readonly HashSet<string> Names = new HashSet<string>();

@@ -11,7 +11,9 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
-    /// <summary>Creates the form's operation commands over the view model's callbacks; can-execute is re-queried when the form's state changes.</summary>
+    /// <summary>
+    /// Creates the form's operation commands over the view model's callbacks; can-execute is re-queried when the form's state changes.
+    /// </summary>
     public class CommandsManager
     {
         private readonly object sync = new object();
@@ -25,7 +27,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             this.canExecute = canExecute;
         }
 
-        /// <summary>owner is the Parent of a parameter-less execution; externalHandling runs after each; relatedXPath is not needed, as every change re-queries can-execute.</summary>
+        /// <summary>
+        /// owner is the Parent of a parameter-less execution; externalHandling runs after each; relatedXPath is not needed, as every change re-queries can-execute.
+        /// </summary>
         public DelegateCommand<CardIndexCommandParam> CreateCommand(UIItem item, UIDataOperation operation, object owner = null, Action externalHandling = null, string relatedXPath = null)
         {
             var command = new DelegateCommand<CardIndexCommandParam>(
@@ -36,11 +40,15 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 },
                 p => CanExecute(item, operation));
             lock (this.sync)
+            {
                 this.commands.Add(command);
+            }
             return command;
         }
 
-        /// <summary>A toolbar command (or split button with contextMenu) wrapping CreateCommand's command; onInit gives its initial state.</summary>
+        /// <summary>
+        /// A toolbar command (or split button with contextMenu) wrapping CreateCommand's command; onInit gives its initial state.
+        /// </summary>
         public ICommandPlugin CreateCommandPlugin(UIItem item, UIDataOperation operation, object contextMenu, object owner, Func<bool?> onInit = null, Action externalHandling = null, string relatedXPath = null)
         {
             var command = CreateCommand(item, operation, owner, externalHandling, relatedXPath);
@@ -55,26 +63,38 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         {
             var result = this.canExecute?.Invoke(item, operation);
             if (result == null || result.IsError)
+            {
                 return false;
+            }
             if (result.ResultData is CanExecuteOperationResultData data)
+            {
                 return data.Result;
+            }
             return result.ResultData as bool? ?? false;
         }
 
-        /// <summary>Re-queries can-execute of every command on any change: the host's CanExecuteOperation is given the whole data.</summary>
+        /// <summary>
+        /// Re-queries can-execute of every command on any change: the host's CanExecuteOperation is given the whole data.
+        /// </summary>
         internal void Recalculate(CalculatingConditionsManagers.Change change)
         {
             List<DelegateCommandBase> stale;
             lock (this.sync)
+            {
                 stale = this.commands.ToList();
+            }
             foreach (var command in stale)
+            {
                 command.RaiseCanExecuteChanged();
+            }
         }
 
         internal void Clear()
         {
             lock (this.sync)
+            {
                 this.commands.Clear();
+            }
         }
     }
 }

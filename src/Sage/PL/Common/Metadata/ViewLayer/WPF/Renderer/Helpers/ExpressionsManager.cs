@@ -5,7 +5,9 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
-    /// <summary>Computes the values of items whose UI metadata holds an Expression and writes them to the form's data and UI.</summary>
+    /// <summary>
+    /// Computes the values of items whose UI metadata holds an Expression and writes them to the form's data and UI.
+    /// </summary>
     public class ExpressionsManager
     {
         private readonly object sync = new object();
@@ -27,7 +29,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         {
             var expression = FormExpression.Create(item?.UIMetadata?.Expression);
             if (expression == null || string.IsNullOrEmpty(item.XPath))
+            {
                 return;
+            }
             var registration = new Registration(item, provider ?? this.provider, expression);
             lock (this.sync)
             {
@@ -35,34 +39,44 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 this.registrations.Add(registration);
             }
             if (this.managers?.DeferRegistration() != true)
+            {
                 Evaluate(new List<Registration> { registration });
+            }
         }
 
         internal void Recalculate(CalculatingConditionsManagers.Change change)
         {
             List<Registration> selected;
             lock (this.sync)
+            {
                 selected = this.registrations.Where(r => !r.Evaluated || r.Expression.DependsOn(change)).ToList();
+            }
             Evaluate(selected);
         }
 
         internal void Clear()
         {
             lock (this.sync)
+            {
                 this.registrations.Clear();
+            }
         }
 
         private void Evaluate(List<Registration> selected)
         {
             if (selected.Count == 0)
+            {
                 return;
+            }
             var statuses = this.managers?.GetStatuses() ?? new Dictionary<string, object>();
             foreach (var r in selected)
             {
                 // An unchanged result is not written again, and the managers' pass limit ends cycles.
                 r.Evaluated = true;
                 if (!r.Expression.TryEvaluate(r.Provider, statuses, out object value) || (r.Written && Equals(r.LastValue, value)))
+                {
                     continue;
+                }
                 r.LastValue = value;
                 r.Written = true;
                 r.Provider.SetValueByXPath(r.Item.XPath, value, false);

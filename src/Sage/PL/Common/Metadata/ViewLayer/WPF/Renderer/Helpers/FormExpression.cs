@@ -8,7 +8,9 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
-    /// <summary>A UI metadata expression for DynamicExpresso: A.B is a data field, $Name a form variable, $Fn(x) a data function, 'text' a string with OData escapes.</summary>
+    /// <summary>
+    /// A UI metadata expression for DynamicExpresso: A.B is a data field, $Name a form variable, $Fn(x) a data function, 'text' a string with OData escapes.
+    /// </summary>
     internal sealed class FormExpression
     {
         private static readonly Regex Tokens = new Regex(@"""(?:[^""\\]|\\.)*""|'(?<text>(?:[^']|'')*)'|\$(?<var>\w+)(?:\s*\(\s*'(?<arg>(?:[^']|'')*)'\s*\)|(?<call>\s*\())?|(?<![\w.$])(?<name>[A-Za-z_]\w*(?:\.[A-Za-z_]\w*)*)(?<call>\s*\()?", RegexOptions.Compiled);
@@ -26,7 +28,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             this.text = Tokens.Replace(source, Rewrite);
         }
 
-        /// <summary>The form names ($variables and $functions) whose change can change the result.</summary>
+        /// <summary>
+        /// The form names ($variables and $functions) whose change can change the result.
+        /// </summary>
         public HashSet<string> Names { get; } = new HashSet<string>();
 
         public bool UsesData => this.fields.Count > 0;
@@ -41,7 +45,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             return change.Structural || (UsesData && change.Paths.Count > 0) || this.Names.Overlaps(change.Names);
         }
 
-        /// <summary>Evaluates the expression; false when it cannot be evaluated.</summary>
+        /// <summary>
+        /// Evaluates the expression; false when it cannot be evaluated.
+        /// </summary>
         public bool TryEvaluate(IFormDataProvider provider, IDictionary<string, object> formVariables, out object result)
         {
             result = null;
@@ -49,11 +55,15 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             {
                 var interpreter = new Interpreter();
                 foreach (var f in this.fields)
+                {
                     interpreter.SetVariable(f.Value, provider.GetValueByName(f.Key));
+                }
                 foreach (var v in this.variables)
                 {
                     if (!formVariables.TryGetValue(v.Key, out object value))
+                    {
                         provider.TryGetVariableValue(v.Key, out value);
+                    }
                     interpreter.SetVariable(v.Value, value);
                 }
                 foreach (var t in this.texts)
@@ -65,7 +75,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                     interpreter.SetVariable(c.Key, provider.InvokeDataFunction(c.Value.Key, c.Value.Value));
                 }
                 foreach (var fn in this.functions)
+                {
                     interpreter.SetFunction("_fn_" + fn, new Func<object, object>(p => provider.InvokeDataFunction("$" + fn, p?.ToString())));
+                }
                 result = interpreter.Eval(this.text);
                 return true;
             }
@@ -102,7 +114,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 return Alias(this.variables, name, "_var");
             }
             if (!m.Groups["name"].Success)
+            {
                 return m.Value;
+            }
             string field = m.Groups["name"].Value;
             string suffix = m.Groups["call"].Value;
             if (call)
@@ -110,19 +124,25 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 // A method called on a field: A.B.Contains("x").
                 int dot = field.LastIndexOf('.');
                 if (dot < 0)
+                {
                     return m.Value;
+                }
                 suffix = field.Substring(dot) + suffix;
                 field = field.Substring(0, dot);
             }
             if (Reserved.Contains(field.Split('.')[0]))
+            {
                 return m.Value;
+            }
             return Alias(this.fields, field, "_fld") + suffix;
         }
 
         private static string Alias(Dictionary<string, string> map, string name, string prefix)
         {
             if (!map.TryGetValue(name, out string alias))
+            {
                 map[name] = alias = prefix + map.Count;
+            }
             return alias;
         }
     }

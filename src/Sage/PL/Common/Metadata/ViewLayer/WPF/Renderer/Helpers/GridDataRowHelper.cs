@@ -3,10 +3,14 @@ using System.Data;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
-    /// <summary>Row-level rules of a grid.</summary>
+    /// <summary>
+    /// Row-level rules of a grid.
+    /// </summary>
     public static class GridDataRowHelper
     {
-        /// <summary>True when the cell of col in row must not be written.</summary>
+        /// <summary>
+        /// True when the cell of col in row must not be written.
+        /// </summary>
         public static bool IsReadOnly(GridUIItem.Column col, GridDataRow row)
         {
             return col.ReadOnly

@@ -6,7 +6,9 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces
 {
-    /// <summary>Drop-down list: its relation, its list and its drop buttons.</summary>
+    /// <summary>
+    /// Drop-down list: its relation, its list and its drop buttons.
+    /// </summary>
     public interface IDropDownListCore
     {
         string XPath { get; }
@@ -23,7 +25,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces
 
         ObservableCollection<ButtonItem> DropButtonItems { get; }
 
-        /// <summary>Builds the command of a drop button for an operation.</summary>
+        /// <summary>
+        /// Builds the command of a drop button for an operation.
+        /// </summary>
         Func<IDropDownListCore, UIDataOperation, ICommand> CreateDefaultCommand { get; set; }
     }
 }

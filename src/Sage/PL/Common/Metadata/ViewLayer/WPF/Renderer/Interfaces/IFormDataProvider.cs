@@ -2,7 +2,9 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces
 {
-    /// <summary>The loaded form's data and state, as expressions and managers read them.</summary>
+    /// <summary>
+    /// The loaded form's data and state, as expressions and managers read them.
+    /// </summary>
     public interface IFormDataProvider
     {
         bool IsCacheMode { get; }

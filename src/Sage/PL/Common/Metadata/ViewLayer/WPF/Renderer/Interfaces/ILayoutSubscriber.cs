@@ -1,6 +1,8 @@
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces
 {
-    /// <summary>Item joining its layout provider (its control) with a layout manager.</summary>
+    /// <summary>
+    /// Item joining its layout provider (its control) with a layout manager.
+    /// </summary>
     public interface ILayoutSubscriber
     {
         bool IsLayoutSubscriberActive { get; }

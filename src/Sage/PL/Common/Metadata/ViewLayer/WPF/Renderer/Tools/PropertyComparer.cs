@@ -3,19 +3,29 @@ using System.Linq;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Tools
 {
-    /// <summary>Compares objects by the values of their public properties.</summary>
+    /// <summary>
+    /// Compares objects by the values of their public properties.
+    /// </summary>
     public static class PropertyComparer
     {
-        /// <summary>True when both are null, or of one type with equal public readable properties (sequences element by element).</summary>
+        /// <summary>
+        /// True when both are null, or of one type with equal public readable properties (sequences element by element).
+        /// </summary>
         public static bool ArePropertiesEqual(object a, object b)
         {
             if (ReferenceEquals(a, b))
+            {
                 return true;
+            }
             if (a == null || b == null || a.GetType() != b.GetType())
+            {
                 return false;
+            }
             var type = a.GetType();
             if (type.IsValueType || a is string)
+            {
                 return a.Equals(b);
+            }
             if (a is IEnumerable sa)
             {
                 var la = sa.Cast<object>().ToList();

@@ -7,7 +7,9 @@ using System.Windows.Input;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
 {
-    /// <summary>Plain view of a RendererControlViewModel or RendererPopupViewModel (its DataContext).</summary>
+    /// <summary>
+    /// Plain view of a RendererControlViewModel or RendererPopupViewModel (its DataContext).
+    /// </summary>
     public partial class RendererControlView : UserControl
     {
         public RendererControlView()
@@ -66,7 +68,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
             }
         }
 
-        /// <summary>Gives the hosted grid one column per model column, in the model's order, with the model column as DataContext; hooks the grid's editing handlers to its view.</summary>
+        /// <summary>
+        /// Gives the hosted grid one column per model column, in the model's order, with the model column as DataContext; hooks the grid's editing handlers to its view.
+        /// </summary>
         private void GridHost_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             var control = (MetaDataGridControl)((Border)sender).Child;

@@ -41,13 +41,17 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             useAction = null;
             link = null;
             if (activateFrame && OperationEnabled)
+            {
                 owner.ActivateFromLink();
+            }
         }
 
         public void Client_UseLink(UseLinkData data)
         {
             if (!OperationEnabled)
+            {
                 return;
+            }
             operationLock++;
             try
             {

@@ -4,7 +4,9 @@ using Sage.PL.Common.Metadata.API.DTO;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>Button running an operation; its name is the operation's name.</summary>
+    /// <summary>
+    /// Button running an operation; its name is the operation's name.
+    /// </summary>
     public class ButtonItem : UIItem
     {
         public ButtonItem(string name, string displayName, ICommand command, UIDataOperation operation, UIMetadata uiMetadata) : base(name, null, uiMetadata, null)
@@ -23,7 +25,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         public string KeyGestureDisplayText { get; set; }
 
-        /// <summary>The parsed key gesture (a WPF KeyGesture, carried untyped).</summary>
+        /// <summary>
+        /// The parsed key gesture (a WPF KeyGesture, carried untyped).
+        /// </summary>
         public object KeyGesture { get; set; }
 
         public MultiButtonItem MultiButtonParent { get; set; }

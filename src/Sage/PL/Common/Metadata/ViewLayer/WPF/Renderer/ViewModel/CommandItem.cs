@@ -3,10 +3,14 @@ using Sage.PL.Common.Metadata.API.DTO;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>Stands for a toolbar command or menu entry so that attribute modifications reach it.</summary>
+    /// <summary>
+    /// Stands for a toolbar command or menu entry so that attribute modifications reach it.
+    /// </summary>
     public class CommandItem : UIItem
     {
-        /// <summary>The command plugin or the menu operation.</summary>
+        /// <summary>
+        /// The command plugin or the menu operation.
+        /// </summary>
         private readonly object command;
 
         public CommandItem(object command, UIDataOperation operation, UIMetadata uiMetadata) : base(operation?.OperationName, null, uiMetadata, null)
@@ -15,7 +19,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             this.XPath = operation?.DataXPath;
         }
 
-        /// <summary>Sets the same-named property of the command, else hands on as any item does.</summary>
+        /// <summary>
+        /// Sets the same-named property of the command, else hands on as any item does.
+        /// </summary>
         public override bool ModifyAttribute(string attribute, object value, Dictionary<string, object> parameters)
         {
             return SetPropertyValue(this.command, attribute, value) || base.ModifyAttribute(attribute, value, parameters);

@@ -8,7 +8,9 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>Item holding other items (form, panel, row template, tab page, toolbar), laid out in columns.</summary>
+    /// <summary>
+    /// Item holding other items (form, panel, row template, tab page, toolbar), laid out in columns.
+    /// </summary>
     public class ComplexUIItem : UIItem, IUIItemWithSubItems
     {
         private ObservableCollection<ICommandPlugin> commands;
@@ -18,36 +20,52 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         {
         }
 
-        /// <summary>Builds a container with one item list per column named in the fields' UI metadata.</summary>
+        /// <summary>
+        /// Builds a container with one item list per column named in the fields' UI metadata.
+        /// </summary>
         public static ComplexUIItem Create(DataMetadataExt metadata, UIItem parent, UIMetadata uiMetadata, IEnumerable<Tuple<DataMetadataExt, UIMetadata>> fields)
         {
             var item = new ComplexUIItem(metadata.Name, metadata, uiMetadata, parent);
             int columns = fields.Select(x => x.Item2?.Column ?? 0).DefaultIfEmpty(0).Max() + 1;
             for (int i = 0; i < columns; i++)
+            {
                 item.ItemColumns.Add(new ObservableCollection<UIItem>());
+            }
             return item;
         }
 
-        /// <summary>All child items in the order they were added.</summary>
+        /// <summary>
+        /// All child items in the order they were added.
+        /// </summary>
         public IList<UIItem> AllItems { get; } = new ObservableCollection<UIItem>();
 
-        /// <summary>Child items per column (toolbars use slot 0 for the left and 2 for the right side).</summary>
+        /// <summary>
+        /// Child items per column (toolbars use slot 0 for the left and 2 for the right side).
+        /// </summary>
         public ObservableCollection<ObservableCollection<UIItem>> ItemColumns { get; } = new ObservableCollection<ObservableCollection<UIItem>>();
 
         public void AddItem(UIItem item, int column = 0)
         {
             if (item.Parent == null)
+            {
                 item.Parent = this;
+            }
             this.AllItems.Add(item);
             while (this.ItemColumns.Count <= column)
+            {
                 this.ItemColumns.Add(new ObservableCollection<UIItem>());
+            }
             this.ItemColumns[column].Add(item);
         }
 
-        /// <summary>Child items followed by the command containers.</summary>
+        /// <summary>
+        /// Child items followed by the command containers.
+        /// </summary>
         public IList<UIItem> SubItems => this.AllItems.Concat(this.CommandContainers).ToList();
 
-        /// <summary>Commands of the form's toolbar, created on first use.</summary>
+        /// <summary>
+        /// Commands of the form's toolbar, created on first use.
+        /// </summary>
         public ObservableCollection<ICommandPlugin> Commands => this.commands ??= new ObservableCollection<ICommandPlugin>();
 
         public IEnumerable<TopToolbarContainer> TopToolbars => this.CommandContainers.OfType<TopToolbarContainer>();
@@ -70,7 +88,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             }
         }
 
-        /// <summary>Setting the mode makes every item below follow it again.</summary>
+        /// <summary>
+        /// Setting the mode makes every item below follow it again.
+        /// </summary>
         public override bool IsEditMode
         {
             get => base.IsEditMode;
@@ -78,7 +98,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             {
                 base.IsEditMode = value;
                 foreach (var item in this.SubItems)
+                {
                     item.InheritEditMode();
+                }
             }
         }
 
@@ -86,7 +108,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         {
             base.InheritEditMode();
             foreach (var item in this.SubItems)
+            {
                 item.InheritEditMode();
+            }
         }
 
         public void ClearFocus()
@@ -95,38 +119,54 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             foreach (var item in this.SubItems)
             {
                 if (item is ComplexUIItem complex)
+                {
                     complex.ClearFocus();
+                }
                 else
+                {
                     item.IsFocused = false;
+                }
             }
         }
 
-        /// <summary>First item below this one (depth-first, parents before children) that matches; toolbar items only on request.</summary>
+        /// <summary>
+        /// First item below this one (depth-first, parents before children) that matches; toolbar items only on request.
+        /// </summary>
         public UIItem FindItemByPredicate(Func<UIItem, bool> predicate, bool includeCommandContainers)
         {
             foreach (var item in includeCommandContainers ? this.SubItems : this.AllItems)
             {
                 if (predicate(item))
+                {
                     return item;
+                }
                 var found = (item as ComplexUIItem)?.FindItemByPredicate(predicate, includeCommandContainers);
                 if (found != null)
+                {
                     return found;
+                }
             }
             return null;
         }
 
-        /// <summary>First item below this one with the data path (ignoring case), or the grid holding the path.</summary>
+        /// <summary>
+        /// First item below this one with the data path (ignoring case), or the grid holding the path.
+        /// </summary>
         public UIItem FindItemByXPath(string xPath)
         {
             return this.FindItemByPredicate(x => string.Equals(x.XPath, xPath, StringComparison.InvariantCultureIgnoreCase) || x is GridUIItem grid && grid.IsGridXPath(xPath), false);
         }
 
-        /// <summary>Data type of the item below this one bound to the path; null when there is none.</summary>
+        /// <summary>
+        /// Data type of the item below this one bound to the path; null when there is none.
+        /// </summary>
         public virtual Type GetChildItemValueType(string xPath)
         {
             var item = this.FindItemByXPath(xPath);
             if (item is ComplexUIItem complex && !string.Equals(complex.XPath, xPath, StringComparison.InvariantCultureIgnoreCase))
+            {
                 return complex.GetChildItemValueType(xPath);
+            }
             return item?.DataValueType;
         }
 
@@ -153,7 +193,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             {
                 var messages = base.ValidationMessages;
                 foreach (var item in this.SubItems)
+                {
                     item.ValidationMessages.ForEach(x => messages.Merge(x));
+                }
                 return messages;
             }
         }
@@ -162,15 +204,21 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         {
             base.ClearValidationMessages(false);
             foreach (var item in this.SubItems)
+            {
                 item.ClearValidationMessages(false);
+            }
             if (fire)
+            {
                 this.FireAllValidationMessages(true);
+            }
         }
 
         public override void FireAllValidationMessages(bool force = false)
         {
             foreach (var item in this.SubItems)
+            {
                 item.FireAllValidationMessages(force);
+            }
             // The messages shown here gather those of all items below, so they are always re-announced.
             base.FireAllValidationMessages(true);
         }
@@ -178,7 +226,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         protected internal override void ValidateTree()
         {
             foreach (var item in this.SubItems)
+            {
                 item.ValidateTree();
+            }
         }
         #endregion
     }

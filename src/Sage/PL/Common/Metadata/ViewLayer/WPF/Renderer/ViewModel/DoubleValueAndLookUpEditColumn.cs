@@ -4,7 +4,9 @@ using Sage.PL.Common.Metadata.API.DTO;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>Grid column cell: look-up with a floating-point key.</summary>
+    /// <summary>
+    /// Grid column cell: look-up with a floating-point key.
+    /// </summary>
     public class DoubleValueAndLookUpEditColumn : LabelWithValueAndLookUpEdit<double?>
     {
         public DoubleValueAndLookUpEditColumn(double? value, DataMetadataExt metadata, UIMetadata uiMetadata, UIItem parent, Func<object, bool, object> itemsSourceFunc, IEnumerable<DropDownListColumn> columns) : base(value, metadata, uiMetadata, parent, itemsSourceFunc, columns)

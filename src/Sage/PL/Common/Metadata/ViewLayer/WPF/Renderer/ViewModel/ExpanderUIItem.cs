@@ -3,7 +3,9 @@ using Sage.PL.Common.Metadata.API.DTO;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>Collapsible panel; some of its items are also shown in its header.</summary>
+    /// <summary>
+    /// Collapsible panel; some of its items are also shown in its header.
+    /// </summary>
     public class ExpanderUIItem : ComplexUIItem
     {
         public ExpanderUIItem(string name, DataMetadataExt metadata, UIMetadata uiMetadata, UIItem parent) : base(name, metadata, uiMetadata, parent)
@@ -16,7 +18,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         {
             this.AddItem(item, 0);
             if (showInHeader)
+            {
                 this.HeaderItems.Add(item);
+            }
         }
     }
 }

@@ -3,7 +3,9 @@ using System.Data;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>A grid row; carries the alternate-row flag and announces changes of its look.</summary>
+    /// <summary>
+    /// A grid row; carries the alternate-row flag and announces changes of its look.
+    /// </summary>
     public class GridDataRow : DataRow, INotifyPropertyChanged
     {
         private bool isAlternateRow;
@@ -31,7 +33,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             }
         }
 
-        /// <summary>Announces a new version of the row, so every binding on it re-evaluates the row's look.</summary>
+        /// <summary>
+        /// Announces a new version of the row, so every binding on it re-evaluates the row's look.
+        /// </summary>
         public void ChangeRowVersion()
         {
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));

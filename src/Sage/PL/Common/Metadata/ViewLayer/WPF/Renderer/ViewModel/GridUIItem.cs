@@ -21,7 +21,9 @@ using System.Xml.Linq;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>A grid: columns from the row template, row i from XML element ItemName[i + 1]; a cell edit is announced as "Items[i].Field".</summary>
+    /// <summary>
+    /// A grid: columns from the row template, row i from XML element ItemName[i + 1]; a cell edit is announced as "Items[i].Field".
+    /// </summary>
     public class GridUIItem : ComplexUIItem, ILayoutSubscriber, IAttributeModificationSubscriber, IFormCache
     {
         private static readonly Regex CellPropertyName = new Regex(@"^Items\[(\d+)\]\.(.+)$");
@@ -41,7 +43,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             this.viewModel = viewModel;
             this.Items = new DataView(this.table);
             if (viewModel is IBusyIndicatorProvider busyIndicator)
+            {
                 busyIndicator.BusyIndicatorVisibilityChanged += this.OnBusyIndicatorVisibilityChanged;
+            }
 
             this.stickyFocusToken = this.SignalManager?.Subscribe<StickyFocusChanged>(this.OnStickyFocusChanged);
         }
@@ -54,23 +58,33 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         public event EventHandler DisposeData;
 
-        /// <summary>Element name of the rows in the grid's XML.</summary>
+        /// <summary>
+        /// Element name of the rows in the grid's XML.
+        /// </summary>
         public string ItemName { get; }
 
-        /// <summary>The rows, in XML order (the grid control's items source).</summary>
+        /// <summary>
+        /// The rows, in XML order (the grid control's items source).
+        /// </summary>
         public DataView Items { get; }
 
-        /// <summary>Columns in the order of the table's columns and of the grid control's columns.</summary>
+        /// <summary>
+        /// Columns in the order of the table's columns and of the grid control's columns.
+        /// </summary>
         public IList<Column> Columns { get; } = new List<Column>();
 
-        /// <summary>Original UI path of each column, by the column's UI name.</summary>
+        /// <summary>
+        /// Original UI path of each column, by the column's UI name.
+        /// </summary>
         public Dictionary<string, string> ColumnsXPathUI { get; } = new Dictionary<string, string>();
 
         public IList<UIItem> RowTemplateItems { get; } = new List<UIItem>();
 
         public UIMetadata DefaultRowUIMetadata { get; set; }
 
-        /// <summary>The current row (a DataRowView).</summary>
+        /// <summary>
+        /// The current row (a DataRowView).
+        /// </summary>
         public object CurrentItem
         {
             get => this.currentItem;
@@ -86,13 +100,19 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         public ObservableCollection<DataRowView> SelectedItems { get; } = new ObservableCollection<DataRowView>();
 
-        /// <summary>While set (changed data being applied), a new row does not take the editor.</summary>
+        /// <summary>
+        /// While set (changed data being applied), a new row does not take the editor.
+        /// </summary>
         public bool CurrentItemLock { get; set; }
 
-        /// <summary>The form's sticky focus mode, followed through its StickyFocusChanged signal.</summary>
+        /// <summary>
+        /// The form's sticky focus mode, followed through its StickyFocusChanged signal.
+        /// </summary>
         public bool StickyFocusMode => this.stickyFocusMode;
 
-        /// <summary>True while the form's busy indicator shows.</summary>
+        /// <summary>
+        /// True while the form's busy indicator shows.
+        /// </summary>
         public bool LongOperation => this.longOperation;
 
         public bool AutoNewRow => this.UIMetadata?.AutoNewRow ?? false;
@@ -108,18 +128,24 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         public bool IsLayoutSubscriberActive => true;
 
         #region Paths
-        /// <summary>Data path of the row at 1-based position pos.</summary>
+        /// <summary>
+        /// Data path of the row at 1-based position pos.
+        /// </summary>
         public string GetPositionXPath(int pos)
         {
             return XPathExtensions.JoinWithRoot(this.XPath, XPathExtensions.MakeElementIndex(this.ItemName, pos));
         }
 
-        /// <summary>UI path of the row template copy at 1-based position pos, or of a column in it.</summary>
+        /// <summary>
+        /// UI path of the row template copy at 1-based position pos, or of a column in it.
+        /// </summary>
         public string GetPositionUIXPath(int pos, string columnName = null)
         {
             var row = XPathExtensions.JoinWithRoot(this.XPathUI, XPathExtensions.MakeElementIndex(UIMetadataNodes.Row.ToString(), pos));
             if (columnName == null)
+            {
                 return row;
+            }
 
             return XPathExtensions.Join(row, this.ColumnsXPathUI.TryGetValue(columnName, out var columnXPathUI) ? columnXPathUI.GetLastElement() : columnName);
         }
@@ -129,7 +155,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             return XPathExtensions.JoinWithRoot(this.Metadata?.XPathNameUI, XPathExtensions.MakeElementIndex(this.ItemName, pos));
         }
 
-        /// <summary>True for a path strictly inside the grid's data path.</summary>
+        /// <summary>
+        /// True for a path strictly inside the grid's data path.
+        /// </summary>
         public bool IsGridXPath(string xPath)
         {
             var gridXPath = this.XPath;
@@ -138,17 +166,23 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 && xPath.StartsWith(gridXPath, StringComparison.InvariantCultureIgnoreCase);
         }
 
-        /// <summary>Reads a path inside the grid as a 0-based row index and, for a cell, its field.</summary>
+        /// <summary>
+        /// Reads a path inside the grid as a 0-based row index and, for a cell, its field.
+        /// </summary>
         private bool TryParseGridXPath(string xPath, out int index, out string field)
         {
             index = -1;
             field = null;
             if (!this.IsGridXPath(xPath))
+            {
                 return false;
+            }
 
             var parts = xPath.Substring(this.XPath.Length + 1).Split('/');
             if (parts.Length > 2 || !parts[0].NameEquals(this.ItemName))
+            {
                 return false;
+            }
 
             var pos = parts[0].GetElementIndex(this.ItemName);
             index = (pos < 0 ? 1 : pos) - 1;
@@ -158,7 +192,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         #endregion
 
         #region Columns and rows
-        /// <summary>One column per item of the row template; the table gets the same columns in the same order.</summary>
+        /// <summary>
+        /// One column per item of the row template; the table gets the same columns in the same order.
+        /// </summary>
         public void CreateColumns(ComplexUIItem rowTemplate)
         {
             this.Columns.Clear();
@@ -170,7 +206,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 this.RowTemplateItems.Add(item);
                 var fieldName = GridHelpers.GetColumnNameFromUIItem(this, item);
                 if (string.IsNullOrEmpty(fieldName) || this.table.Columns.Contains(fieldName))
+                {
                     continue;
+                }
 
                 var column = new Column(fieldName, item);
                 this.Columns.Add(column);
@@ -184,40 +222,58 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             this.RaiseCollectionChanged(GridChangeType.Reset);
         }
 
-        /// <summary>FieldName of the first visible (and, when editable, not read-only) column; null if none.</summary>
+        /// <summary>
+        /// FieldName of the first visible (and, when editable, not read-only) column; null if none.
+        /// </summary>
         public string FirstVisibleColumn(bool editable)
         {
             return this.Columns.FirstOrDefault(x => x.Visible && (!editable || !x.ReadOnly))?.FieldName;
         }
 
-        /// <summary>0-based index of the row; the hint is tried first; -1 for null or unknown rows.</summary>
+        /// <summary>
+        /// 0-based index of the row; the hint is tried first; -1 for null or unknown rows.
+        /// </summary>
         public int GetRowIndex(DataRow row, int hint = -1)
         {
             if (row == null)
+            {
                 return -1;
+            }
 
             if (0 <= hint && hint < this.table.Rows.Count && this.table.Rows[hint] == row)
+            {
                 return hint;
+            }
 
             return this.table.Rows.IndexOf(row);
         }
 
-        /// <summary>Takes an edited cell value into the row and, when it changed, announces it to the view model.</summary>
+        /// <summary>
+        /// Takes an edited cell value into the row and, when it changed, announces it to the view model.
+        /// </summary>
         public void CellChanged(DataRow row, string fieldName, object value, bool changed)
         {
             int index = this.GetRowIndex(row);
             if (index < 0 || !this.table.Columns.Contains(fieldName))
+            {
                 return;
+            }
 
             var cellValue = value ?? DBNull.Value;
             if (!object.Equals(row[fieldName], cellValue))
+            {
                 row[fieldName] = cellValue;
+            }
 
             if (changed)
+            {
                 this.OnPropertyChanged($"Items[{index}].{fieldName}");
+            }
         }
 
-        /// <summary>Writes a cell (the one-click check box toggle) and announces the change.</summary>
+        /// <summary>
+        /// Writes a cell (the one-click check box toggle) and announces the change.
+        /// </summary>
         public void SetCellValue(GridDataRow row, Column column, object value, int rowHandle)
         {
             var oldValue = row[column.FieldName];
@@ -225,10 +281,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             row[column.FieldName] = cellValue;
             int index = this.GetRowIndex(row, rowHandle);
             if (index >= 0 && !object.Equals(oldValue, cellValue))
+            {
                 this.OnPropertyChanged($"Items[{index}].{column.FieldName}");
+            }
         }
 
-        /// <summary>Decodes "Items[i].Field" into the cell value (empty cell: empty text), the cell's data path and the column's UI path.</summary>
+        /// <summary>
+        /// Decodes "Items[i].Field" into the cell value (empty cell: empty text), the cell's data path and the column's UI path.
+        /// </summary>
         public bool GetGridChangedParameters(string propertyName, out object newValue, out string xPath, out string gridPath)
         {
             newValue = null;
@@ -236,12 +296,16 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             gridPath = null;
             var match = CellPropertyName.Match(propertyName ?? string.Empty);
             if (!match.Success)
+            {
                 return false;
+            }
 
             int index = int.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture);
             string field = match.Groups[2].Value;
             if (index >= this.table.Rows.Count || !this.table.Columns.Contains(field))
+            {
                 return false;
+            }
 
             var value = this.table.Rows[index][field];
             newValue = value is DBNull ? string.Empty : value;
@@ -254,23 +318,31 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         public override Type GetChildItemValueType(string xPath)
         {
             if (this.TryParseGridXPath(xPath, out _, out var field))
+            {
                 return field == null ? typeof(XElement) : this.Columns.FirstOrDefault(x => x.FieldName == field)?.Type;
+            }
 
             return base.GetChildItemValueType(xPath);
         }
 
-        /// <summary>Re-reads the UI metadata of the row template and of the columns.</summary>
+        /// <summary>
+        /// Re-reads the UI metadata of the row template and of the columns.
+        /// </summary>
         public void UpdateMetadatas(Func<string, UIMetadata> getUIMetadata)
         {
             var rowUIMetadata = getUIMetadata(this.GetPositionUIXPath(1));
             if (rowUIMetadata?.NodeName == UIMetadataNodes.Row.ToString())
+            {
                 this.DefaultRowUIMetadata = rowUIMetadata;
+            }
 
             foreach (var item in this.RowTemplateItems)
             {
                 var uiMetadata = getUIMetadata(item.XPathUI);
                 if (uiMetadata == null)
+                {
                     continue;
+                }
 
                 item.UIMetadata = uiMetadata;
                 var fieldName = GridHelpers.GetColumnNameFromUIItem(this, item);
@@ -279,19 +351,25 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
             // Cached values (the row decorations) are built from the metadata just replaced.
             lock (this.cache)
+            {
                 this.cache.Clear();
+            }
         }
         #endregion
 
         #region Updates from data
-        /// <summary>Re-reads the rows (only rowsToUpdate, 0-based, if the count is unchanged); keyFieldName finds current and selected rows again.</summary>
+        /// <summary>
+        /// Re-reads the rows (only rowsToUpdate, 0-based, if the count is unchanged); keyFieldName finds current and selected rows again.
+        /// </summary>
         public void UpdateItemsFromXml(XElement xml, List<int> rowsToUpdate = null, string keyFieldName = null)
         {
             var elements = this.RowElements(xml);
             if (rowsToUpdate != null && elements.Count == this.table.Rows.Count)
             {
                 foreach (var index in rowsToUpdate.Where(x => 0 <= x && x < elements.Count))
+                {
                     this.FillRow(this.table.Rows[index], elements[index]);
+                }
 
                 this.table.AcceptChanges();
                 this.RaiseCollectionChanged(GridChangeType.Change);
@@ -319,23 +397,31 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             this.RaiseCollectionChanged(GridChangeType.Reset);
         }
 
-        /// <summary>Applies a value under the grid's path: a row (its XML element) or a cell.</summary>
+        /// <summary>
+        /// Applies a value under the grid's path: a row (its XML element) or a cell.
+        /// </summary>
         public void UpdateItemByPath(string xPath, object value)
         {
             if (!this.TryParseGridXPath(xPath, out var index, out var field) || index > this.table.Rows.Count)
+            {
                 return;
+            }
 
             if (field == null)
             {
                 var element = value as XElement ?? (value is string text && text.Length > 0 ? XElement.Parse(text) : null);
                 if (element == null)
+                {
                     return;
+                }
 
                 bool append = index == this.table.Rows.Count;
                 var row = append ? this.table.NewRow() : this.table.Rows[index];
                 this.FillRow(row, element);
                 if (append)
+                {
                     this.table.Rows.Add(row);
+                }
 
                 this.table.AcceptChanges();
                 this.RaiseCollectionChanged(append ? GridChangeType.Append : GridChangeType.Change);
@@ -354,7 +440,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             }
         }
 
-        /// <summary>After a row was added: re-reads the rows and makes the new row current.</summary>
+        /// <summary>
+        /// After a row was added: re-reads the rows and makes the new row current.
+        /// </summary>
         public void CreateRows(List<int> selectedItems, XElement xGrid)
         {
             var elements = this.RowElements(xGrid);
@@ -373,32 +461,46 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             this.RaiseCollectionChanged(GridChangeType.AddNew, this.Items[newIndex]);
         }
 
-        /// <summary>Removes the rows at the 0-based indexes; the nearest remaining row becomes current.</summary>
+        /// <summary>
+        /// Removes the rows at the 0-based indexes; the nearest remaining row becomes current.
+        /// </summary>
         public void DeleteRows(List<int> indexes)
         {
             if (indexes == null)
+            {
                 return;
+            }
 
             int current = this.GetFocusedRowIndex();
             var removed = indexes.Where(x => 0 <= x && x < this.table.Rows.Count).Distinct().OrderByDescending(x => x).ToList();
             foreach (var index in removed)
+            {
                 this.table.Rows.RemoveAt(index);
+            }
 
             this.DropDetachedRows();
             if (current >= 0 && this.CurrentItem == null && this.table.Rows.Count > 0)
+            {
                 this.SetCurrentItem(Math.Min(current - removed.Count(x => x < current), this.table.Rows.Count - 1), this.SelectedItems.Count == 0);
+            }
 
             this.RaiseCollectionChanged(GridChangeType.Reset);
         }
 
-        /// <summary>A grid path re-announces the whole grid; a cell path announces that cell to the view or as a change.</summary>
+        /// <summary>
+        /// A grid path re-announces the whole grid; a cell path announces that cell to the view or as a change.
+        /// </summary>
         public override void RefreshValue(string xPath, bool updateOnlyView)
         {
             if (!updateOnlyView && this.TryParseGridXPath(xPath, out var index, out var field) && field != null
                 && index < this.table.Rows.Count && this.table.Columns.Contains(field))
+            {
                 this.OnPropertyChanged($"Items[{index}].{field}");
+            }
             else
+            {
                 this.RaiseCollectionChanged(this.IsGridXPath(xPath) ? GridChangeType.Change : GridChangeType.Reset);
+            }
         }
 
         private List<XElement> RowElements(XElement xml)
@@ -406,12 +508,16 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             return xml?.Elements(this.ItemName).ToList() ?? new List<XElement>();
         }
 
-        /// <summary>Re-reads every row in place, appends new rows and removes rows the XML no longer has.</summary>
+        /// <summary>
+        /// Re-reads every row in place, appends new rows and removes rows the XML no longer has.
+        /// </summary>
         private void FillRows(List<XElement> elements)
         {
             int common = Math.Min(elements.Count, this.table.Rows.Count);
             for (int i = 0; i < common; i++)
+            {
                 this.FillRow(this.table.Rows[i], elements[i]);
+            }
 
             for (int i = common; i < elements.Count; i++)
             {
@@ -421,7 +527,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             }
 
             while (this.table.Rows.Count > elements.Count)
+            {
                 this.table.Rows.RemoveAt(this.table.Rows.Count - 1);
+            }
 
             this.table.AcceptChanges();
             this.DropDetachedRows();
@@ -433,7 +541,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             {
                 var value = ToCellValue(element.Element(column.FieldName)?.Value, column.Type);
                 if (!object.Equals(row[column.FieldName], value))
+                {
                     row[column.FieldName] = value;
+                }
             }
         }
 
@@ -442,14 +552,20 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             return this.Columns.All(x => object.Equals(row[x.FieldName], ToCellValue(element.Element(x.FieldName)?.Value, x.Type)));
         }
 
-        /// <summary>Removes rows no longer in the table from the selection and the current row.</summary>
+        /// <summary>
+        /// Removes rows no longer in the table from the selection and the current row.
+        /// </summary>
         private void DropDetachedRows()
         {
             foreach (var item in this.SelectedItems.Where(x => x.Row.RowState == DataRowState.Detached).ToList())
+            {
                 this.SelectedItems.Remove(item);
+            }
 
             if (this.CurrentItem is DataRowView current && current.Row.RowState == DataRowState.Detached)
+            {
                 this.CurrentItem = null;
+            }
         }
 
         private DataRowView RowView(DataRow row)
@@ -458,31 +574,47 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             return index < 0 ? null : this.Items[index];
         }
 
-        /// <summary>A value from the XML (text) or from the data, in the column's type; empty becomes DBNull.</summary>
+        /// <summary>
+        /// A value from the XML (text) or from the data, in the column's type; empty becomes DBNull.
+        /// </summary>
         private static object ToCellValue(object value, Type type)
         {
             if (value == null || value is DBNull)
+            {
                 return DBNull.Value;
+            }
 
             if (type == null || type.IsInstanceOfType(value))
+            {
                 return value;
+            }
 
             if (value is string text)
             {
                 if (text.Length == 0)
+                {
                     return DBNull.Value;
+                }
 
                 if (type == typeof(bool))
+                {
                     return text == "1" || (text != "0" && bool.Parse(text));
+                }
 
                 if (type == typeof(DateTime))
+                {
                     return XmlConvert.ToDateTime(text, XmlDateTimeSerializationMode.RoundtripKind);
+                }
 
                 if (type == typeof(Guid))
+                {
                     return Guid.Parse(text);
+                }
 
                 if (type.IsEnum)
+                {
                     return Enum.Parse(type, text, true);
+                }
             }
 
             return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
@@ -490,11 +622,15 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         #endregion
 
         #region Current row and selection
-        /// <summary>Makes the row at the 0-based index current and, with updateSelection, the only selected row.</summary>
+        /// <summary>
+        /// Makes the row at the 0-based index current and, with updateSelection, the only selected row.
+        /// </summary>
         public void SetCurrentItem(int index, bool updateSelection)
         {
             if (index < 0 || index >= this.Items.Count)
+            {
                 return;
+            }
 
             var row = this.Items[index];
             this.CurrentItem = row;
@@ -506,13 +642,17 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             }
         }
 
-        /// <summary>0-based indexes of the selected rows, ascending.</summary>
+        /// <summary>
+        /// 0-based indexes of the selected rows, ascending.
+        /// </summary>
         public List<int> GetSelectedRowsIndexes()
         {
             return this.SelectedItems.Select(x => this.GetRowIndex(x.Row)).Where(x => x >= 0).OrderBy(x => x).ToList();
         }
 
-        /// <summary>0-based index of the current row; -1 if none.</summary>
+        /// <summary>
+        /// 0-based index of the current row; -1 if none.
+        /// </summary>
         public int GetFocusedRowIndex()
         {
             return this.GetRowIndex((this.CurrentItem as DataRowView)?.Row);
@@ -524,16 +664,22 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             this.OnPropertyChanged(nameof(this.SelectedItems));
         }
 
-        /// <summary>Lets the grid's and its columns' buttons query whether they can run again.</summary>
+        /// <summary>
+        /// Lets the grid's and its columns' buttons query whether they can run again.
+        /// </summary>
         public void FireButtonsAvailability()
         {
             foreach (var button in this.ButtonItems.Concat(this.Columns.SelectMany(x => x.ButtonItems)))
+            {
                 (button.Command as ICommandPlugin)?.RaiseCanExecuteChanged();
+            }
         }
         #endregion
 
         #region Operations and events
-        /// <summary>Runs an operation of the form on this grid (e.g. "AddItemToList" for a new row).</summary>
+        /// <summary>
+        /// Runs an operation of the form on this grid (e.g. "AddItemToList" for a new row).
+        /// </summary>
         public bool ExecuteOperation(string operationName, object tags = null)
         {
             return this.viewModel?.ExecuteOperation(this, operationName, tags) ?? false;
@@ -567,13 +713,19 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         public override void Dispose()
         {
             if (this.IsDisposed)
+            {
                 return;
+            }
 
             if (this.viewModel is IBusyIndicatorProvider busyIndicator)
+            {
                 busyIndicator.BusyIndicatorVisibilityChanged -= this.OnBusyIndicatorVisibilityChanged;
+            }
 
             if (this.stickyFocusToken != null)
+            {
                 this.SignalManager?.Unsubscribe(this.stickyFocusToken);
+            }
 
             this.DisposeData?.Invoke(this, EventArgs.Empty);
             base.Dispose();
@@ -602,18 +754,26 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         private void ConnectLayout()
         {
             if (this.layoutManager != null && this.layoutProvider != null)
+            {
                 this.layoutManager.Register(this.layoutProvider, this.XPathUI);
+            }
         }
 
-        /// <summary>A row item as Source means a column: the grid control decides, else the model column.</summary>
+        /// <summary>
+        /// A row item as Source means a column: the grid control decides, else the model column.
+        /// </summary>
         public override bool CanModifyAttribute(Dictionary<string, object> parameters)
         {
             var source = this.ColumnSource(parameters);
             if (source == null)
+            {
                 return base.CanModifyAttribute(parameters);
+            }
 
             if (this.layoutProvider is IAttributeModificationSubscriber control)
+            {
                 return control.CanModifyAttribute(parameters);
+            }
 
             return this.FindColumn(source) != null;
         }
@@ -622,10 +782,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         {
             var source = this.ColumnSource(parameters);
             if (source == null)
+            {
                 return base.ModifyAttribute(attribute, value, parameters);
+            }
 
             if (this.layoutProvider is IAttributeModificationSubscriber control)
+            {
                 return control.ModifyAttribute(attribute, value, parameters);
+            }
 
             return this.FindColumn(source)?.ModifyAttribute(attribute, value) ?? false;
         }
@@ -643,7 +807,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         #endregion
 
         #region IFormCache
-        /// <summary>The grid's own cache (row decorations are cached under a fixed key, so the form's cache would share them).</summary>
+        /// <summary>
+        /// The grid's own cache (row decorations are cached under a fixed key, so the form's cache would share them).
+        /// </summary>
         public bool TryGetCacheValue<T>(string key, out T val) where T : class
         {
             lock (this.cache)
@@ -656,11 +822,15 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         public void AddCacheValue<T>(string key, T val) where T : class
         {
             lock (this.cache)
+            {
                 this.cache[key] = val;
+            }
         }
         #endregion
 
-        /// <summary>A grid column as the model sees it.</summary>
+        /// <summary>
+        /// A grid column as the model sees it.
+        /// </summary>
         public class Column : INotifyPropertyChanged
         {
             public Column(string fieldName, UIItem item)
@@ -691,10 +861,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
             public UIMetadata DefaultUIMetadata { get; set; }
 
-            /// <summary>The cell value type (not nullable).</summary>
+            /// <summary>
+            /// The cell value type (not nullable).
+            /// </summary>
             public Type Type { get; }
 
-            /// <summary>The value of an empty cell, where it is not the type's default.</summary>
+            /// <summary>
+            /// The value of an empty cell, where it is not the type's default.
+            /// </summary>
             public object InitValue { get; set; }
 
             public IDropWithDisplayAndSelectionSources DropDown { get; }
@@ -714,7 +888,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
             }
 
-            /// <summary>Takes the column's settings from its UI metadata.</summary>
+            /// <summary>
+            /// Takes the column's settings from its UI metadata.
+            /// </summary>
             internal void ApplyUIMetadata(UIMetadata uiMetadata)
             {
                 this.DefaultUIMetadata = uiMetadata;
@@ -728,15 +904,21 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 this.MaskType = Enum.TryParse(uiMetadata?.MaskType, true, out MaskType maskType) ? maskType : MaskType.None;
                 this.MaskUseAsDisplayFormat = uiMetadata?.MaskUseAsDisplayFormat ?? false;
                 foreach (var name in new[] { nameof(this.Visible), nameof(this.ReadOnly), nameof(this.Header), nameof(this.ToolTip), nameof(this.ShowInColumnChooser), nameof(this.ErrorMessage) })
+                {
                     this.FirePropertyChanged(name);
+                }
             }
 
-            /// <summary>Writes an IColumnModifyAPI attribute to the UI metadata and takes it back; false for other attributes.</summary>
+            /// <summary>
+            /// Writes an IColumnModifyAPI attribute to the UI metadata and takes it back; false for other attributes.
+            /// </summary>
             internal bool ModifyAttribute(string attribute, object value)
             {
                 var property = typeof(IColumnModifyAPI).GetProperty(attribute ?? string.Empty);
                 if (property == null)
+                {
                     return false;
+                }
 
                 // A supported attribute with an unusable value leaves the column as it is.
                 object typed = property.PropertyType == typeof(bool) ? (bool.TryParse(value?.ToString(), out var flag) ? (object)flag : null) : value as string;

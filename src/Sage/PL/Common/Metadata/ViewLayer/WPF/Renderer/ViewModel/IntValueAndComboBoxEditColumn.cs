@@ -3,7 +3,9 @@ using Sage.PL.Common.Metadata.API.DTO;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>Grid column cell: combo box with an integer value.</summary>
+    /// <summary>
+    /// Grid column cell: combo box with an integer value.
+    /// </summary>
     public class IntValueAndComboBoxEditColumn : LabelWithValueAndDropDownList<int?>
     {
         public IntValueAndComboBoxEditColumn(int? value, DataMetadataExt metadata, UIMetadata uiMetadata, UIItem parent, Func<object, bool, object> itemsSourceFunc) : base(value, metadata, uiMetadata, parent, itemsSourceFunc)

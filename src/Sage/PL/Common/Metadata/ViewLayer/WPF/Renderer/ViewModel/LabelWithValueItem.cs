@@ -5,7 +5,9 @@ using Sage.PL.Common.Metadata.API.DTO;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>Item holding a typed value: a user change raises "Value", a value read from the data raises it tagged "OnlyForWPF".</summary>
+    /// <summary>
+    /// Item holding a typed value: a user change raises "Value", a value read from the data raises it tagged "OnlyForWPF".
+    /// </summary>
     public class LabelWithValueItem<T> : UIItem
     {
         private T value;
@@ -39,9 +41,13 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         public override void SetValue(object value, bool notify = true)
         {
             if (notify)
+            {
                 this.Value = ConvertValue(value);
+            }
             else
+            {
                 this.value = ConvertValue(value);
+            }
         }
 
         public override void SetReadValue(object value)
@@ -57,15 +63,23 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             }
         }
 
-        /// <summary>Converts a value to T: null gives default, text items take the text of any value.</summary>
+        /// <summary>
+        /// Converts a value to T: null gives default, text items take the text of any value.
+        /// </summary>
         protected static T ConvertValue(object value)
         {
             if (value == null)
+            {
                 return default(T);
+            }
             if (value is T typed)
+            {
                 return typed;
+            }
             if (typeof(T) == typeof(string))
+            {
                 return (T)(object)value.ToString();
+            }
             return (T)Convert.ChangeType(value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), CultureInfo.InvariantCulture);
         }
     }

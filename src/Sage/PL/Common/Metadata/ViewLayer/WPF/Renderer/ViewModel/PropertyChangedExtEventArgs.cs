@@ -3,7 +3,9 @@ using System.ComponentModel;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>Property change carrying tags; "OnlyForWPF" marks a change meant for the view alone.</summary>
+    /// <summary>
+    /// Property change carrying tags; "OnlyForWPF" marks a change meant for the view alone.
+    /// </summary>
     public class PropertyChangedExtEventArgs : PropertyChangedEventArgs
     {
         public PropertyChangedExtEventArgs(string propertyName, params string[] tags) : base(propertyName)

@@ -9,7 +9,9 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Providers;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>Drop-down queried on the server; chosen ids are preloaded, and an optional filter panel feeds the query.</summary>
+    /// <summary>
+    /// Drop-down queried on the server; chosen ids are preloaded, and an optional filter panel feeds the query.
+    /// </summary>
     public abstract class ServerModeLabelWithValueAndLookUpEdit : LabelWithValueItem<int?>, IDropWithDisplayAndSelectionSources, IServerModeLabelWithValueAndDropDownList, IUIItemWithSubItems
     {
         protected ServerModeLabelWithValueAndLookUpEdit(string name, int? value, DataMetadataExt metadata, UIMetadata uiMetadata, UIItem parent, DropDownListOptions options, IServerModeQueryableSource queryableSource, ServerModePreloadedSource preloadedSource) : base(value, metadata, uiMetadata, parent)
@@ -40,7 +42,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         public bool? AutoPopup => this.UIMetadata?.AutoPopup;
 
-        /// <summary>Nothing to do: no filter of the list depends on the grid row being edited.</summary>
+        /// <summary>
+        /// Nothing to do: no filter of the list depends on the grid row being edited.
+        /// </summary>
         public void ConfigureGridRow(int rowIndex)
         {
         }
@@ -55,14 +59,18 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             this.DisplayItemsSourceChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>Takes a chosen id: its row is preloaded and the value is stored without a change event.</summary>
+        /// <summary>
+        /// Takes a chosen id: its row is preloaded and the value is stored without a change event.
+        /// </summary>
         public void SetCurrentId(int id)
         {
             this.UpdateCachedIds(new[] { id });
             this.SetValue(id, false);
         }
 
-        /// <summary>Items of the filter panel.</summary>
+        /// <summary>
+        /// Items of the filter panel.
+        /// </summary>
         public IList<UIItem> SubItems { get; private set; } = new List<UIItem>();
 
         public void AddFilterItems(IEnumerable<UIItem> items)

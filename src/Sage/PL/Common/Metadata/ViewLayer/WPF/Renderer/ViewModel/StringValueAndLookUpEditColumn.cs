@@ -4,7 +4,9 @@ using Sage.PL.Common.Metadata.API.DTO;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>Grid column cell: look-up with a text key.</summary>
+    /// <summary>
+    /// Grid column cell: look-up with a text key.
+    /// </summary>
     public class StringValueAndLookUpEditColumn : LabelWithValueAndLookUpEdit<string>
     {
         public StringValueAndLookUpEditColumn(string value, DataMetadataExt metadata, UIMetadata uiMetadata, UIItem parent, Func<object, bool, object> itemsSourceFunc, IEnumerable<DropDownListColumn> columns) : base(value, metadata, uiMetadata, parent, itemsSourceFunc, columns)

@@ -4,7 +4,9 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>Tab panel whose pages are its items; the first page is selected at the start.</summary>
+    /// <summary>
+    /// Tab panel whose pages are its items; the first page is selected at the start.
+    /// </summary>
     public class TabUIItem : ComplexUIItem
     {
         private int selectedIndex;
@@ -13,14 +15,18 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         {
         }
 
-        /// <summary>Index of the shown page; changes are ignored while StickyTabMode holds the current page.</summary>
+        /// <summary>
+        /// Index of the shown page; changes are ignored while StickyTabMode holds the current page.
+        /// </summary>
         public int SelectedIndex
         {
             get => this.selectedIndex;
             set
             {
                 if (this.StickyTabMode || this.selectedIndex == value)
+                {
                     return;
+                }
                 this.selectedIndex = value;
                 this.OnPropertyChanged();
             }
@@ -28,7 +34,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         public bool StickyTabMode { get; set; }
 
-        /// <summary>Name of the shown page (its UI metadata name, else its own); null without pages.</summary>
+        /// <summary>
+        /// Name of the shown page (its UI metadata name, else its own); null without pages.
+        /// </summary>
         public string SelectedTabName
         {
             get

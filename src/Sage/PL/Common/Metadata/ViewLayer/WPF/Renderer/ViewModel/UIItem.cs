@@ -11,7 +11,9 @@ using Sage.PL.Common.Wpf.Prism;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
-    /// <summary>Element of the form's item tree, bound to a data path (XPath) and a UI metadata node (XPathUI).</summary>
+    /// <summary>
+    /// Element of the form's item tree, bound to a data path (XPath) and a UI metadata node (XPathUI).
+    /// </summary>
     public class UIItem : INotifyPropertyChanged, IDisposable, IAttributeModificationSubscriber, IUserSettingsSubscriber
     {
         private readonly object validationLock = new object();
@@ -69,7 +71,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             }
         }
 
-        /// <summary>Data path: an explicitly set path, otherwise the metadata's current path.</summary>
+        /// <summary>
+        /// Data path: an explicitly set path, otherwise the metadata's current path.
+        /// </summary>
         public string XPath
         {
             get => this.xPath ?? this.Metadata?.XPath;
@@ -103,7 +107,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             }
         }
 
-        /// <summary>Own edit mode once set; otherwise the parent's.</summary>
+        /// <summary>
+        /// Own edit mode once set; otherwise the parent's.
+        /// </summary>
         public virtual bool IsEditMode
         {
             get => this.isEditMode ?? this.Parent?.IsEditMode ?? false;
@@ -115,7 +121,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             }
         }
 
-        /// <summary>Drops the own edit mode so the item follows its parent again.</summary>
+        /// <summary>
+        /// Drops the own edit mode so the item follows its parent again.
+        /// </summary>
         protected internal virtual void InheritEditMode()
         {
             this.isEditMode = null;
@@ -149,10 +157,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         public IAttributeModificationSubscriber RelatedAttributeModificationSubscriber { get; set; }
 
-        /// <summary>Type of the value the item holds; null for items without a value.</summary>
+        /// <summary>
+        /// Type of the value the item holds; null for items without a value.
+        /// </summary>
         public virtual Type ValueType => null;
 
-        /// <summary>Type of the bound data: the metadata type (nullable when the data is), else ValueType.</summary>
+        /// <summary>
+        /// Type of the bound data: the metadata type (nullable when the data is), else ValueType.
+        /// </summary>
         public Type DataValueType => this.Metadata?.Type?.MakeNullable(this.Metadata.IsNullable) ?? this.ValueType;
 
         public virtual bool TrimValueAfterUpdate => false;
@@ -163,17 +175,23 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             return null;
         }
 
-        /// <summary>Sets the value; with notify false the value is stored without any change event.</summary>
+        /// <summary>
+        /// Sets the value; with notify false the value is stored without any change event.
+        /// </summary>
         public virtual void SetValue(object value, bool notify = true)
         {
         }
 
-        /// <summary>Sets a value read from the data; the change is announced to the view only.</summary>
+        /// <summary>
+        /// Sets a value read from the data; the change is announced to the view only.
+        /// </summary>
         public virtual void SetReadValue(object value)
         {
         }
 
-        /// <summary>Re-announces the value: to the view only, or as a change the view model handles.</summary>
+        /// <summary>
+        /// Re-announces the value: to the view only, or as a change the view model handles.
+        /// </summary>
         public virtual void RefreshValue(string xPath, bool updateOnlyView)
         {
             this.OnPropertyChanged(updateOnlyView ? new PropertyChangedExtEventArgs("Value", "OnlyForWPF") : new PropertyChangedEventArgs("Value"));
@@ -194,7 +212,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         public MessageSeverity ValidationStatus => this.ValidationMessages.HighestSeverity;
 
-        /// <summary>Adds a message without raising events (callers run on worker threads); FireAllValidationMessages shows it.</summary>
+        /// <summary>
+        /// Adds a message without raising events (callers run on worker threads); FireAllValidationMessages shows it.
+        /// </summary>
         public void AddValidationMessage(DataFieldMessage message)
         {
             lock (this.validationLock)
@@ -213,10 +233,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 this.localMessage = null;
             }
             if (fire)
+            {
                 this.FireAllValidationMessages(true);
+            }
         }
 
-        /// <summary>Announces the messages of the items whose messages changed, or of all with force.</summary>
+        /// <summary>
+        /// Announces the messages of the items whose messages changed, or of all with force.
+        /// </summary>
         public virtual void FireAllValidationMessages(bool force = false)
         {
             bool changed;
@@ -232,7 +256,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             }
         }
 
-        /// <summary>Turns the item's error message (UI metadata ErrorMessage, set by the form's rules) into its own Error; true when no error remains.</summary>
+        /// <summary>
+        /// Turns the item's error message (UI metadata ErrorMessage, set by the form's rules) into its own Error; true when no error remains.
+        /// </summary>
         public virtual bool Validate(object value, bool fireMessages)
         {
             var errorMessage = this.UIMetadata?.ErrorMessage;
@@ -240,18 +266,26 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             lock (this.validationLock)
             {
                 if (this.localMessage != null)
+                {
                     this.validationMessages.Remove(this.localMessage);
+                }
                 this.validationChanged |= this.localMessage != null || message != null;
                 this.localMessage = message;
                 if (message != null)
+                {
                     this.validationMessages.Merge(message);
+                }
             }
             if (fireMessages)
+            {
                 this.FireAllValidationMessages();
+            }
             return this.ValidationStatus != MessageSeverity.Error;
         }
 
-        /// <summary>Validates this item and everything below it with their current values.</summary>
+        /// <summary>
+        /// Validates this item and everything below it with their current values.
+        /// </summary>
         public virtual bool Validate(UIItem source)
         {
             this.ValidateTree();
@@ -269,7 +303,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         {
         }
 
-        /// <summary>Announces the properties read from the UI metadata after it was replaced.</summary>
+        /// <summary>
+        /// Announces the properties read from the UI metadata after it was replaced.
+        /// </summary>
         public virtual void OnUIMetadataReady()
         {
             this.OnPropertyChanged(nameof(this.IsVisible));
@@ -288,11 +324,15 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             return this.RelatedAttributeModificationSubscriber?.CanModifyAttribute(parameters) ?? true;
         }
 
-        /// <summary>Hands on to the related subscriber, adopts the UI metadata it returns, else sets the same-named property.</summary>
+        /// <summary>
+        /// Hands on to the related subscriber, adopts the UI metadata it returns, else sets the same-named property.
+        /// </summary>
         public virtual bool ModifyAttribute(string attribute, object value, Dictionary<string, object> parameters)
         {
             if (!parameters.ContainsKey("Source"))
+            {
                 parameters["Source"] = this;
+            }
             bool result = this.RelatedAttributeModificationSubscriber?.ModifyAttribute(attribute, value, parameters) ?? false;
             bool adopted = parameters.TryGetValue("UIMetadata", out var fresh) && fresh is UIMetadata;
             if (adopted)
@@ -321,12 +361,16 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             return property != null;
         }
 
-        /// <summary>Sets a public writable property by name, converting the value to its type; false when there is none.</summary>
+        /// <summary>
+        /// Sets a public writable property by name, converting the value to its type; false when there is none.
+        /// </summary>
         protected static bool SetPropertyValue(object target, string propertyName, object value)
         {
             var property = target?.GetType().GetProperty(propertyName);
             if (property == null || !property.CanWrite)
+            {
                 return false;
+            }
             var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
             property.SetValue(target, value == null || type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type, CultureInfo.InvariantCulture));
             return true;
@@ -348,11 +392,15 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
         #endregion
 
-        /// <summary>Releases the item's subscriptions; children are disposed by the view model's walk.</summary>
+        /// <summary>
+        /// Releases the item's subscriptions; children are disposed by the view model's walk.
+        /// </summary>
         public virtual void Dispose()
         {
             if (this.IsDisposed)
+            {
                 return;
+            }
             this.IsDisposed = true;
             this.PropertyChanged = null;
         }
