@@ -68,6 +68,12 @@ namespace Renderer.Tests
             this.managers.SetEditStatus(false);
             Assert.Null(item.UIMetadata.ErrorMessage);
             Assert.True(item.Validate(null, false));
+
+            // A Condition that can no longer be evaluated (the field cleared) does not hold either.
+            this.managers.SetEditStatus(true);
+            this.form.Values["Amount"] = null;
+            this.managers.SetBusinessData("Amount", null);
+            Assert.Null(item.UIMetadata.ErrorMessage);
         }
 
         [Fact]

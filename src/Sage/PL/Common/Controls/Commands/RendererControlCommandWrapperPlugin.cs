@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Prism.Commands;
 using Sage.PL.App.Interfaces.Commands;
 
 namespace Sage.PL.Common.Controls.Commands
@@ -61,7 +62,7 @@ namespace Sage.PL.Common.Controls.Commands
             {
                 if (Set(ref this.isEnabled, value))
                 {
-                    CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+                    RaiseCanExecuteChanged();
                 }
             }
         }
@@ -92,7 +93,20 @@ namespace Sage.PL.Common.Controls.Commands
 
         public void Execute(object parameter) => this.command.Execute(parameter);
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        /// <summary>
+        /// Raised through the wrapped command where it can be: a rule may set IsEnabled off the UI thread, and the command brings the event to the thread that created it.
+        /// </summary>
+        public void RaiseCanExecuteChanged()
+        {
+            if (this.command is DelegateCommandBase wrapped)
+            {
+                wrapped.RaiseCanExecuteChanged();
+            }
+            else
+            {
+                CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
 
         private bool Set<TValue>(ref TValue field, TValue value, [CallerMemberName] string propertyName = null)
         {

@@ -188,7 +188,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             public bool DependsOn(CalculatingConditionsManagers.Change change) => (this.condition?.DependsOn(change) ?? false) || (this.value?.DependsOn(change) ?? false);
 
             /// <summary>
-            /// The value to apply: Value when the Condition holds (or is absent), else the Condition's own result when there is no Value; restore when a Condition with a Value does not hold.
+            /// The value to apply: Value when the Condition holds (or is absent), else the Condition's own result when there is no Value; restore when a Condition with a Value does not hold or cannot be evaluated.
             /// </summary>
             public bool TryGetValue(IFormDataProvider provider, IDictionary<string, object> variables, out object result, out bool restore)
             {
@@ -197,7 +197,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 object holds = true;
                 if (this.condition != null && !this.condition.TryEvaluate(provider, variables, out holds))
                 {
-                    return false;
+                    // A Condition that cannot be evaluated (a field it compares cleared to null) does not hold.
+                    restore = this.value != null;
+                    return restore;
                 }
                 if (this.value == null)
                 {

@@ -13,7 +13,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
     /// </summary>
     internal sealed class FormExpression
     {
-        private static readonly Regex Tokens = new Regex(@"""(?:[^""\\]|\\.)*""|'(?<text>(?:[^']|'')*)'|\$(?<var>\w+)(?:\s*\(\s*'(?<arg>(?:[^']|'')*)'\s*\)|(?<call>\s*\())?|(?<![\w.$])(?<name>[A-Za-z_]\w*(?:\.[A-Za-z_]\w*)*)(?<call>\s*\()?", RegexOptions.Compiled);
+        private static readonly Regex Tokens = new Regex(@"""(?:[^""\\]|\\.)*""|'(?<text>(?:[^']|'')*)'|\$(?<var>\w+)(?:\s*\((?<arg>(?:'(?:[^']|'')*'|""(?:[^""\\]|\\.)*""|[^()'""])*)\)|(?<call>\s*\())?|(?<![\w.$])(?<name>[A-Za-z_]\w*(?:\.[A-Za-z_]\w*)*)(?<call>\s*\()?", RegexOptions.Compiled);
         private static readonly HashSet<string> Reserved = new HashSet<string>(new Interpreter().ReferencedTypes.Select(t => t.Name).Concat(new[] { "true", "false", "null", "new", "typeof", "is", "as", "default" }));
 
         private readonly string text;
@@ -72,7 +72,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 }
                 foreach (var c in this.calls)
                 {
-                    interpreter.SetVariable(c.Key, provider.InvokeDataFunction(c.Value.Key, c.Value.Value));
+                    object argument = string.IsNullOrWhiteSpace(c.Value.Value) ? null : interpreter.Eval(c.Value.Value);
+                    interpreter.SetVariable(c.Key, provider.InvokeDataFunction(c.Value.Key, argument?.ToString()));
                 }
                 foreach (var fn in this.functions)
                 {
@@ -101,9 +102,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 this.Names.Add(name);
                 if (m.Groups["arg"].Success)
                 {
-                    // A call with a text argument is made before the evaluation, so that its result keeps its runtime type.
+                    // A call whose argument holds no call is made before the evaluation, with the argument's value, so that its result keeps its runtime type.
                     string alias = "_call" + this.calls.Count;
-                    this.calls[alias] = new KeyValuePair<string, string>(name, ODataParseHelper.TranslateEscapeSequence(m.Groups["arg"].Value));
+                    this.calls[alias] = new KeyValuePair<string, string>(name, Tokens.Replace(m.Groups["arg"].Value, Rewrite));
                     return alias;
                 }
                 if (call)
