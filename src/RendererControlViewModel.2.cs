@@ -494,6 +494,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 perms = perms.Distinct().ToList();
 
                 permisionsData = permissionsService.GetPermissionsData(perms);
+                calculatingConditionsManagers.PermissionsLoaded();
             }).ConfigureAwait(true);
         }
 

@@ -648,11 +648,22 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
     public object GetValueByName(string name)
     {
+      return GetValueByXPath(GetXPathByName(name));
+    }
+
+    public Type GetTypeByName(string name)
+    {
+      var metadata = loadedDataMetadata.FindByXPath(GetXPathByName(name).RemoveElementIndexes()) as SimpleDataMetadata;
+      return metadata?.Type.MakeNullable(true);
+    }
+
+    private string GetXPathByName(string name)
+    {
       var oxPath = XPathExtensions.JoinWithRoot(name.Replace(NameSeparator, XPathExtensions.Separator));
       // A name without the loaded data prefix is resolved under the loaded data root. For example,
       // the name "A.B" becomes the path for A/B under loadedDataXPath.
-      if (!oxPath.StartsWith(loadedDataXPath)) oxPath = XPathExtensions.JoinWithRoot(loadedDataXPath, oxPath);
-      return GetValueByXPath(oxPath);
+      if (oxPath != loadedDataXPath && !oxPath.StartsWith(loadedDataXPath + XPathExtensions.Separator)) oxPath = XPathExtensions.JoinWithRoot(loadedDataXPath, oxPath);
+      return oxPath;
     }
 
     public bool IsPermission(string name)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sage.PL.Common.Metadata.API.DTO;
@@ -77,6 +78,40 @@ namespace Renderer.Tests
         }
 
         [Fact]
+        public void TwoRulesOnOneAttributeShowTheRuleThatHoldsAndRestoreTheValueFromBeforeBoth()
+        {
+            var item = CreateItem(
+                new AttributeModifier { Attribute = "ErrorMessage", Condition = "Amount < 0", Value = "'Negative'" },
+                new AttributeModifier { Attribute = "ErrorMessage", Condition = "Amount > 100", Value = "'Too big'" });
+
+            SetAmount(150);
+            Assert.Equal("Too big", item.UIMetadata.ErrorMessage);
+
+            SetAmount(-5);
+            Assert.Equal("Negative", item.UIMetadata.ErrorMessage);
+
+            SetAmount(50);
+            Assert.Null(item.UIMetadata.ErrorMessage);
+            Assert.True(item.Validate(null, false));
+        }
+
+        [Fact]
+        public void AnEmptyFieldOfAValueTypeComparesWithNullAndWithNumbers()
+        {
+            this.form.Types["Amount"] = typeof(int?);
+            var item = CreateItem(new AttributeModifier { Attribute = "ErrorMessage", Condition = "Amount == null || Amount > 100", Value = "'Missing or too large'" });
+
+            SetAmount(150);
+            Assert.Equal("Missing or too large", item.UIMetadata.ErrorMessage);
+
+            SetAmount(50);
+            Assert.Null(item.UIMetadata.ErrorMessage);
+
+            SetAmount(null);
+            Assert.Equal("Missing or too large", item.UIMetadata.ErrorMessage);
+        }
+
+        [Fact]
         public void PermissionCallsInTheFirstCommitsFormEvaluateThroughInvokeDataFunction()
         {
             var item = CreateItem(
@@ -93,11 +128,21 @@ namespace Renderer.Tests
         }
 
         /// <summary>
-        /// The view model's part: field values, no permissions, and the UI metadata rewritten with the attribute.
+        /// A user's change of Amount, as the form reports it.
+        /// </summary>
+        private void SetAmount(int? amount)
+        {
+            this.form.Values["Amount"] = amount;
+            this.managers.SetBusinessData("Amount", amount);
+        }
+
+        /// <summary>
+        /// The view model's part: field values and types, no permissions, and the UI metadata rewritten with the attribute.
         /// </summary>
         private sealed class Form : IFormDataProvider, IAttributeModificationSubscriber
         {
             public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+            public readonly Dictionary<string, Type> Types = new Dictionary<string, Type>();
             public readonly List<string> Calls = new List<string>();
 
             public bool IsCacheMode => false;
@@ -112,6 +157,8 @@ namespace Renderer.Tests
             }
 
             public object GetValueByName(string name) => this.Values.TryGetValue(name, out object value) ? value : null;
+
+            public Type GetTypeByName(string name) => this.Types.TryGetValue(name, out Type type) ? type : null;
 
             public object InvokeDataFunction(string function, string parameter)
             {

@@ -7,7 +7,7 @@ namespace Renderer.Tests
     public class FormStateDictionaryManagerTests
     {
         [Fact]
-        public void OnlyRegisteredSettingItemsGoToTheUserSettingsAndComeBack()
+        public void OnlyRegisteredSettingItemsAreSavedAndRestoredOnesReachTheirToggles()
         {
             var form = new FormStateDictionaryManager(null);
             form.RegisterSettingItem("ShowClosed", _ => { });
@@ -15,13 +15,17 @@ namespace Renderer.Tests
             var settings = form.GetUserSettings();
             Assert.Equal(new Dictionary<string, object> { { "ShowClosed", true } }, settings);
 
-            var applied = new List<object>();
+            // RestoreUserSettings asks the subscribers that use settings, before AddFormCommandItems
+            // registers the toggles and reads their state through InitValue.
             var next = new FormStateDictionaryManager(null);
+            Assert.True(next.UseUserSettings);
+            next.SetUserSettings(settings);
+            Assert.True(next.InitValue("ShowClosed", false));
+
+            var applied = new List<object>();
             next.RegisterSettingItem("ShowClosed", applied.Add);
-            next.SetUserSettings(new Dictionary<string, object>(settings) { { "Filter", "y" } });
-            Assert.Equal(new object[] { true }, applied);
-            Assert.True(next.TryGetValue("ShowClosed", out var showClosed) && true.Equals(showClosed));
-            Assert.False(next.TryGetValue("Filter", out _));
+            next.SetUserSettings(new Dictionary<string, object> { { "ShowClosed", false } });
+            Assert.Equal(new object[] { false }, applied);
         }
     }
 }

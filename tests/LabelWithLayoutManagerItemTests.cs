@@ -44,6 +44,7 @@ namespace Renderer.Tests
             public bool IsEditMode => false;
             public void SetValueByXPath(string xPath, object value, bool includeUI) { }
             public object GetValueByName(string name) => null;
+            public Type GetTypeByName(string name) => null;
             public object InvokeDataFunction(string function, string parameter) => null;
             public bool TryGetVariableValue(string name, out object value) { value = null; return false; }
         }

@@ -21,16 +21,10 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Managers
             this.managers = managers;
         }
 
-        public bool UseUserSettings
-        {
-            get
-            {
-                lock (this.sync)
-                {
-                    return this.settingItems.Count > 0;
-                }
-            }
-        }
+        /// <summary>
+        /// Always: the settings are restored before the toggles register their setting items.
+        /// </summary>
+        public bool UseUserSettings => true;
 
         public string UserSettingsSubscriberName => "#FormState";
 
@@ -152,14 +146,12 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Managers
             }
         }
 
+        /// <summary>
+        /// Stores every restored setting, so that a toggle registered later starts from it.
+        /// </summary>
         public void SetUserSettings(Dictionary<string, object> settings)
         {
-            Dictionary<string, object> stored;
-            lock (this.sync)
-            {
-                stored = settings.Where(s => this.settingItems.ContainsKey(s.Key)).ToDictionary(s => s.Key, s => s.Value);
-            }
-            StoreValues(stored, false, false);
+            StoreValues(settings, false, false);
         }
     }
 }

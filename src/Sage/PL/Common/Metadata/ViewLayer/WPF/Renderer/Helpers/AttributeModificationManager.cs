@@ -116,10 +116,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 {
                     continue;
                 }
+                // Another rule on the same attribute that holds: its value shows when this one stops
+                // holding, and it keeps the value from before any of them applied.
+                var other = Select(r => r != rule && r.Applied && ReferenceEquals(r.Item, rule.Item) && r.Attribute == rule.Attribute).FirstOrDefault();
                 if (restore)
                 {
-                    // The Condition stopped holding: the attribute goes back to what it was before the rule applied.
-                    if (rule.Applied && Modify(rule, rule.Original))
+                    // The Condition stopped holding: the attribute shows the other rule's value, else
+                    // goes back to what it was before the rules applied.
+                    if (rule.Applied && Modify(rule, other != null ? other.LastValue : rule.Original))
                     {
                         rule.Applied = false;
                     }
@@ -129,7 +133,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 {
                     continue;
                 }
-                object original = rule.Applied ? rule.Original : rule.Item.GetAttribute(rule.Attribute);
+                object original = rule.Applied ? rule.Original : other != null ? other.Original : rule.Item.GetAttribute(rule.Attribute);
                 // A rule counts as applied only when its item took it; else it is evaluated again at the next recalculation.
                 rule.Evaluated = Modify(rule, value);
                 if (rule.Evaluated)
@@ -179,7 +183,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             public object LastValue { get; set; }
 
             /// <summary>
-            /// The attribute's value before the rule applied.
+            /// The attribute's value before any rule on it applied.
             /// </summary>
             public object Original { get; set; }
 

@@ -103,6 +103,18 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         }
 
         /// <summary>
+        /// The form's permissions were loaded ($Permission reads them). The rules that read them are
+        /// evaluated again at the next flush: the end of the load's scope, or UpdateWidgetPermissions.
+        /// </summary>
+        internal void PermissionsLoaded()
+        {
+            lock (this.sync)
+            {
+                this.pending.Names.Add("$Permission");
+            }
+        }
+
+        /// <summary>
         /// Resets the record's statuses and drops pending changes; registrations, $Linked and $Navigation stay.
         /// </summary>
         public void SetInitialState()

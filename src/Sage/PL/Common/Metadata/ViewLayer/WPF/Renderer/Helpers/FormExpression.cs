@@ -56,7 +56,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 var interpreter = new Interpreter();
                 foreach (var f in this.fields)
                 {
-                    interpreter.SetVariable(f.Value, provider.GetValueByName(f.Key));
+                    // Declared with its metadata type, so that an empty field compares as well.
+                    object value = provider.GetValueByName(f.Key);
+                    interpreter.SetVariable(f.Value, value, provider.GetTypeByName(f.Key) ?? value?.GetType() ?? typeof(object));
                 }
                 foreach (var v in this.variables)
                 {

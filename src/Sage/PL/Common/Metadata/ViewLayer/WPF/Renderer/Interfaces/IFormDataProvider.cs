@@ -1,3 +1,4 @@
+using System;
 using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces
@@ -22,6 +23,11 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces
         void SetValueByXPath(string xPath, object value, bool includeUI);
 
         object GetValueByName(string name);
+
+        /// <summary>
+        /// The metadata type of the named field, nullable for value types; null when it has none.
+        /// </summary>
+        Type GetTypeByName(string name);
 
         object InvokeDataFunction(string function, string parameter);
 
