@@ -18,9 +18,9 @@ namespace DevExpress.Xpf.Grid
         public event EventHandler<EditorEventArgs> HiddenEditor;
 
         /// <summary>
-        /// The view is drawn by no one, so its focus is that of the grid control that owns it.
+        /// Whether the view is its grid's focused view; a grid's only view is.
         /// </summary>
-        public bool IsFocusedView => this.DataControl?.IsKeyboardFocusWithin ?? false;
+        public bool IsFocusedView => this.DataControl?.View == this;
 
         public IEnumerable<ColumnBase> ColumnChooserColumns => this.Columns.Where(c => !c.Visible);
 

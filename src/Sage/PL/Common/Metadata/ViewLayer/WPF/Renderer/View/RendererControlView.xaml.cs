@@ -1,6 +1,11 @@
 using DevExpress.Xpf.Grid;
+using Sage.PL.Common.Interfaces.CardIndex;
 using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls;
+using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers;
 using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -34,7 +39,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
         }
 
         /// <summary>
-        /// Shows the form's commands and gives each shortcut a key binding that runs its command, in place of the last load's.
+        /// Shows the form's commands and gives each shortcut, context-menu entry, form button and
+        /// toolbar command with a key gesture a key binding that runs its command, in place of the
+        /// last load's.
         /// </summary>
         private void Model_AddMenuOperationsInputBindings()
         {
@@ -47,10 +54,44 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
             }
             foreach (var shortcut in model.KeyboardShortsuts)
             {
-                if (shortcut.HotKey != null)
+                this.AddKeyBinding(shortcut.Command, shortcut.HotKey);
+            }
+            this.AddMenuKeyBindings(model.ContextMenuItemsAll);
+            foreach (var item in model.UIItems.GetAllComplexUIItems())
+            {
+                foreach (var command in item.Commands)
                 {
-                    this.InputBindings.Add(new KeyBinding(shortcut.Command, shortcut.HotKey));
+                    this.AddKeyBinding(command, command.KeyGesture);
                 }
+                // Every container's form buttons with those of its multi-buttons, as the model's
+                // ButtonItemsAll lists them for the root.
+                foreach (var button in item.ButtonItems.Concat(item.ButtonItems.OfType<MultiButtonItem>().SelectMany(x => x.ButtonItems)))
+                {
+                    this.AddKeyBinding(button.Command, button.KeyGesture as KeyGesture);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Binds the context-menu entries' key gestures, and those of their sub-entries.
+        /// </summary>
+        private void AddMenuKeyBindings(IEnumerable<CardIndexMenuOperation> entries)
+        {
+            foreach (var entry in entries)
+            {
+                this.AddKeyBinding(entry.Command, entry.HotKey);
+                this.AddMenuKeyBindings(entry.CardIndexMenuOperations);
+            }
+        }
+
+        /// <summary>
+        /// Adds a key binding that runs the command, when there is a gesture.
+        /// </summary>
+        private void AddKeyBinding(ICommand command, KeyGesture gesture)
+        {
+            if (gesture != null)
+            {
+                this.InputBindings.Add(new KeyBinding(command, gesture));
             }
         }
 
@@ -71,11 +112,11 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
         /// <summary>
         /// Gives the hosted grid one column per model column, in the model's order, with the model column as DataContext; hooks the grid's editing handlers to its view.
         /// </summary>
-        private void GridHost_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void GridHost_Initialized(object sender, EventArgs e)
         {
             var control = (MetaDataGridControl)((Border)sender).Child;
             control.Columns.Clear();
-            if (e.NewValue is GridUIItem grid)
+            if (((Border)sender).DataContext is GridUIItem grid)
             {
                 var view = (TableView)control.View;
                 view.CellValueChanged -= control.TableView_CellValueChanged;
@@ -101,6 +142,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
                     });
                 }
             }
+        }
+
+        /// <summary>
+        /// Sets the hosted grid up again for the Border's new DataContext.
+        /// </summary>
+        private void GridHost_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            this.GridHost_Initialized(sender, EventArgs.Empty);
         }
     }
 }
