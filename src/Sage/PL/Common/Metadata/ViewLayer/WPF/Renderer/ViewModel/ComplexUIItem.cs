@@ -9,7 +9,7 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
     /// <summary>
-    /// Item holding other items (form, panel, row template, tab page, toolbar), laid out in columns.
+    /// Item holding other items (form, panel, row template, tab page, toolbar).
     /// </summary>
     public class ComplexUIItem : UIItem, IUIItemWithSubItems
     {
@@ -21,28 +21,17 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// Builds a container with one item list per column named in the fields' UI metadata.
+        /// Builds the container of the fields, which are added to it afterwards.
         /// </summary>
         public static ComplexUIItem Create(DataMetadataExt metadata, UIItem parent, UIMetadata uiMetadata, IEnumerable<Tuple<DataMetadataExt, UIMetadata>> fields)
         {
-            var item = new ComplexUIItem(metadata.Name, metadata, uiMetadata, parent);
-            int columns = fields.Select(x => x.Item2?.Column ?? 0).DefaultIfEmpty(0).Max() + 1;
-            for (int i = 0; i < columns; i++)
-            {
-                item.ItemColumns.Add(new ObservableCollection<UIItem>());
-            }
-            return item;
+            return new ComplexUIItem(metadata.Name, metadata, uiMetadata, parent);
         }
 
         /// <summary>
         /// All child items in the order they were added.
         /// </summary>
         public IList<UIItem> AllItems { get; } = new ObservableCollection<UIItem>();
-
-        /// <summary>
-        /// Child items per column (toolbars use slot 0 for the left and 2 for the right side).
-        /// </summary>
-        public ObservableCollection<ObservableCollection<UIItem>> ItemColumns { get; } = new ObservableCollection<ObservableCollection<UIItem>>();
 
         public void AddItem(UIItem item, int column = 0)
         {
@@ -51,11 +40,6 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 item.Parent = this;
             }
             this.AllItems.Add(item);
-            while (this.ItemColumns.Count <= column)
-            {
-                this.ItemColumns.Add(new ObservableCollection<UIItem>());
-            }
-            this.ItemColumns[column].Add(item);
         }
 
         /// <summary>
@@ -130,7 +114,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// First item below this one (depth-first, parents before children) that matches; toolbar items only on request.
+        /// First item below this one (depth-first, parents before children) that matches; toolbar
+        /// items only on request.
         /// </summary>
         public UIItem FindItemByPredicate(Func<UIItem, bool> predicate, bool includeCommandContainers)
         {

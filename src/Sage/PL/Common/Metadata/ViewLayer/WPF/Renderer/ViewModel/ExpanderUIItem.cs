@@ -1,10 +1,9 @@
-using System.Collections.ObjectModel;
 using Sage.PL.Common.Metadata.API.DTO;
 
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
     /// <summary>
-    /// Collapsible panel; some of its items are also shown in its header.
+    /// Collapsible panel.
     /// </summary>
     public class ExpanderUIItem : ComplexUIItem
     {
@@ -12,15 +11,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         {
         }
 
-        public ObservableCollection<UIItem> HeaderItems { get; } = new ObservableCollection<UIItem>();
-
         public void AddItem(UIItem item, bool showInHeader)
         {
             this.AddItem(item, 0);
-            if (showInHeader)
-            {
-                this.HeaderItems.Add(item);
-            }
         }
     }
 }
