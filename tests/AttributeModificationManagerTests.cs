@@ -112,7 +112,7 @@ namespace Renderer.Tests
         }
 
         [Fact]
-        public void PermissionCallsInTheFirstCommitsFormEvaluateThroughInvokeDataFunction()
+        public void PermissionCallsWithSingleQuotedEscapedTextEvaluateThroughInvokeDataFunction()
         {
             var item = CreateItem(
                 new AttributeModifier { Attribute = "IsVisible", Value = "$Permission('P1')" },
@@ -137,7 +137,8 @@ namespace Renderer.Tests
         }
 
         /// <summary>
-        /// The view model's part: field values and types, no permissions, and the UI metadata rewritten with the attribute.
+        /// The view model's part: field values and types, no permissions, and the UI metadata
+        /// rewritten with the attribute.
         /// </summary>
         private sealed class Form : IFormDataProvider, IAttributeModificationSubscriber
         {

@@ -15,8 +15,11 @@ namespace Renderer.Tests
 {
     public class LabelWithLayoutManagerItemTests
     {
-        // Stands in for RendererControlViewModel: its data operations read and save UserSettingsElement entries.
-        class Host : IMetadataViewModel
+        /// <summary>
+        /// Stands in for RendererControlViewModel: its data operations read and save
+        /// UserSettingsElement entries.
+        /// </summary>
+        private sealed class Host : IMetadataViewModel
         {
             public readonly List<UserSettingsElement> Saved = new List<UserSettingsElement>();
             public readonly List<ExecuteOperationArgs> Operations = new List<ExecuteOperationArgs>();
@@ -24,7 +27,9 @@ namespace Renderer.Tests
             public AttributeModificationManager AttributeModificationManager { get; } = new AttributeModificationManager();
             public string ModuleCode => "Crm";
 
-            // As CreateItemsSource: the "Read" of the relation's data type with its filters applied.
+            /// <summary>
+            /// As CreateItemsSource: the "Read" of the relation's data type with its filters applied.
+            /// </summary>
             public object[] Read(DataRelation relation) =>
                 Saved.Where(e => relation.Filters.All(f => f.Value == $"App eq '{e.App}'" || f.Value == $"SettingKey eq '{e.SettingKey}'")).ToArray();
 
@@ -32,7 +37,9 @@ namespace Renderer.Tests
             {
                 Operations.Add(args);
                 if (args.OperationName == "Update")
+                {
                     Saved.Add(new UserSettingsElement { App = "Crm", SettingKey = "Orders", SettingName = "Default", Value = ((UserSettingsElement)args.Data).Value });
+                }
                 return new OperationResult { ResultData = true };
             }
 
@@ -49,19 +56,27 @@ namespace Renderer.Tests
             public bool TryGetVariableValue(string name, out object value) { value = null; return false; }
         }
 
-        // Stands in for MetaDataGridControl, the grid's layout provider.
-        class Layouts : ILayoutProvider
+        /// <summary>
+        /// Stands in for MetaDataGridControl, the grid's layout provider.
+        /// </summary>
+        private sealed class Layouts : ILayoutProvider
         {
             public readonly List<string> Restored = new List<string>();
             public string GetCurrentLayout() => "current";
             public void RestoreLayout(string layout) => Restored.Add(layout);
         }
 
-        static UserSettingsElement Entry(string key, string name, string value, bool lastUsed = false) =>
+        /// <summary>
+        /// A saved layout of the app "Crm".
+        /// </summary>
+        private static UserSettingsElement Entry(string key, string name, string value, bool lastUsed = false) =>
             new UserSettingsElement { App = "Crm", SettingKey = key, SettingName = name, Value = value, LastUsed = lastUsed };
 
-        // A grid holding the layout combo and an item whose rule reads $LayoutName into its Name, as the form builds them.
-        static (LabelWithLayoutManagerItem Item, GridUIItem Grid, UIItem Watcher) Form(Host host)
+        /// <summary>
+        /// A grid holding the layout combo and an item whose rule reads $LayoutName into its Name,
+        /// as the form builds them.
+        /// </summary>
+        private static (LabelWithLayoutManagerItem Item, GridUIItem Grid, UIItem Watcher) Form(Host host)
         {
             var grid = new GridUIItem("Orders", new DataMetadataExt { Name = "Orders", XPath = "/Doc/Orders", XPathUI = "/Form/Orders", IsComplex = true }, new UIMetadata(), null, "Order", host)
             {

@@ -9,7 +9,10 @@ namespace Renderer.Tests
 {
     public class SignalManagerTests
     {
-        class Ping
+        /// <summary>
+        /// The signal sent.
+        /// </summary>
+        private sealed class Ping
         {
         }
 
@@ -37,7 +40,14 @@ namespace Renderer.Tests
             List<string> Publish(EventPubSubScope? scope)
             {
                 heard.Clear();
-                if (scope == null) sender.Publish(new Ping()); else sender.Publish(new Ping(), scope.Value);
+                if (scope == null)
+                {
+                    sender.Publish(new Ping());
+                }
+                else
+                {
+                    sender.Publish(new Ping(), scope.Value);
+                }
                 return new List<string>(heard);
             }
             Assert.Equal(new[] { "self" }, Publish(null));
