@@ -103,7 +103,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 // Only created items are registered, so attribute modifications can reach them.
                 if (menuItem != null)
                 {
-                    // Linked before its rules apply, so that what its command does not take (a multi-button has none) reaches its UI metadata.
+                    // Linked before its rules apply, so that what its command does not take (a
+                    // multi-button has none) reaches its UI metadata.
                     menuItem.RelatedAttributeModificationSubscriber = this;
                     AttributeModificationManager.RegisterModifier(menuItem);
                 }

@@ -12,7 +12,8 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
     /// <summary>
-    /// Members that the other parts call: drop-down sources, the reload body, the work after a load and the end of loading.
+    /// Members that the other parts call: drop-down sources, the reload body, the work after a load
+    /// and the end of loading.
     /// </summary>
     public partial class RendererControlViewModel
     {
@@ -59,8 +60,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         #region Loading
 
         /// <summary>
-        /// Synchronous body of ReloadContentAsync: loads the record of the current data path again and rebuilds the
-        /// form for it, as LoadContent does; the loading ends on the UI scheduler. On failure the form is cleared and loadedData stays null.
+        /// Synchronous body of ReloadContentAsync: loads the record of the current data path again
+        /// and rebuilds the form for it, as LoadContent does; the loading ends on the UI scheduler.
+        /// On failure the form is cleared and loadedData stays null.
         /// </summary>
         private void InternalReloadContentSync(Func<object> loadDataFunc, bool editMode, out bool? isNewData)
         {
@@ -125,8 +127,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// Runs the optional "UpdateWorkingContext" operation of the loaded data after a load. Its result values
-        /// reach the working context through StoreValues ("QueryableSources"). With silent set its messages are only logged.
+        /// Runs the optional "UpdateWorkingContext" operation of the loaded data after a load. Its
+        /// result values reach the working context through StoreValues ("QueryableSources"). With
+        /// silent set its messages are only logged.
         /// </summary>
         private void CheckAndUpdateWorkingContext(bool isNewData, string operationName, bool silent)
         {
@@ -168,7 +171,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// End of a successful LoadContent or reload, on the UI scheduler: ends the loading, runs uiAction and raises FinalizeLoadingContent.
+        /// End of a successful LoadContent or reload, on the UI scheduler: ends the loading, runs
+        /// uiAction and raises FinalizeLoadingContent.
         /// </summary>
         protected void DoFinalizeLoadingContent(bool load, Action uiAction, XPath focusedUIItemXPath)
         {
@@ -183,7 +187,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// End of a successful popup load: the popup has done the rest, so loading ends and FinalizeLoadingContent is raised.
+        /// End of a successful popup load: the popup has done the rest, so loading ends and
+        /// FinalizeLoadingContent is raised.
         /// </summary>
         protected void DoFinalizeLoadingContent()
         {

@@ -1,4 +1,5 @@
-// Stand-in for Prism's DelegateCommandBase: an ICommand whose CanExecuteChanged is raised on the thread that created it.
+// Stand-in for Prism's DelegateCommandBase: an ICommand whose CanExecuteChanged is raised on the
+// thread that created it.
 using System;
 using System.Threading;
 using System.Windows.Input;

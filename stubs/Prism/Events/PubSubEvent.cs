@@ -1,4 +1,5 @@
-// Stand-in for Prism's PubSubEvent<T>: subscribe (weakly unless kept alive, filtered), publish on the publisher's thread, unsubscribe by token.
+// Stand-in for Prism's PubSubEvent<T>: subscribe (weakly unless kept alive, filtered), publish on
+// the publisher's thread, unsubscribe by token.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

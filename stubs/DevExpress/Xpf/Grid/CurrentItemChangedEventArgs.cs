@@ -1,4 +1,5 @@
-// Stand-in for DevExpress's CurrentItemChangedEventArgs: tells that the grid's current item changed (read it from the grid).
+// Stand-in for DevExpress's CurrentItemChangedEventArgs: tells that the grid's current item changed
+// (read it from the grid).
 using System.Windows;
 
 namespace DevExpress.Xpf.Grid

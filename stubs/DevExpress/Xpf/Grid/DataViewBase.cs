@@ -1,4 +1,5 @@
-// Stand-in for DevExpress's DataViewBase: a grid view's navigation, focused row, visible columns, editing state and editor events; draws nothing.
+// Stand-in for DevExpress's DataViewBase: a grid view's navigation, focused row, visible columns,
+// editing state and editor events; draws nothing.
 using DevExpress.Xpf.Editors;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,5 @@
-// Stand-in for DevExpress's GridControl: holds rows, columns, view, selection and current item, and raises their events; draws nothing.
+// Stand-in for DevExpress's GridControl: holds rows, columns, view, selection and current item, and
+// raises their events; draws nothing.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -12,14 +13,16 @@ namespace DevExpress.Xpf.Grid
 {
     public class GridControl : Control
     {
-        // ItemsSource, CurrentItem and SelectedItems are dependency properties, as in DevExpress, so a view can bind them.
+        // ItemsSource, CurrentItem and SelectedItems are dependency properties, as in DevExpress,
+        // so a view can bind them.
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(object), typeof(GridControl),
             new PropertyMetadata(null, (d, e) => ((GridControl)d).ItemsSourceChanged?.Invoke(d, new ItemsSourceChangedEventArgs())));
 
         public static readonly DependencyProperty CurrentItemProperty = DependencyProperty.Register(nameof(CurrentItem), typeof(object), typeof(GridControl),
             new PropertyMetadata(null, (d, e) => ((GridControl)d).OnCurrentItemChanged()));
 
-        // A bound list is the selection itself: the grid adds to and removes from it, and its changes raise SelectionChanged.
+        // A bound list is the selection itself: the grid adds to and removes from it, and its
+        // changes raise SelectionChanged.
         public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register(nameof(SelectedItems), typeof(IList), typeof(GridControl),
             new PropertyMetadata(null, (d, e) => ((GridControl)d).OnSelectedItemsChanged(e)));
 

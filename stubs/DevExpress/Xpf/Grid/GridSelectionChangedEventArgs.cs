@@ -1,4 +1,5 @@
-// Stand-in for DevExpress's GridSelectionChangedEventArgs: how the grid's selection changed and the handle of the row concerned.
+// Stand-in for DevExpress's GridSelectionChangedEventArgs: how the grid's selection changed and the
+// handle of the row concerned.
 using System.ComponentModel;
 using System.Windows;
 

@@ -94,7 +94,8 @@ namespace Sage.PL.Common.Controls.Commands
         public void Execute(object parameter) => this.command.Execute(parameter);
 
         /// <summary>
-        /// Raised through the wrapped command where it can be: a rule may set IsEnabled off the UI thread, and the command brings the event to the thread that created it.
+        /// Raised through the wrapped command where it can be: a rule may set IsEnabled off the UI
+        /// thread, and the command brings the event to the thread that created it.
         /// </summary>
         public void RaiseCanExecuteChanged()
         {

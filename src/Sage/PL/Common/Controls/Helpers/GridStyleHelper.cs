@@ -17,7 +17,8 @@ namespace Sage.PL.Common.Controls.Helpers
         private static readonly Regex FieldReference = new Regex(@"\[[^\[\]]+\]");
 
         /// <summary>
-        /// One ConditionalDecoration per entry; a condition is a DynamicExpresso (C#) expression whose [Field]s getValue reads.
+        /// One ConditionalDecoration per entry; a condition is a DynamicExpresso (C#) expression
+        /// whose [Field]s getValue reads.
         /// </summary>
         public static IEnumerable<ConditionalDecoration> ConvertDecorations(Type rowType, IEnumerable<GridCellDecoration> decorations, Func<ParameterExpression, string, Expression> getValue)
         {

@@ -11,7 +11,8 @@ namespace Sage.PL.Common.Wpf.Services
         private static TaskScheduler uiTaskScheduler;
 
         /// <summary>
-        /// Runs tasks on the application's dispatcher; without a WPF application, on the current synchronization context or the default scheduler.
+        /// Runs tasks on the application's dispatcher; without a WPF application, on the current
+        /// synchronization context or the default scheduler.
         /// </summary>
         public static TaskScheduler UITaskScheduler
         {

@@ -55,7 +55,8 @@ namespace Sage.PL.Common.Metadata.API.DTO
         }
 
         /// <summary>
-        /// The result value as a bool (a bool or the text "true"/"false"); defaultValue when missing or of another kind.
+        /// The result value as a bool (a bool or the text "true"/"false"); defaultValue when
+        /// missing or of another kind.
         /// </summary>
         public bool Test(string key, bool defaultValue)
         {

@@ -5,7 +5,8 @@ using Sage.PL.Common.Metadata.API.Enums;
 namespace Sage.PL.Common.Metadata.API.DTO
 {
     /// <summary>
-    /// One node of the UI metadata XML: property = attribute name; DropDownListOptions, Decorations and AttributeModifiers come from child elements.
+    /// One node of the UI metadata XML: property = attribute name; DropDownListOptions, Decorations
+    /// and AttributeModifiers come from child elements.
     /// </summary>
     public class UIMetadata
     {

@@ -10,7 +10,8 @@ using Sage.PL.Common.Metadata.API.Enums;
 namespace Sage.PL.Common.Metadata.API.Extensions
 {
     /// <summary>
-    /// One path format for data and UI paths: "/Root/Child/Item[2]/Field" (1-based index only where same-named siblings exist).
+    /// One path format for data and UI paths: "/Root/Child/Item[2]/Field" (1-based index only where
+    /// same-named siblings exist).
     /// </summary>
     public static class XPathExtensions
     {

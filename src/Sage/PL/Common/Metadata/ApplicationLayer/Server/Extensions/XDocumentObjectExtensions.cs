@@ -13,7 +13,8 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
     public static class XDocumentObjectExtensions
     {
         /// <summary>
-        /// Builds a T from the element at xPath (null when there is none); its node name and 1-based index among same-named siblings go out.
+        /// Builds a T from the element at xPath (null when there is none); its node name and
+        /// 1-based index among same-named siblings go out.
         /// </summary>
         public static T GetObject<T>(this XDocument document, string xPath, out string nodeName, out int nodeIndex) where T : class, new()
         {

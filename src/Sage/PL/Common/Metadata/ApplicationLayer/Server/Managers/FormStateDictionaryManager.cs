@@ -7,7 +7,8 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Managers
 {
     /// <summary>
-    /// The form-state dictionary (result values, input parameters, toggle states); its setting items go to the user settings.
+    /// The form-state dictionary (result values, input parameters, toggle states); its setting
+    /// items go to the user settings.
     /// </summary>
     public class FormStateDictionaryManager : IUserSettingsSubscriber
     {
@@ -29,7 +30,8 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Managers
         public string UserSettingsSubscriberName => "#FormState";
 
         /// <summary>
-        /// Stores the values (after emptying the dictionary when clear is set); inInit stores them without recalculating the form's conditions.
+        /// Stores the values (after emptying the dictionary when clear is set); inInit stores them
+        /// without recalculating the form's conditions.
         /// </summary>
         public void StoreValues(Dictionary<string, object> values, bool inInit, bool clear)
         {

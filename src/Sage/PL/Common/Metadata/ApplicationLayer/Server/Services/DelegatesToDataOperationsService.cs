@@ -7,7 +7,8 @@ using Sage.PL.Common.Metadata.API.Services;
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
 {
     /// <summary>
-    /// Operations served by delegates, registered per data path and name (ignoring case); the rest go to the fallback service.
+    /// Operations served by delegates, registered per data path and name (ignoring case); the rest
+    /// go to the fallback service.
     /// </summary>
     public class DelegatesToDataOperationsService : IDataOperationsService
     {

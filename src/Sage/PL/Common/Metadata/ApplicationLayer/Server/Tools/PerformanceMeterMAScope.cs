@@ -5,7 +5,8 @@ using Sage.PL.Common.Metadata.API.Monitoring;
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
 {
     /// <summary>
-    /// Measures the time until Dispose and records it with PerformanceMeterMA, unless the name and arguments are excluded.
+    /// Measures the time until Dispose and records it with PerformanceMeterMA, unless the name and
+    /// arguments are excluded.
     /// </summary>
     public sealed class PerformanceMeterMAScope : IDisposable
     {

@@ -81,7 +81,8 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
         public bool IsEmpty() => this.Doc == null;
 
         /// <summary>
-        /// Re-serialises the text after the document was edited in place; nothing in this library listens, so notify changes nothing.
+        /// Re-serialises the text after the document was edited in place; nothing in this library
+        /// listens, so notify changes nothing.
         /// </summary>
         public void AcceptChanges(bool notify = true)
         {

@@ -36,7 +36,8 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
             this.Diff(newRoot, oldRoot).ToDictionary(c => c.Key, c => (c.Type, c.New ?? c.Old));
 
         /// <summary>
-        /// A copy of current holding only the changed elements (whole rows inside collections) and their ancestors, with removed ones marked.
+        /// A copy of current holding only the changed elements (whole rows inside collections) and
+        /// their ancestors, with removed ones marked.
         /// </summary>
         public XElement GetXmlWithChangedOnlyAndAttribs(XElement current, XElement stored, string[] selectedElements)
         {
@@ -92,7 +93,8 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
         }
 
         /// <summary>
-        /// A full copy of current whose changed elements carry ChangeStatus; removed elements are put back from stored, marked Removed.
+        /// A full copy of current whose changed elements carry ChangeStatus; removed elements are
+        /// put back from stored, marked Removed.
         /// </summary>
         public XDocument CreateXmlWithChangeStatus(XDocument current, XDocument stored, string[] selectedElements)
         {
@@ -157,8 +159,9 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
 
         void Compare(XElement n, XElement o, string key, List<Change> changes)
         {
-            // Pairs children by name and position among same-named siblings. Added/Removed elements are not looked into;
-            // a leaf that gained or lost elements while holding text is Replaced; a cleared leaf is Removed as "path/#".
+            // Pairs children by name and position among same-named siblings. Added/Removed elements
+            // are not looked into; a leaf that gained or lost elements while holding text is
+            // Replaced; a cleared leaf is Removed as "path/#".
             bool nComplex = n.HasElements, oComplex = o.HasElements;
             if (nComplex != oComplex && !string.IsNullOrEmpty((nComplex ? o : n).Value))
             {

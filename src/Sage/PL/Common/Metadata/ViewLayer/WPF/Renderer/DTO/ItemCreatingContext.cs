@@ -6,7 +6,8 @@ using Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.DTO
 {
     /// <summary>
-    /// What building an item tree needs: data, UI metadata, the items' change handler and the containers' edit mode (null = default).
+    /// What building an item tree needs: data, UI metadata, the items' change handler and the
+    /// containers' edit mode (null = default).
     /// </summary>
     public class ItemCreatingContext
     {

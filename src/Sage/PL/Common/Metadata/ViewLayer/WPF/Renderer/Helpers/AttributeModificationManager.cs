@@ -8,7 +8,8 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
     /// <summary>
-    /// Applies the items' attribute rules (Attribute, Condition, Value) through ModifyAttribute, again whenever what they read changes.
+    /// Applies the items' attribute rules (Attribute, Condition, Value) through ModifyAttribute,
+    /// again whenever what they read changes.
     /// </summary>
     public class AttributeModificationManager
     {
@@ -49,7 +50,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             if (this.managers?.DeferRegistration() != true)
             {
                 Apply(added, false);
-                // An item is linked to its subscriber after its rules are registered: what it could not take yet waits for the next flush.
+                // An item is linked to its subscriber after its rules are registered: what it could
+                // not take yet waits for the next flush.
                 if (added.Any(r => !r.Evaluated))
                 {
                     this.managers?.RetryRegistration();
@@ -134,7 +136,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                     continue;
                 }
                 object original = rule.Applied ? rule.Original : other != null ? other.Original : rule.Item.GetAttribute(rule.Attribute);
-                // A rule counts as applied only when its item took it; else it is evaluated again at the next recalculation.
+                // A rule counts as applied only when its item took it; else it is evaluated again
+                // at the next recalculation.
                 rule.Evaluated = Modify(rule, value);
                 if (rule.Evaluated)
                 {
@@ -192,7 +195,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             public bool DependsOn(CalculatingConditionsManagers.Change change) => (this.condition?.DependsOn(change) ?? false) || (this.value?.DependsOn(change) ?? false);
 
             /// <summary>
-            /// The value to apply: Value when the Condition holds (or is absent), else the Condition's own result when there is no Value; restore when a Condition with a Value does not hold or cannot be evaluated.
+            /// The value to apply: Value when the Condition holds (or is absent), else the
+            /// Condition's own result when there is no Value; restore when a Condition with a Value
+            /// does not hold or cannot be evaluated.
             /// </summary>
             public bool TryGetValue(IFormDataProvider provider, IDictionary<string, object> variables, out object result, out bool restore)
             {

@@ -4,7 +4,8 @@ using Sage.PL.App.Interfaces.Enums;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
     /// <summary>
-    /// The form's state behind commands, attribute rules and expressions; a change recalculates them, deferred while a scope is open.
+    /// The form's state behind commands, attribute rules and expressions; a change recalculates
+    /// them, deferred while a scope is open.
     /// </summary>
     public class CalculatingConditionsManagers
     {
@@ -234,7 +235,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         }
 
         /// <summary>
-        /// Recalculates expressions, then attribute rules, then commands; changes raised meanwhile wait for the next pass.
+        /// Recalculates expressions, then attribute rules, then commands; changes raised meanwhile
+        /// wait for the next pass.
         /// </summary>
         private void Flush()
         {

@@ -12,7 +12,8 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
     /// <summary>
-    /// Creates the form's operation commands over the view model's callbacks; can-execute is re-queried when the form's state changes.
+    /// Creates the form's operation commands over the view model's callbacks; can-execute is
+    /// re-queried when the form's state changes.
     /// </summary>
     public class CommandsManager
     {
@@ -28,7 +29,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         }
 
         /// <summary>
-        /// owner is the Parent of a parameter-less execution; externalHandling runs after each; relatedXPath is not needed, as every change re-queries can-execute.
+        /// owner is the Parent of a parameter-less execution; externalHandling runs after each;
+        /// relatedXPath is not needed, as every change re-queries can-execute.
         /// </summary>
         public DelegateCommand<CardIndexCommandParam> CreateCommand(UIItem item, UIDataOperation operation, object owner = null, Action externalHandling = null, string relatedXPath = null)
         {
@@ -47,7 +49,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         }
 
         /// <summary>
-        /// A toolbar command (or split button with contextMenu) wrapping CreateCommand's command; onInit gives its initial state.
+        /// A toolbar command (or split button with contextMenu) wrapping CreateCommand's command;
+        /// onInit gives its initial state.
         /// </summary>
         public ICommandPlugin CreateCommandPlugin(UIItem item, UIDataOperation operation, object contextMenu, object owner, Func<bool?> onInit = null, Action externalHandling = null, string relatedXPath = null)
         {
@@ -74,7 +77,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         }
 
         /// <summary>
-        /// Re-queries can-execute of every command on any change: the host's CanExecuteOperation is given the whole data.
+        /// Re-queries can-execute of every command on any change: the host's CanExecuteOperation is
+        /// given the whole data.
         /// </summary>
         internal void Recalculate(CalculatingConditionsManagers.Change change)
         {

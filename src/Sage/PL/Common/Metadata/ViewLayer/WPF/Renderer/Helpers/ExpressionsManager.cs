@@ -81,7 +81,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 r.Written = true;
                 r.Provider.SetValueByXPath(r.Item.XPath, value, false);
                 r.Provider.SetValueByXPath(r.Item.XPath, value, true);
-                // An item not yet among the form's items (at registration) is not reached above: it takes the value itself.
+                // An item not yet among the form's items (at registration) is not reached above: it
+                // takes the value itself.
                 r.Item.SetReadValue(value);
             }
         }

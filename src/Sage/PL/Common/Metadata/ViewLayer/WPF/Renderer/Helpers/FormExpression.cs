@@ -9,7 +9,8 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
     /// <summary>
-    /// A UI metadata expression for DynamicExpresso: A.B is a data field, $Name a form variable, $Fn(x) a data function, 'text' a string with OData escapes.
+    /// A UI metadata expression for DynamicExpresso: A.B is a data field, $Name a form variable,
+    /// $Fn(x) a data function, 'text' a string with OData escapes.
     /// </summary>
     internal sealed class FormExpression
     {
@@ -104,7 +105,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 this.Names.Add(name);
                 if (m.Groups["arg"].Success)
                 {
-                    // A call whose argument holds no call is made before the evaluation, with the argument's value, so that its result keeps its runtime type.
+                    // A call whose argument holds no call is made before the evaluation, with the
+                    // argument's value, so that its result keeps its runtime type.
                     string alias = "_call" + this.calls.Count;
                     this.calls[alias] = new KeyValuePair<string, string>(name, Tokens.Replace(m.Groups["arg"].Value, Rewrite));
                     return alias;

@@ -11,7 +11,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
     public static class UIItemExtensions
     {
         /// <summary>
-        /// Every item of the trees that is a T, parents first; with command containers unless off, grid row templates on request.
+        /// Every item of the trees that is a T, parents first; with command containers unless off,
+        /// grid row templates on request.
         /// </summary>
         public static IEnumerable<T> GetAllUIItemsOfType<T>(this IEnumerable<UIItem> items, bool includeCommandContainers = true, bool includeGridColumns = false)
         {

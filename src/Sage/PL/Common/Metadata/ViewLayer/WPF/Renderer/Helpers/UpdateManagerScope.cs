@@ -13,7 +13,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         private readonly bool treatUpdateAsStructuralChange;
 
         /// <summary>
-        /// Partial updates evaluate new registrations at once; recursive calls need nothing, as a later pass takes up changes raised in a recalculation.
+        /// Partial updates evaluate new registrations at once; recursive calls need nothing, as a
+        /// later pass takes up changes raised in a recalculation.
         /// </summary>
         public UpdateManagerScope(CalculatingConditionsManagers managers, bool allowPartialUpdates = false, bool allowRecursiveCalls = false, bool suspended = false, bool treatUpdateAsStructuralChange = false)
         {

@@ -9,7 +9,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Tools
     public static class PropertyComparer
     {
         /// <summary>
-        /// True when both are null, or of one type with equal public readable properties (sequences element by element).
+        /// True when both are null, or of one type with equal public readable properties (sequences
+        /// element by element).
         /// </summary>
         public static bool ArePropertiesEqual(object a, object b)
         {

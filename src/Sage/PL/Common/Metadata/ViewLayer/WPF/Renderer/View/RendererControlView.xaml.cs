@@ -110,7 +110,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
         }
 
         /// <summary>
-        /// Gives the hosted grid one column per model column, in the model's order, with the model column as DataContext; hooks the grid's editing handlers to its view.
+        /// Gives the hosted grid one column per model column, in the model's order, with the model
+        /// column as DataContext; hooks the grid's editing handlers to its view.
         /// </summary>
         private void GridHost_Initialized(object sender, EventArgs e)
         {

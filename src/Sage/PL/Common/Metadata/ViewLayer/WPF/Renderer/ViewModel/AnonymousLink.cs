@@ -4,8 +4,9 @@ using Sage.PL.App.Interfaces.Links;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
     /// <summary>
-    /// Link client that a form hands to an operation ("LinkClient") when a drop-down or an operation opens
-    /// another form to pick a value; the pick comes back to the use action without touching the owner's own client link.
+    /// Link client that a form hands to an operation ("LinkClient") when a drop-down or an
+    /// operation opens another form to pick a value; the pick comes back to the use action without
+    /// touching the owner's own client link.
     /// </summary>
     public class AnonymousLink : ILinkClient, IDisposable
     {

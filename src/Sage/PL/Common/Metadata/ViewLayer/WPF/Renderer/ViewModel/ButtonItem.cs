@@ -33,7 +33,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         public MultiButtonItem MultiButtonParent { get; set; }
 
         /// <summary>
-        /// Sets the same-named property of the command first (its IsEnabled and IsVisible decide the button's), else hands on as any item does.
+        /// Sets the same-named property of the command first (its IsEnabled and IsVisible decide
+        /// the button's), else hands on as any item does.
         /// </summary>
         public override bool ModifyAttribute(string attribute, object value, Dictionary<string, object> parameters)
         {

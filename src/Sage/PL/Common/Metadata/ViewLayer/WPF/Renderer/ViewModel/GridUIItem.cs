@@ -22,7 +22,8 @@ using System.Xml.Linq;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
     /// <summary>
-    /// A grid: columns from the row template, row i from XML element ItemName[i + 1]; a cell edit is announced as "Items[i].Field".
+    /// A grid: columns from the row template, row i from XML element ItemName[i + 1]; a cell edit
+    /// is announced as "Items[i].Field".
     /// </summary>
     public class GridUIItem : ComplexUIItem, ILayoutSubscriber, IAttributeModificationSubscriber, IFormCache
     {
@@ -287,7 +288,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// Decodes "Items[i].Field" into the cell value (empty cell: empty text), the cell's data path and the column's UI path.
+        /// Decodes "Items[i].Field" into the cell value (empty cell: empty text), the cell's data
+        /// path and the column's UI path.
         /// </summary>
         public bool GetGridChangedParameters(string propertyName, out object newValue, out string xPath, out string gridPath)
         {
@@ -359,7 +361,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         #region Updates from data
         /// <summary>
-        /// Re-reads the rows (only rowsToUpdate, 0-based, if the count is unchanged); keyFieldName finds current and selected rows again.
+        /// Re-reads the rows (only rowsToUpdate, 0-based, if the count is unchanged); keyFieldName
+        /// finds current and selected rows again.
         /// </summary>
         public void UpdateItemsFromXml(XElement xml, List<int> rowsToUpdate = null, string keyFieldName = null)
         {

@@ -96,7 +96,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// Reads the list and sets ItemsSource on a worker thread, capturing no context, so the UI thread may block on it.
+        /// Reads the list and sets ItemsSource on a worker thread, capturing no context, so the UI
+        /// thread may block on it.
         /// </summary>
         public async Task ReadDataAsync(bool ignoreCacheValues)
         {

@@ -6,7 +6,8 @@ using Sage.PL.Common.Metadata.API.DTO;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
     /// <summary>
-    /// Item holding a typed value: a user change raises "Value", a value read from the data raises it tagged "OnlyForWPF".
+    /// Item holding a typed value: a user change raises "Value", a value read from the data raises
+    /// it tagged "OnlyForWPF".
     /// </summary>
     public class LabelWithValueItem<T> : UIItem
     {

@@ -257,7 +257,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// Turns the item's error message (UI metadata ErrorMessage, set by the form's rules) into its own Error; true when no error remains.
+        /// Turns the item's error message (UI metadata ErrorMessage, set by the form's rules) into
+        /// its own Error; true when no error remains.
         /// </summary>
         public virtual bool Validate(object value, bool fireMessages)
         {
