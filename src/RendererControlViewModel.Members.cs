@@ -22,8 +22,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         #region Drop-down sources
 
         /// <summary>
-        /// Items of a standard drop-down: a Read of the relation's data type with its filters. The relation is taken
-        /// at call time, the one the control passes first, else the metadata's current one.
+        /// Items of a standard drop-down: a Read of the relation's data type with its filters. The
+        /// relation is taken at call time, the one the control passes first, else the metadata's
+        /// current one.
         /// </summary>
         protected Func<object, bool, object> CreateItemsSource(DataMetadataExt metadata, UIMetadata uiMetadata, UIItem parent)
         {
@@ -32,7 +33,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// Items of a script line: the field (column) names of the parent metadata; both arguments are ignored.
+        /// Items of a script line: the field (column) names of the parent metadata; both arguments
+        /// are ignored.
         /// </summary>
         protected Func<object, bool, object> CreateColumnNamesSource(DataMetadataExt parentMetadata, UIMetadata uiMetadata, UIItem parent)
         {
@@ -40,7 +42,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// Adds a dictionary entry for the typed text with "New" on the relation's data type and returns it.
+        /// Adds a dictionary entry for the typed text with "New" on the relation's data type and
+        /// returns it.
         /// </summary>
         protected object NewDictionaryValue(DataMetadataExt metadata, object newItemNamePath)
         {
@@ -77,8 +80,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 try
                 {
                     PublishReloadingData(true);
-                    // The registrations belong to the items about to be replaced. ClearData is not used:
-                    // loadDataFunc reads loadedDataXPath.
+                    // The registrations belong to the items about to be replaced. ClearData is not
+                    // used: loadDataFunc reads loadedDataXPath.
                     calculatingConditionsManagers.Clear();
                     loadedDataMetadata = dataMetadataObjectCreator.GetDataMetadata(loadedDataXPath);
 
@@ -90,7 +93,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
                     xUIMetadata = null;
                     string operation = IsNewData() ? "New" : "Read";
-                    // The old items are not updated with the new UI metadata; they are replaced below.
+                    // The old items are not updated with the new UI metadata; they are replaced
+                    // below.
                     UpdateUIMetadata(operation, GetOperationParams(operation, null, null, null, editMode), false);
 
                     var metadata = mergeMetadataService.UpdateDataByUIMetadata(xUIMetadata, loadedDataMetadata);
@@ -106,7 +110,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                     LoadDataInUIItems();
                     PrepareUIItemsAfterDataLoad();
 
-                    // A record reopened for editing runs Edit; when that fails the form stays in view mode.
+                    // A record reopened for editing runs Edit; when that fails the form stays in
+                    // view mode.
                     if (editMode && !IsNewData() && !ExecuteEditOnLoad())
                     {
                         IsEditMode = false;
@@ -155,8 +160,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// The items' rules ran while the permissions were still loading (or before the working context update),
-        /// so every registered rule is evaluated again against the loaded permissions.
+        /// The items' rules ran while the permissions were still loading (or before the working
+        /// context update), so every registered rule is evaluated again against the loaded
+        /// permissions.
         /// </summary>
         protected virtual void UpdateWidgetPermissions()
         {
@@ -197,15 +203,17 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// What a built form still needs, as the popup does it: user settings, edit and new status, the form's
-        /// commands and the list position; then LoadingData goes back to false and the end of reloading is published.
+        /// What a built form still needs, as the popup does it: user settings, edit and new status,
+        /// the form's commands and the list position; then LoadingData goes back to false and the
+        /// end of reloading is published.
         /// </summary>
         private void EndLoadingContent()
         {
             if (RootItem != null)
             {
                 RestoreUserSettings();
-                // Leaving edit mode would end a client link, so a form in view mode only refreshes its new status.
+                // Leaving edit mode would end a client link, so a form in view mode only refreshes
+                // its new status.
                 if (IsEditMode)
                 {
                     SetUIEditMode(true);

@@ -48,7 +48,8 @@ namespace Renderer.Tests
             }
             Assert.False(popupItem.IsVisible);
 
-            // LoadContent builds them outside any scope; UpdateWidgetPermissions then runs a structural pass.
+            // LoadContent builds them outside any scope; UpdateWidgetPermissions then runs a
+            // structural pass.
             var item = CreateItem(rule);
             using (new UpdateManagerScope(this.managers, treatUpdateAsStructuralChange: true))
             {

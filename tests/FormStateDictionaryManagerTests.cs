@@ -15,8 +15,8 @@ namespace Renderer.Tests
             var settings = form.GetUserSettings();
             Assert.Equal(new Dictionary<string, object> { { "ShowClosed", true } }, settings);
 
-            // RestoreUserSettings asks the subscribers that use settings, before AddFormCommandItems
-            // registers the toggles and reads their state through InitValue.
+            // RestoreUserSettings asks the subscribers that use settings, before
+            // AddFormCommandItems registers the toggles and reads their state through InitValue.
             var next = new FormStateDictionaryManager(null);
             Assert.True(next.UseUserSettings);
             next.SetUserSettings(settings);

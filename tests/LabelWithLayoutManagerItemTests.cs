@@ -28,7 +28,8 @@ namespace Renderer.Tests
             public string ModuleCode => "Crm";
 
             /// <summary>
-            /// As CreateItemsSource: the "Read" of the relation's data type with its filters applied.
+            /// As CreateItemsSource: the "Read" of the relation's data type with its filters
+            /// applied.
             /// </summary>
             public object[] Read(DataRelation relation) =>
                 Saved.Where(e => relation.Filters.All(f => f.Value == $"App eq '{e.App}'" || f.Value == $"SettingKey eq '{e.SettingKey}'")).ToArray();

@@ -1,4 +1,5 @@
-// Stand-in for Prism's DelegateCommand: an ICommand that calls the given execute and can-execute delegates.
+// Stand-in for Prism's DelegateCommand: an ICommand that calls the given execute and can-execute
+// delegates.
 using System;
 
 namespace Prism.Commands

@@ -1,4 +1,5 @@
-// Stand-in for Prism's DelegateCommand<T>: an ICommand that calls the given delegates with the command parameter as T.
+// Stand-in for Prism's DelegateCommand<T>: an ICommand that calls the given delegates with the
+// command parameter as T.
 using System;
 
 namespace Prism.Commands

@@ -1,4 +1,5 @@
-// Stand-in for DevExpress's LookUpEditBase: a look-up editor holding its selected item and popup state; draws nothing.
+// Stand-in for DevExpress's LookUpEditBase: a look-up editor holding its selected item and popup
+// state; draws nothing.
 namespace DevExpress.Xpf.Editors
 {
     public class LookUpEditBase : TextEditBase

@@ -1,4 +1,5 @@
-// Stand-in for DevExpress's CellValueChangedEventArgs: a changed cell's row, column, and old and new value.
+// Stand-in for DevExpress's CellValueChangedEventArgs: a changed cell's row, column, and old and
+// new value.
 using System.Windows;
 
 namespace DevExpress.Xpf.Grid

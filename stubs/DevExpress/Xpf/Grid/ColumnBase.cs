@@ -1,4 +1,5 @@
-// Stand-in for DevExpress's ColumnBase: a grid column's field, editing, header and visibility settings; draws nothing.
+// Stand-in for DevExpress's ColumnBase: a grid column's field, editing, header and visibility
+// settings; draws nothing.
 using DevExpress.Utils;
 using DevExpress.Xpf.Editors.Settings;
 using System;

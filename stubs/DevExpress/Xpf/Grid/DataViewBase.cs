@@ -29,7 +29,8 @@ namespace DevExpress.Xpf.Grid
         {
             get
             {
-                // Columns with a VisibleIndex come in its order, the others after them in collection order.
+                // Columns with a VisibleIndex come in its order, the others after them in
+                // collection order.
                 List<ColumnBase> list = this.Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex < 0 ? int.MaxValue : c.VisibleIndex).ToList<ColumnBase>();
                 foreach (var c in this.Columns)
                 {

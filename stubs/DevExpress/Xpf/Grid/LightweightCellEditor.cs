@@ -1,4 +1,5 @@
-// Stand-in for DevExpress's LightweightCellEditor: the element that hosts a grid cell; draws nothing.
+// Stand-in for DevExpress's LightweightCellEditor: the element that hosts a grid cell; draws
+// nothing.
 using System.Windows;
 
 namespace DevExpress.Xpf.Grid

@@ -1,4 +1,5 @@
-// Stand-in for DevExpress's TableView: moves the focused row; draws no rows, so no hit test finds a row or column.
+// Stand-in for DevExpress's TableView: moves the focused row; draws no rows, so no hit test finds a
+// row or column.
 using System;
 using System.Windows;
 using System.Windows.Input;
@@ -10,7 +11,8 @@ namespace DevExpress.Xpf.Grid
     {
         public Brush AlternateRowBackground { get; set; }
 
-#pragma warning disable CS0067 // the stand-in has no cell editor, so no cell value changes in it and this is never raised
+        // the stand-in has no cell editor, so no cell value changes in it and this is never raised
+#pragma warning disable CS0067
         public event EventHandler<CellValueChangedEventArgs> CellValueChanged;
 #pragma warning restore CS0067
 
@@ -28,7 +30,8 @@ namespace DevExpress.Xpf.Grid
 
         public void MovePrevRow() => this.MoveFocusedRow(this.FocusedRowHandle > 0 ? this.FocusedRowHandle - 1 : -1);
 
-        // Row handles equal visible indexes; an index outside the rows leaves the focused row where it is.
+        // Row handles equal visible indexes; an index outside the rows leaves the focused row where
+        // it is.
         public void MoveFocusedRow(int visibleIndex)
         {
             if (this.DataControl?.IsValidRowHandle(visibleIndex) == true)

@@ -4,7 +4,8 @@ using System.Collections.Generic;
 namespace Sage.PL.Common.Application
 {
     /// <summary>
-    /// Values a form shares with its server-mode query sources (e.g. the "QueryableSources" result values).
+    /// Values a form shares with its server-mode query sources (e.g. the "QueryableSources" result
+    /// values).
     /// </summary>
     public class WorkingContext : IDisposable
     {

@@ -5,7 +5,8 @@ using System.Windows.Input;
 namespace Sage.PL.Common.Tools
 {
     /// <summary>
-    /// The wait cursor shown after a delay while at least one Show is not yet matched by a Hide; safe from any thread.
+    /// The wait cursor shown after a delay while at least one Show is not yet matched by a Hide;
+    /// safe from any thread.
     /// </summary>
     public static class AsyncWaitCursor
     {
@@ -41,7 +42,8 @@ namespace Sage.PL.Common.Tools
         }
 
         /// <summary>
-        /// Sets (or clears) the cursor on the UI thread unless the count has since turned the other way.
+        /// Sets (or clears) the cursor on the UI thread unless the count has since turned the other
+        /// way.
         /// </summary>
         private static void Apply(bool wait)
         {

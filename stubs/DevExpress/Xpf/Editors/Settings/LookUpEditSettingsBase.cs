@@ -1,4 +1,5 @@
-// Stand-in for DevExpress's LookUpEditSettingsBase: look-up editor settings with items, display and value members.
+// Stand-in for DevExpress's LookUpEditSettingsBase: look-up editor settings with items, display and
+// value members.
 namespace DevExpress.Xpf.Editors.Settings
 {
     public class LookUpEditSettingsBase : BaseEditSettings

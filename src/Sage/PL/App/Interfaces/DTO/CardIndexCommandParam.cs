@@ -1,7 +1,8 @@
 namespace Sage.PL.App.Interfaces.DTO
 {
     /// <summary>
-    /// The parameter of the form's operation commands; Parameter may hold the operation's input parameters.
+    /// The parameter of the form's operation commands; Parameter may hold the operation's input
+    /// parameters.
     /// </summary>
     public class CardIndexCommandParam : CommandParameterWithParent
     {

@@ -1,7 +1,8 @@
 namespace Sage.PL.App.Interfaces.Enums
 {
     /// <summary>
-    /// Kind of link between a client form and the form serving it; ForceId is 4 (the server-mode drop fallback).
+    /// Kind of link between a client form and the form serving it; ForceId is 4 (the server-mode
+    /// drop fallback).
     /// </summary>
     public enum LinkType
     {

@@ -3,7 +3,8 @@ using System;
 namespace Sage.PL.App.Interfaces.Links
 {
     /// <summary>
-    /// Signal: asks whether a form linked under the given id is alive; the linked form replies with IsReply set.
+    /// Signal: asks whether a form linked under the given id is alive; the linked form replies with
+    /// IsReply set.
     /// </summary>
     public class PingLinkDataEvent
     {

@@ -37,7 +37,8 @@ namespace Sage.PL.Common.Controls.Helpers
         }
 
         /// <summary>
-        /// Applies a layout from GetCurrentLayout to the columns that exist; other strings are ignored.
+        /// Applies a layout from GetCurrentLayout to the columns that exist; other strings are
+        /// ignored.
         /// </summary>
         public static void RestoreLayout(GridControl grid, string layout)
         {

@@ -44,7 +44,8 @@ namespace Sage.PL.Common.Controls.Helpers
         }
 
         /// <summary>
-        /// An empty condition always holds; one that fails to evaluate (e.g. on an empty cell) counts as false.
+        /// An empty condition always holds; one that fails to evaluate (e.g. on an empty cell)
+        /// counts as false.
         /// </summary>
         private static Func<object, bool> Compile(Type rowType, string condition, Func<ParameterExpression, string, Expression> getValue)
         {

@@ -9,7 +9,8 @@ namespace Sage.PL.Common.Controls.Helpers
     public static class LayoutTreeHelper
     {
         /// <summary>
-        /// The parents of child, nearest first, without child itself; stops after stopNode or at the root.
+        /// The parents of child, nearest first, without child itself; stops after stopNode or at
+        /// the root.
         /// </summary>
         public static IEnumerable<DependencyObject> GetVisualParents(DependencyObject child, DependencyObject stopNode = null)
         {

@@ -26,7 +26,8 @@ namespace Sage.PL.Common.Controls.Helpers
         }
 
         /// <summary>
-        /// The visual parent of a Visual or Visual3D, else (or when it has none) the logical parent.
+        /// The visual parent of a Visual or Visual3D, else (or when it has none) the logical
+        /// parent.
         /// </summary>
         public static DependencyObject GetParent(DependencyObject d)
         {

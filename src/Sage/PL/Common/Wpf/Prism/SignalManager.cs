@@ -6,7 +6,8 @@ using Sage.PL.App.Interfaces.Enums;
 namespace Sage.PL.Common.Wpf.Prism
 {
     /// <summary>
-    /// Typed signals over the event aggregator. Publish without a scope reaches only this manager's subscribers.
+    /// Typed signals over the event aggregator. Publish without a scope reaches only this manager's
+    /// subscribers.
     /// </summary>
     public class SignalManager : IDisposable
     {
@@ -114,7 +115,8 @@ namespace Sage.PL.Common.Wpf.Prism
         }
 
         /// <summary>
-        /// Whether the signal now being published reaches a subscriber of this manager with the given scope level.
+        /// Whether the signal now being published reaches a subscriber of this manager with the
+        /// given scope level.
         /// </summary>
         private bool Reaches(int subscriberLevel)
         {

@@ -5,7 +5,8 @@ using System.ComponentModel;
 namespace Sage.PL.Common.Wpf.ViewModel
 {
     /// <summary>
-    /// Observable collection whose change events can be held back; turning that off raises one Reset.
+    /// Observable collection whose change events can be held back; turning that off raises one
+    /// Reset.
     /// </summary>
     public class SmartObservableCollection<T> : ObservableCollection<T>
     {

@@ -7,7 +7,8 @@ using Sage.PL.Common.Wpf.Prism;
 namespace Sage.PL.Common.Wpf.ViewModel
 {
     /// <summary>
-    /// Base of the view models: property notification, the master signal manager and the dispose protocol.
+    /// Base of the view models: property notification, the master signal manager and the dispose
+    /// protocol.
     /// </summary>
     public abstract class ViewModelBase : INotifyPropertyChanged, IDisposable
     {
@@ -41,7 +42,8 @@ namespace Sage.PL.Common.Wpf.ViewModel
         }
 
         /// <summary>
-        /// The view model's signal manager, shared with its UI items; null before creation and after Dispose.
+        /// The view model's signal manager, shared with its UI items; null before creation and
+        /// after Dispose.
         /// </summary>
         protected SignalManager SignalManager { get; private set; }
 
@@ -57,7 +59,8 @@ namespace Sage.PL.Common.Wpf.ViewModel
         }
 
         /// <summary>
-        /// Hook for the subscriptions of a derived view model; called once the signal manager exists.
+        /// Hook for the subscriptions of a derived view model; called once the signal manager
+        /// exists.
         /// </summary>
         protected virtual void SubscribeSignals()
         {

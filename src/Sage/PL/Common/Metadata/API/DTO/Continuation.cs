@@ -3,7 +3,8 @@ using Sage.PL.App.Interfaces.Enums;
 namespace Sage.PL.Common.Metadata.API.DTO
 {
     /// <summary>
-    /// Operation that a result asks to run next (ResultValues["Continuation"]) on the item at DataXPath.
+    /// Operation that a result asks to run next (ResultValues["Continuation"]) on the item at
+    /// DataXPath.
     /// </summary>
     public class Continuation
     {

@@ -5,7 +5,8 @@ using Sage.PL.Common.Metadata.API.Metadata;
 namespace Sage.PL.Common.Metadata.API.DTO
 {
     /// <summary>
-    /// A node of the data metadata joined with its UI metadata node (built by IMergeMetadataService).
+    /// A node of the data metadata joined with its UI metadata node (built by
+    /// IMergeMetadataService).
     /// </summary>
     public class DataMetadataExt
     {

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 namespace Sage.PL.Common.Metadata.API.DTO
 {
     /// <summary>
-    /// Where a drop-down reads its entries: the data type, the value and display fields, filters and source.
+    /// Where a drop-down reads its entries: the data type, the value and display fields, filters
+    /// and source.
     /// </summary>
     public class DataRelation
     {

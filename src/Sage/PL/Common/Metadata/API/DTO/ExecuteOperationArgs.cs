@@ -21,7 +21,8 @@ namespace Sage.PL.Common.Metadata.API.DTO
         public object Data { get; set; }
 
         /// <summary>
-        /// The caller's dictionary itself: the service may write into it and the caller reads it back.
+        /// The caller's dictionary itself: the service may write into it and the caller reads it
+        /// back.
         /// </summary>
         public Dictionary<string, object> OperationParams { get; }
 

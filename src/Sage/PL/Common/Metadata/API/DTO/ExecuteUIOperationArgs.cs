@@ -3,7 +3,8 @@ using System.Collections.Generic;
 namespace Sage.PL.Common.Metadata.API.DTO
 {
     /// <summary>
-    /// Arguments of a UI metadata request: the operation, the changed field and the current UI metadata text.
+    /// Arguments of a UI metadata request: the operation, the changed field and the current UI
+    /// metadata text.
     /// </summary>
     public class ExecuteUIOperationArgs : ExecuteOperationArgs
     {

@@ -6,7 +6,8 @@ using Sage.PL.Common.Metadata.API.Services;
 namespace Sage.PL.Common.Metadata.API.DTO
 {
     /// <summary>
-    /// The outcome of an operation: record data, directives for the form (ResultValues) and messages.
+    /// The outcome of an operation: record data, directives for the form (ResultValues) and
+    /// messages.
     /// </summary>
     public class OperationResult
     {
@@ -76,7 +77,8 @@ namespace Sage.PL.Common.Metadata.API.DTO
         public bool MergedOperationResults(string operationName) => operationName != null && this.mergedOperations.Contains(operationName);
 
         /// <summary>
-        /// Merges a following result into this one (messages, flags, values, changed data, record) and returns this.
+        /// Merges a following result into this one (messages, flags, values, changed data, record)
+        /// and returns this.
         /// </summary>
         public OperationResult Merge(OperationResult other, IDataToValuesService dataToValuesService)
         {

@@ -24,7 +24,8 @@ namespace Sage.PL.Common.Metadata.API.DTO
         public string KeyGestureDisplayText { get; set; }
 
         /// <summary>
-        /// Operations run after this one, separated by spaces or commas; an entry may be "path/Operation".
+        /// Operations run after this one, separated by spaces or commas; an entry may be
+        /// "path/Operation".
         /// </summary>
         public string NextOperations { get; set; }
 

@@ -1,7 +1,8 @@
 namespace Sage.PL.Common.Metadata.API.DTO
 {
     /// <summary>
-    /// The result of a UI metadata request: the new UI metadata text (null = unchanged) and the item to focus.
+    /// The result of a UI metadata request: the new UI metadata text (null = unchanged) and the
+    /// item to focus.
     /// </summary>
     public class UIOperationResult : OperationResult
     {

@@ -5,7 +5,8 @@ using Sage.PL.Common.Metadata.API.Enums;
 namespace Sage.PL.Common.Metadata.API.Events
 {
     /// <summary>
-    /// A change of stored data; RelatedData carries the changed data names for definition notifications.
+    /// A change of stored data; RelatedData carries the changed data names for definition
+    /// notifications.
     /// </summary>
     public class DataNotificationEventArgs : EventArgs
     {

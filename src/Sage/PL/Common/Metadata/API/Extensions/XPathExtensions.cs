@@ -25,7 +25,8 @@ namespace Sage.PL.Common.Metadata.API.Extensions
         public static string Join(params string[] parts) => Join((IEnumerable<string>)parts);
 
         /// <summary>
-        /// Joins the non-empty parts with the separator; a leading separator of the first part is kept.
+        /// Joins the non-empty parts with the separator; a leading separator of the first part is
+        /// kept.
         /// </summary>
         public static string Join(this IEnumerable<string> parts)
         {
@@ -82,7 +83,8 @@ namespace Sage.PL.Common.Metadata.API.Extensions
         public static string MakeElementIndex(string name, int index) => $"{name}[{index}]";
 
         /// <summary>
-        /// The index of the last segment named <paramref name="name"/>; -1 when there is none or it has no index.
+        /// The index of the last segment named <paramref name="name"/>; -1 when there is none or it
+        /// has no index.
         /// </summary>
         public static int GetElementIndex(this string path, string name)
         {

@@ -5,7 +5,8 @@ using Sage.PL.Common.Metadata.Infrastructure;
 namespace Sage.PL.Common.Metadata.API.Monitoring
 {
     /// <summary>
-    /// Measured scope times with a moving average per scope name; excluded name/argument pairs are not measured.
+    /// Measured scope times with a moving average per scope name; excluded name/argument pairs are
+    /// not measured.
     /// </summary>
     public static class PerformanceMeterMA
     {

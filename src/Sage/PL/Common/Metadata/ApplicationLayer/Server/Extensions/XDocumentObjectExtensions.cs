@@ -26,8 +26,9 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
 
         static object Fill(Type type, XElement element)
         {
-            // An attribute sets the property of its name (ignoring case; [XmlAttribute] renames, [XmlIgnore] skips);
-            // a class or List property is read from the child element of its name (a list: one item per grandchild).
+            // An attribute sets the property of its name (ignoring case; [XmlAttribute] renames,
+            // [XmlIgnore] skips); a class or List property is read from the child element of its
+            // name (a list: one item per grandchild).
             var obj = Activator.CreateInstance(type);
             foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {

@@ -65,7 +65,8 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Managers
         }
 
         /// <summary>
-        /// Copies the stored values into target; with onlyMissing, keys target already has are kept.
+        /// Copies the stored values into target; with onlyMissing, keys target already has are
+        /// kept.
         /// </summary>
         public void GetValues(IDictionary<string, object> target, bool onlyMissing)
         {
@@ -106,7 +107,8 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Managers
         }
 
         /// <summary>
-        /// Stores one value; overwrite false keeps an existing one, notify false skips the recalculation.
+        /// Stores one value; overwrite false keeps an existing one, notify false skips the
+        /// recalculation.
         /// </summary>
         public void SetValue(string name, object value, bool overwrite = true, bool notify = true)
         {

@@ -8,7 +8,8 @@ using Sage.PL.Common.Metadata.API.Services;
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
 {
     /// <summary>
-    /// Local paths are served by the local service and the delegates together, other paths by the main service.
+    /// Local paths are served by the local service and the delegates together, other paths by the
+    /// main service.
     /// </summary>
     public class MergedDataOperationsService : IDataOperationsService
     {
@@ -29,14 +30,16 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
             this.isLocalPath(dataXPath) ? this.localServices : new[] { this.MainService };
 
         /// <summary>
-        /// The services offering the operation with their declaration, highest priority first (stable on ties).
+        /// The services offering the operation with their declaration, highest priority first
+        /// (stable on ties).
         /// </summary>
         List<(IDataOperationsService service, DataOperation operation)> Serving(string dataXPath, string operationName) =>
             this.Services(dataXPath).Select(s => (service: s, operation: s.GetOperation(dataXPath, operationName)))
                 .Where(x => x.operation != null).OrderByDescending(x => x.operation.ExecutionPriority).ToList();
 
         /// <summary>
-        /// One operation per name: the declaration with the highest priority, the first service on a tie.
+        /// One operation per name: the declaration with the highest priority, the first service on
+        /// a tie.
         /// </summary>
         public IList<DataOperation> GetOperations(string dataXPath)
         {
@@ -67,8 +70,8 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Services
                 return this.Services(args.DataXPath).FirstOrDefault()?.ExecuteOperation(args);
             }
 
-            // Every service offering the operation runs, highest priority first; later results are merged into the
-            // first, and an error or BreakOperationsSequence stops the chain.
+            // Every service offering the operation runs, highest priority first; later results are
+            // merged into the first, and an error or BreakOperationsSequence stops the chain.
             OperationResult result = null;
             foreach (var (service, _) in serving)
             {

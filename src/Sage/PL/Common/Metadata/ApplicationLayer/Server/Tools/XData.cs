@@ -4,7 +4,8 @@ using System.Xml.Linq;
 namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
 {
     /// <summary>
-    /// One XML document (always the same instance until the next Assign) and its text as assigned, until AcceptChanges.
+    /// One XML document (always the same instance until the next Assign) and its text as assigned,
+    /// until AcceptChanges.
     /// </summary>
     public class XData
     {
@@ -44,7 +45,8 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
         }
 
         /// <summary>
-        /// Takes an XDocument (kept as is), an XElement (wrapped in a new document), XML text or null (clears).
+        /// Takes an XDocument (kept as is), an XElement (wrapped in a new document), XML text or
+        /// null (clears).
         /// </summary>
         public void Assign(object data)
         {

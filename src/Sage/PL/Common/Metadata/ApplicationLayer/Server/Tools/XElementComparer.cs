@@ -30,7 +30,8 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
         }
 
         /// <summary>
-        /// The changes by data path; the element is the new one, or the old one for a removed element.
+        /// The changes by data path; the element is the new one, or the old one for a removed
+        /// element.
         /// </summary>
         public Dictionary<string, (XmlElementChangeType changeType, XElement element)> CompareXml(XElement newRoot, XElement oldRoot) =>
             this.Diff(newRoot, oldRoot).ToDictionary(c => c.Key, c => (c.Type, c.New ?? c.Old));

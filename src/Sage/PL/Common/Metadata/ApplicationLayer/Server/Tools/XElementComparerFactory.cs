@@ -8,7 +8,8 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools
         public static XElementComparer CreateComparer() => new XElementComparer();
 
         /// <summary>
-        /// Ignores the transfer marks DataTransferMode and ChangeStatus; used to build update payloads.
+        /// Ignores the transfer marks DataTransferMode and ChangeStatus; used to build update
+        /// payloads.
         /// </summary>
         public static XElementComparer CreateComparerForUpdate() => new XElementComparer("DataTransferMode", "ChangeStatus");
     }

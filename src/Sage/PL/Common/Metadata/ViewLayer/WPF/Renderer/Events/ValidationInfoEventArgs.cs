@@ -5,7 +5,8 @@ using Sage.PL.Common.Metadata.API.DTO;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Events
 {
     /// <summary>
-    /// Validation messages to show; the handler sets Cancel synchronously and OnlyClose means the user cannot continue.
+    /// Validation messages to show; the handler sets Cancel synchronously and OnlyClose means the
+    /// user cannot continue.
     /// </summary>
     public class ValidationInfoEventArgs : EventArgs
     {

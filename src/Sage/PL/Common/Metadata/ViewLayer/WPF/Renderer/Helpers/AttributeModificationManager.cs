@@ -118,13 +118,13 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 {
                     continue;
                 }
-                // Another rule on the same attribute that holds: its value shows when this one stops
-                // holding, and it keeps the value from before any of them applied.
+                // Another rule on the same attribute that holds: its value shows when this one
+                // stops holding, and it keeps the value from before any of them applied.
                 var other = Select(r => r != rule && r.Applied && ReferenceEquals(r.Item, rule.Item) && r.Attribute == rule.Attribute).FirstOrDefault();
                 if (restore)
                 {
-                    // The Condition stopped holding: the attribute shows the other rule's value, else
-                    // goes back to what it was before the rules applied.
+                    // The Condition stopped holding: the attribute shows the other rule's value,
+                    // else goes back to what it was before the rules applied.
                     if (rule.Applied && Modify(rule, other != null ? other.LastValue : rule.Original))
                     {
                         rule.Applied = false;
@@ -206,7 +206,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                 object holds = true;
                 if (this.condition != null && !this.condition.TryEvaluate(provider, variables, out holds))
                 {
-                    // A Condition that cannot be evaluated (a field it compares cleared to null) does not hold.
+                    // A Condition that cannot be evaluated (a field it compares cleared to null)
+                    // does not hold.
                     restore = this.value != null;
                     return restore;
                 }

@@ -59,7 +59,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         public void SetNavigationPosition(CardIndexPosition position) => SetStatus("$Position", position);
 
         /// <summary>
-        /// A user's change of business data; in edit mode it marks the form modified. Ignored inside a suspended scope.
+        /// A user's change of business data; in edit mode it marks the form modified. Ignored
+        /// inside a suspended scope.
         /// </summary>
         public void SetBusinessData(string xPath, object value)
         {
@@ -80,7 +81,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         }
 
         /// <summary>
-        /// Business data replaced from outside (server results); counted even inside a suspended scope.
+        /// Business data replaced from outside (server results); counted even inside a suspended
+        /// scope.
         /// </summary>
         public void MarkChangedBusinessData(IEnumerable<string> xPaths)
         {
@@ -104,8 +106,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         }
 
         /// <summary>
-        /// The form's permissions were loaded ($Permission reads them). The rules that read them are
-        /// evaluated again at the next flush: the end of the load's scope, or UpdateWidgetPermissions.
+        /// The form's permissions were loaded ($Permission reads them). The rules that read them
+        /// are evaluated again at the next flush: the end of the load's scope, or
+        /// UpdateWidgetPermissions.
         /// </summary>
         internal void PermissionsLoaded()
         {
@@ -116,7 +119,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         }
 
         /// <summary>
-        /// Resets the record's statuses and drops pending changes; registrations, $Linked and $Navigation stay.
+        /// Resets the record's statuses and drops pending changes; registrations, $Linked and
+        /// $Navigation stay.
         /// </summary>
         public void SetInitialState()
         {
@@ -147,7 +151,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         }
 
         /// <summary>
-        /// True when a new registration must wait for the flush of the open scope, which then evaluates it.
+        /// True when a new registration must wait for the flush of the open scope, which then
+        /// evaluates it.
         /// </summary>
         internal bool DeferRegistration()
         {

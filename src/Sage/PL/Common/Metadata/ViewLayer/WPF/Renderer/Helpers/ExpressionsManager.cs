@@ -6,7 +6,8 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
     /// <summary>
-    /// Computes the values of items whose UI metadata holds an Expression and writes them to the form's data and UI.
+    /// Computes the values of items whose UI metadata holds an Expression and writes them to the
+    /// form's data and UI.
     /// </summary>
     public class ExpressionsManager
     {
@@ -71,7 +72,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             var statuses = this.managers?.GetStatuses() ?? new Dictionary<string, object>();
             foreach (var r in selected)
             {
-                // An unchanged result is not written again, and the managers' pass limit ends cycles.
+                // An unchanged result is not written again, and the managers' pass limit ends
+                // cycles.
                 r.Evaluated = true;
                 if (!r.Expression.TryEvaluate(r.Provider, statuses, out object value) || (r.Written && Equals(r.LastValue, value)))
                 {

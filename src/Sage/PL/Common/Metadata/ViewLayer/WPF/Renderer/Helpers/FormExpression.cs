@@ -96,7 +96,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
             bool call = m.Groups["call"].Success;
             if (m.Groups["text"].Success)
             {
-                // Single-quoted text is a string with OData escapes, as $Permission('P1') writes it.
+                // Single-quoted text is a string with OData escapes, as $Permission('P1') writes
+                // it.
                 return Alias(this.texts, ODataParseHelper.TranslateEscapeSequence(m.Groups["text"].Value), "_txt");
             }
             if (m.Groups["var"].Success)

@@ -5,7 +5,8 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
 {
     /// <summary>
-    /// Column names of a grid, from data metadata or from a row item; both agree with GridUIItem.Column.FieldName.
+    /// Column names of a grid, from data metadata or from a row item; both agree with
+    /// GridUIItem.Column.FieldName.
     /// </summary>
     public static class GridHelpers
     {
@@ -18,7 +19,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
         }
 
         /// <summary>
-        /// The column name of a row item: the last element of its data path without index (grid may be null).
+        /// The column name of a row item: the last element of its data path without index (grid may
+        /// be null).
         /// </summary>
         public static string GetColumnNameFromUIItem(GridUIItem grid, UIItem item)
         {

@@ -14,7 +14,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Providers
         DataRelation DataRelation { get; set; }
 
         /// <summary>
-        /// Sets a query parameter from a filter panel field; byUser is false while the panel is seeded.
+        /// Sets a query parameter from a filter panel field; byUser is false while the panel is
+        /// seeded.
         /// </summary>
         void SetFilterParameter(string xPath, object value, bool byUser);
     }

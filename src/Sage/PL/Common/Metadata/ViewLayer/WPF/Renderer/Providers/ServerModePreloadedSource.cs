@@ -3,7 +3,8 @@ using System.Collections.Generic;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Providers
 {
     /// <summary>
-    /// Ids whose rows a server-mode drop-down shows without querying its source; shared per relation.
+    /// Ids whose rows a server-mode drop-down shows without querying its source; shared per
+    /// relation.
     /// </summary>
     public class ServerModePreloadedSource
     {

@@ -23,7 +23,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
         }
 
         /// <summary>
-        /// Follows the new view model's AddMenuOperationsInputBindings and shows what it has built so far.
+        /// Follows the new view model's AddMenuOperationsInputBindings and shows what it has built
+        /// so far.
         /// </summary>
         private void View_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {

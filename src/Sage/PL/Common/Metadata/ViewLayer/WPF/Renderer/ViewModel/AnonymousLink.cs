@@ -24,7 +24,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         public void Client_SetLink(ILinkClientProxy control)
         {
-            // The old link is ended under the lock, so its Client_CloseLink callback does not activate the owner.
+            // The old link is ended under the lock, so its Client_CloseLink callback does not
+            // activate the owner.
             operationLock++;
             try
             {

@@ -135,7 +135,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// First item below this one with the data path (ignoring case), or the grid holding the path.
+        /// First item below this one with the data path (ignoring case), or the grid holding the
+        /// path.
         /// </summary>
         public UIItem FindItemByXPath(string xPath)
         {
@@ -204,7 +205,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             {
                 item.FireAllValidationMessages(force);
             }
-            // The messages shown here gather those of all items below, so they are always re-announced.
+            // The messages shown here gather those of all items below, so they are always
+            // re-announced.
             base.FireAllValidationMessages(true);
         }
 

@@ -194,7 +194,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         #region Columns and rows
         /// <summary>
-        /// One column per item of the row template; the table gets the same columns in the same order.
+        /// One column per item of the row template; the table gets the same columns in the same
+        /// order.
         /// </summary>
         public void CreateColumns(ComplexUIItem rowTemplate)
         {
@@ -250,7 +251,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// Takes an edited cell value into the row and, when it changed, announces it to the view model.
+        /// Takes an edited cell value into the row and, when it changed, announces it to the view
+        /// model.
         /// </summary>
         public void CellChanged(DataRow row, string fieldName, object value, bool changed)
         {
@@ -312,7 +314,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             var value = this.table.Rows[index][field];
             newValue = value is DBNull ? string.Empty : value;
             xPath = XPathExtensions.Join(this.GetPositionXPath(index + 1), field);
-            // Without per-row copies of the UI metadata (large collections) only the first copy exists.
+            // Without per-row copies of the UI metadata (large collections) only the first copy
+            // exists.
             gridPath = this.GetPositionUIXPath(this.LargeCollectionMode ? 1 : index + 1, field);
             return true;
         }
@@ -491,7 +494,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// A grid path re-announces the whole grid; a cell path announces that cell to the view or as a change.
+        /// A grid path re-announces the whole grid; a cell path announces that cell to the view or
+        /// as a change.
         /// </summary>
         public override void RefreshValue(string xPath, bool updateOnlyView)
         {
@@ -578,7 +582,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// A value from the XML (text) or from the data, in the column's type; empty becomes DBNull.
+        /// A value from the XML (text) or from the data, in the column's type; empty becomes
+        /// DBNull.
         /// </summary>
         private static object ToCellValue(object value, Type type)
         {
@@ -626,7 +631,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         #region Current row and selection
         /// <summary>
-        /// Makes the row at the 0-based index current and, with updateSelection, the only selected row.
+        /// Makes the row at the 0-based index current and, with updateSelection, the only selected
+        /// row.
         /// </summary>
         public void SetCurrentItem(int index, bool updateSelection)
         {
@@ -811,7 +817,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         #region IFormCache
         /// <summary>
-        /// The grid's own cache (row decorations are cached under a fixed key, so the form's cache would share them).
+        /// The grid's own cache (row decorations are cached under a fixed key, so the form's cache
+        /// would share them).
         /// </summary>
         public bool TryGetCacheValue<T>(string key, out T val) where T : class
         {
@@ -913,7 +920,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             }
 
             /// <summary>
-            /// Writes an IColumnModifyAPI attribute to the UI metadata and takes it back; false for other attributes.
+            /// Writes an IColumnModifyAPI attribute to the UI metadata and takes it back; false for
+            /// other attributes.
             /// </summary>
             internal bool ModifyAttribute(string attribute, object value)
             {

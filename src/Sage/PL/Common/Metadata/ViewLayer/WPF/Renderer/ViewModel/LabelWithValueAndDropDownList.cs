@@ -14,7 +14,8 @@ using Prism.Events;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
     /// <summary>
-    /// Value chosen from a list read through the items-source function for the item's data relation.
+    /// Value chosen from a list read through the items-source function for the item's data
+    /// relation.
     /// </summary>
     public class LabelWithValueAndDropDownList<T> : LabelWithValueItem<T>, IDropWithDisplayAndSelectionSources, ILoadDataInUIItem, IPrepareUIItemAfterCreate
     {

@@ -5,7 +5,8 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Providers;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
     /// <summary>
-    /// Server-mode drop-down with an integer key whose list can be refreshed with column search filters.
+    /// Server-mode drop-down with an integer key whose list can be refreshed with column search
+    /// filters.
     /// </summary>
     public class RefreshableServerModeLabelWithIntValueAndLookUpEdit : ServerModeLabelWithIntValueAndLookUpEdit
     {

@@ -10,7 +10,8 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Providers;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
     /// <summary>
-    /// Drop-down queried on the server; chosen ids are preloaded, and an optional filter panel feeds the query.
+    /// Drop-down queried on the server; chosen ids are preloaded, and an optional filter panel
+    /// feeds the query.
     /// </summary>
     public abstract class ServerModeLabelWithValueAndLookUpEdit : LabelWithValueItem<int?>, IDropWithDisplayAndSelectionSources, IServerModeLabelWithValueAndDropDownList, IUIItemWithSubItems
     {

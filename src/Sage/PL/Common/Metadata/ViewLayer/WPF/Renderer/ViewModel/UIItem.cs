@@ -12,7 +12,8 @@ using Sage.PL.Common.Wpf.Prism;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
     /// <summary>
-    /// Element of the form's item tree, bound to a data path (XPath) and a UI metadata node (XPathUI).
+    /// Element of the form's item tree, bound to a data path (XPath) and a UI metadata node
+    /// (XPathUI).
     /// </summary>
     public class UIItem : INotifyPropertyChanged, IDisposable, IAttributeModificationSubscriber, IUserSettingsSubscriber
     {
@@ -213,7 +214,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         public MessageSeverity ValidationStatus => this.ValidationMessages.HighestSeverity;
 
         /// <summary>
-        /// Adds a message without raising events (callers run on worker threads); FireAllValidationMessages shows it.
+        /// Adds a message without raising events (callers run on worker threads);
+        /// FireAllValidationMessages shows it.
         /// </summary>
         public void AddValidationMessage(DataFieldMessage message)
         {
@@ -326,7 +328,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// Hands on to the related subscriber, adopts the UI metadata it returns, else sets the same-named property.
+        /// Hands on to the related subscriber, adopts the UI metadata it returns, else sets the
+        /// same-named property.
         /// </summary>
         public virtual bool ModifyAttribute(string attribute, object value, Dictionary<string, object> parameters)
         {
@@ -345,7 +348,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// The attribute's current value: the same-named property of the UI metadata, else of the item.
+        /// The attribute's current value: the same-named property of the UI metadata, else of the
+        /// item.
         /// </summary>
         public virtual object GetAttribute(string attribute)
         {
@@ -363,7 +367,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
 
         /// <summary>
-        /// Sets a public writable property by name, converting the value to its type; false when there is none.
+        /// Sets a public writable property by name, converting the value to its type; false when
+        /// there is none.
         /// </summary>
         protected static bool SetPropertyValue(object target, string propertyName, object value)
         {
