@@ -1,5 +1,5 @@
 // Stand-in for DevExpress's GridControl: holds rows, columns, view, selection and current item, and
-// raises their events; draws nothing.
+// raises their events; draws nothing. Like the real control, it starts with a TableView.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -31,6 +31,7 @@ namespace DevExpress.Xpf.Grid
         public GridControl()
         {
             this.SelectedItems = new ObservableCollection<object>();
+            this.View = new TableView();
         }
 
         public event CurrentItemChangedEventHandler CurrentItemChanged;

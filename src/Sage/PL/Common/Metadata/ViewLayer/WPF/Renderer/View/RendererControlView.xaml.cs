@@ -5,6 +5,7 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers;
 using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -17,6 +18,11 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
     /// </summary>
     public partial class RendererControlView : UserControl
     {
+        /// <summary>
+        /// The grid column last set up for each model column.
+        /// </summary>
+        private readonly Dictionary<GridUIItem.Column, GridColumn> gridColumns = new Dictionary<GridUIItem.Column, GridColumn>();
+
         public RendererControlView()
         {
             this.InitializeComponent();
@@ -112,7 +118,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
 
         /// <summary>
         /// Gives the hosted grid one column per model column, in the model's order, with the model
-        /// column as DataContext; hooks the grid's editing handlers to its view.
+        /// column as DataContext, which it follows from then on; hooks the grid's editing handlers
+        /// to its view.
         /// </summary>
         private void GridHost_Initialized(object sender, EventArgs e)
         {
@@ -131,7 +138,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
                 view.Loaded += control.TableView_Loaded;
                 foreach (var column in grid.Columns)
                 {
-                    control.Columns.Add(new GridColumn
+                    control.Columns.Add(this.gridColumns[column] = new GridColumn
                     {
                         FieldName = column.FieldName,
                         FieldType = column.Type,
@@ -142,7 +149,37 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
                         ShowInColumnChooser = column.ShowInColumnChooser,
                         DataContext = column
                     });
+                    column.PropertyChanged -= this.GridColumnModel_PropertyChanged;
+                    column.PropertyChanged += this.GridColumnModel_PropertyChanged;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Gives a model column's changed header, tooltip, visibility, read-only state or column
+        /// chooser setting to the grid column last set up for it.
+        /// </summary>
+        private void GridColumnModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            var column = (GridUIItem.Column)sender;
+            var gridColumn = this.gridColumns[column];
+            switch (e.PropertyName)
+            {
+                case nameof(column.Header):
+                    gridColumn.Header = column.Header;
+                    break;
+                case nameof(column.ToolTip):
+                    gridColumn.HeaderToolTip = column.ToolTip;
+                    break;
+                case nameof(column.Visible):
+                    gridColumn.Visible = column.Visible;
+                    break;
+                case nameof(column.ReadOnly):
+                    gridColumn.ReadOnly = column.ReadOnly;
+                    break;
+                case nameof(column.ShowInColumnChooser):
+                    gridColumn.ShowInColumnChooser = column.ShowInColumnChooser;
+                    break;
             }
         }
 
