@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -19,9 +20,10 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
     public partial class RendererControlView : UserControl
     {
         /// <summary>
-        /// The grid column last set up for each model column.
+        /// The grid column last set up for each model column; weak, so the columns of items that a
+        /// reload replaced are not kept alive by the view.
         /// </summary>
-        private readonly Dictionary<GridUIItem.Column, GridColumn> gridColumns = new Dictionary<GridUIItem.Column, GridColumn>();
+        private readonly ConditionalWeakTable<GridUIItem.Column, GridColumn> gridColumns = new ConditionalWeakTable<GridUIItem.Column, GridColumn>();
 
         public RendererControlView()
         {
@@ -138,7 +140,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
                 view.Loaded += control.TableView_Loaded;
                 foreach (var column in grid.Columns)
                 {
-                    control.Columns.Add(this.gridColumns[column] = new GridColumn
+                    var gridColumn = new GridColumn
                     {
                         FieldName = column.FieldName,
                         FieldType = column.Type,
@@ -148,7 +150,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
                         ReadOnly = column.ReadOnly,
                         ShowInColumnChooser = column.ShowInColumnChooser,
                         DataContext = column
-                    });
+                    };
+                    control.Columns.Add(gridColumn);
+                    this.gridColumns.AddOrUpdate(column, gridColumn);
                     column.PropertyChanged -= this.GridColumnModel_PropertyChanged;
                     column.PropertyChanged += this.GridColumnModel_PropertyChanged;
                 }
@@ -162,7 +166,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.View
         private void GridColumnModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var column = (GridUIItem.Column)sender;
-            var gridColumn = this.gridColumns[column];
+            this.gridColumns.TryGetValue(column, out var gridColumn);
             switch (e.PropertyName)
             {
                 case nameof(column.Header):
