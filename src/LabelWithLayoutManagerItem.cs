@@ -97,7 +97,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             this.ReadDataAsync(false).ConfigureAwait(true).GetAwaiter().GetResult();
 
             // A remembered name that no longer exists after reload is discarded.
-            if (!string.IsNullOrEmpty(lastSelected) && !this.userSettings.Any(x => x.SettingName == lastSelected))
+            if (!string.IsNullOrEmpty(lastSelected) && !this.userSettings.Any(x => lastSelected.Equals(x.SettingName, StringComparison.InvariantCultureIgnoreCase)))
             {
                 lastSelected = null;
             }

@@ -162,9 +162,10 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             if (uiItem == null) uiItem = RootItem;
             if (uiItem != null)
             {
-                // Messages are re-fired only when the item had a non-zero validation status, so
-                // views showing old errors get refreshed and clean items cause no events.
-                forceFire = (uiItem.ValidationStatus != 0);
+                // Messages are re-fired when the caller forces it or the item had a non-zero
+                // validation status, so views showing old errors get refreshed and clean items
+                // cause no events.
+                forceFire = forceFire || (uiItem.ValidationStatus != 0);
                 uiItem.ClearValidationMessages(false);
                 if (forceFire)
                 {

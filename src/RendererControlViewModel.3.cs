@@ -370,8 +370,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             if (nextOperations == null || nextOperations.Length == 0 || nextOpIndex.Value >= nextOperations.Length)
                 return string.Empty;
 
-            // Entries can keep surrounding whitespace after the split, so the name is trimmed
-            // here.
+            // GetNextOperations already trims the entries, so this Trim changes nothing.
             return nextOperations[nextOpIndex.Value].Trim();
         }
 
@@ -419,7 +418,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 // Any character of _OperationNameSeparators splits the list, and empty entries are
                 // dropped, so doubled separators give no blank operations.
                 var nextOp = uiOperation.NextOperations.Split(_OperationNameSeparators.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                Array.ForEach(nextOp, x => x.Trim());
+                nextOp = Array.ConvertAll(nextOp, x => x.Trim());
                 return nextOp;
             }
 

@@ -199,8 +199,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
           else
           {
             // A non-error result with messages is shown as Exclamation only when it is flagged as
-            // a warning. Otherwise it is shown with the Error type.
-            OnUserMessage(new MessageEventArgs(msg, result.IsWarning ? MessageType.Exclamation : MessageType.Error));
+            // a warning. Otherwise it is shown with the Information type.
+            OnUserMessage(new MessageEventArgs(msg, result.IsWarning ? MessageType.Exclamation : MessageType.Information));
           }
         }
       }
@@ -937,8 +937,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
     {
       try
       {
-        // A null return means either the operation was not allowed or it threw. Exceptions are
-        // swallowed without logging.
+        // A null return means either the operation was not allowed or it threw. An exception is
+        // logged, and shown to the user only when errorHandling is set.
         if (!CanExecuteOperation(args))
           return null;
 
@@ -949,8 +949,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         }
         return res;
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+        HandleException(ex, !errorHandling);
         return null;
       }
     }

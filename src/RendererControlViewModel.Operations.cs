@@ -140,7 +140,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 							var prepOperationParams = GetOperationParams("PrepareOperationParameters");
 							var operationArgs = new ExecuteOperationArgs(loadedDataXPath, "ViewRemainsOpenAfterUpdateWhenLink", loadedData, prepOperationParams);
 							var operationResult = ExecuteOperation(operationArgs);
-							if (operationResult.ResultData is bool b && b)
+							if (operationResult?.ResultData is bool b && b)
 								// NOTE: do not close View/Dialog, but operation resolves update record data in link
 								return (false, lastOperationResult);
 						}

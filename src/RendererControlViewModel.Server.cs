@@ -838,7 +838,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 						// because the user may have started editing during the wait.
 						HandleExceptionFromTask(Task.Delay(1000)
 							.ContinueWith(t => { ct.ThrowIfCancellationRequested(); }, ct)
-							.ContinueWith(async t => { if (!IsEditMode) { await ReloadDataAsync(recordId, false); } }, CancellationToken.None, TaskContinuationOptions.NotOnCanceled, this.uiTaskScheduler));
+							.ContinueWith(async t => { if (!IsEditMode) { await ReloadDataAsync(recordId, false); } }, CancellationToken.None, TaskContinuationOptions.NotOnCanceled, this.uiTaskScheduler).Unwrap());
 					}
 				}
 			}

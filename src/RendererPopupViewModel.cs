@@ -158,7 +158,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
                 // All item building runs in a task on uiTaskScheduler, so LoadContent returns
                 // before the form is populated. The catch below only sees failures from the
-                // synchronous part; faults inside this task do not reach it.
+                // synchronous part; a fault inside this task is handled by its continuation.
                 Task t = new Task(() =>
                     {
                         using (new UpdateManagerScope(calculatingConditionsManagers,
@@ -191,6 +191,13 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
                     }
                 );
+                t.ContinueWith(faulted =>
+                    {
+                        PublishReloadingData(false);
+                        ClearAll();
+                        HandleException(faulted.Exception, false);
+                    },
+                    CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, uiTaskScheduler);
                 t.Start(uiTaskScheduler);
                 
                 OnPropertyChanged(nameof(HelpTopic));

@@ -1194,6 +1194,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
     /// <param name="e">The <see cref="DependencyPropertyChangedEventArgs"/> instance containing the event data.</param>
     private void MetaDataGridControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
+      // The model that was replaced lets go of this control, as it does when it is disposed.
+      if (e.OldValue is GridUIItem oldGrid && oldGrid != this.DataContext)
+      {
+        this.Grid_DisposeData(oldGrid, EventArgs.Empty);
+      }
+
       if (this.DataContext is GridUIItem grid)
       {
         // Removing before adding keeps exactly one subscription when the same DataContext is set
