@@ -1,7 +1,7 @@
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces
 {
     /// <summary>
-    /// Host's manager of modal pages; the renderer only names it (RCVM.5's alias).
+    /// Host's manager of modal pages; the renderer only names it in a using alias.
     /// </summary>
     public interface IModalPageManager
     {

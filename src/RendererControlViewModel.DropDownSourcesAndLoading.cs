@@ -12,8 +12,7 @@ using Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Interfaces;
 namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 {
     /// <summary>
-    /// Members that the other parts call: drop-down sources, the reload body, the work after a load
-    /// and the end of loading.
+    /// Drop-down sources, the reload body, the work after a load and the end of loading.
     /// </summary>
     public partial class RendererControlViewModel
     {
