@@ -1,7 +1,6 @@
 // Namespaces that the renderer's files import and that hold no type of this library.
 namespace DevExpress.Data { }
 namespace DevExpress.Data.Linq { }
-namespace DevExpress.Mvvm.UI { }
 namespace DevExpress.Utils.Serializing { }
 namespace DevExpress.Xpf.Core { }
 namespace DevExpress.XtraRichEdit.Model { }
