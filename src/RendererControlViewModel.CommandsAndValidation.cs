@@ -42,7 +42,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         protected ButtonItem CreateButton(UIItem item, DataMetadataExt metadata, bool isFormButton, Action externalHandling = null, string relatedXPath = null)
         {
-            ButtonItem menuItem = null;
+            ButtonItem button = null;
 
             if (GetOperationUIMetadata(metadata.XPathUI) is UIDataOperation operation &&
                 Enum.TryParse(operation.NodeName, out UIMetadataNodes nodeName))
@@ -59,41 +59,41 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                             // A form button with an icon gets an empty text next to it; elsewhere
                             // only the icon shows.
                             if (isFormButton)
-                                menuItem = new ButtonWithIconAndTextItem(operation.OperationName, operation.IconName, string.Empty, null, operation, uiMetadata) { Style = operation.Style };
+                                button = new ButtonWithIconAndTextItem(operation.OperationName, operation.IconName, string.Empty, null, operation, uiMetadata) { Style = operation.Style };
                             else
-                                menuItem = new ButtonWithIconItem(operation.OperationName, operation.IconName, null, operation, uiMetadata) { Style = operation.Style };
+                                button = new ButtonWithIconItem(operation.OperationName, operation.IconName, null, operation, uiMetadata) { Style = operation.Style };
                         }
                         else
-                            menuItem = new ButtonItem(operation.OperationName, operation.DisplayName, null, operation, uiMetadata) { Style = operation.Style };
+                            button = new ButtonItem(operation.OperationName, operation.DisplayName, null, operation, uiMetadata) { Style = operation.Style };
 
-                        menuItem.Command = CommandsManager.CreateCommandPlugin(item, operation, null, menuItem, externalHandling: externalHandling, relatedXPath: relatedXPath);
-                        menuItem.UIMetadata = uiMetadata;
-                        menuItem.XPathUI = metadata.XPathUI;
-                        menuItem.XPath = operation.DataXPath;
+                        button.Command = CommandsManager.CreateCommandPlugin(item, operation, null, button, externalHandling: externalHandling, relatedXPath: relatedXPath);
+                        button.UIMetadata = uiMetadata;
+                        button.XPathUI = metadata.XPathUI;
+                        button.XPath = operation.DataXPath;
 
                         if (isFormButton)
                         {
-                            menuItem.KeyGestureText = operation.KeyGestureText;
-                            menuItem.KeyGestureDisplayText = operation.KeyGestureDisplayText;
+                            button.KeyGestureText = operation.KeyGestureText;
+                            button.KeyGestureDisplayText = operation.KeyGestureDisplayText;
                             // The gesture is parsed from KeyGestureText; KeyGestureDisplayText is
                             // only shown.
-                            menuItem.KeyGesture = KeyGestureHelper.ConvertFromString(operation.KeyGestureText);
+                            button.KeyGesture = KeyGestureHelper.ConvertFromString(operation.KeyGestureText);
                         }
 
                         break;
 
                     case UIMetadataNodes.MultiButton:
-                        menuItem = new MultiButtonItem(operation, uiMetadata) { XPathUI = metadata.XPathUI };
-                        foreach (var metadataDataMetadata in metadata.Fields)
+                        button = new MultiButtonItem(operation, uiMetadata) { XPathUI = metadata.XPathUI };
+                        foreach (var childMetadata in metadata.Fields)
                         {
                             // Children are always built as form buttons, with key gestures, and
                             // without the outer externalHandling or relatedXPath. Children that
                             // yield null are skipped.
-                            var op = CreateButton(item, metadataDataMetadata, true);
-                            if (op != null)
+                            var childButton = CreateButton(item, childMetadata, true);
+                            if (childButton != null)
                             {
-                                menuItem.ButtonItems.Add(op);
-                                op.MultiButtonParent = menuItem as MultiButtonItem;
+                                button.ButtonItems.Add(childButton);
+                                childButton.MultiButtonParent = button as MultiButtonItem;
                             }
 
                         }
@@ -101,16 +101,16 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 }
 
                 // Only created items are registered, so attribute modifications can reach them.
-                if (menuItem != null)
+                if (button != null)
                 {
                     // Linked before its rules apply, so that what its command does not take (a
                     // multi-button has none) reaches its UI metadata.
-                    menuItem.RelatedAttributeModificationSubscriber = this;
-                    AttributeModificationManager.RegisterModifier(menuItem);
+                    button.RelatedAttributeModificationSubscriber = this;
+                    AttributeModificationManager.RegisterModifier(button);
                 }
             }
 
-            return menuItem;
+            return button;
         }
 
         protected CardIndexMenuOperation CreateGlobalCommand(ComplexUIItem item, DataMetadataExt metadata)
@@ -122,20 +122,20 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 // and header alike.
                 if (nodeName == UIMetadataNodes.GlobalCommand)
                 {
-                    var context = new CardIndexMenuOperation();
+                    var menuOperation = new CardIndexMenuOperation();
 
-                    context.NameWithHierarchy = operation.DisplayName;
-                    context.TestId = operation.DisplayName;
-                    context.HeaderInfo = operation.DisplayName;
-                    context.HotKey = KeyGestureHelper.ConvertFromString(operation.KeyGestureText);
-                    context.InputGestureText = operation.KeyGestureText;
+                    menuOperation.NameWithHierarchy = operation.DisplayName;
+                    menuOperation.TestId = operation.DisplayName;
+                    menuOperation.HeaderInfo = operation.DisplayName;
+                    menuOperation.HotKey = KeyGestureHelper.ConvertFromString(operation.KeyGestureText);
+                    menuOperation.InputGestureText = operation.KeyGestureText;
 
-                    context.CardIndexMenuOperations = new List<CardIndexMenuOperation>();
-                    context.Command = CommandsManager.CreateCommand(item, operation, context);
+                    menuOperation.CardIndexMenuOperations = new List<CardIndexMenuOperation>();
+                    menuOperation.Command = CommandsManager.CreateCommand(item, operation, menuOperation);
 
-                    AttributeModificationManager.RegisterModifier(new CommandItem(context, operation, GetUIMetadata(metadata.XPathUI)));
+                    AttributeModificationManager.RegisterModifier(new CommandItem(menuOperation, operation, GetUIMetadata(metadata.XPathUI)));
 
-                    return context;
+                    return menuOperation;
                 }
             }
 
@@ -144,7 +144,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         protected CardIndexMenuOperation CreateMenuItem(ComplexUIItem item, DataMetadataExt metadata, string parentDisplayName = null, string parentTestIDPath = null)
         {
-            CardIndexMenuOperation context = null;
+            CardIndexMenuOperation menuOperation = null;
 
             if (GetOperationUIMetadata(metadata.XPathUI) is UIDataOperation operation &&
                 Enum.TryParse(operation.NodeName, out UIMetadataNodes nodeName))
@@ -158,7 +158,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                         // children, so each level lengthens both paths. For example, display names
                         // give "A~/!B", and test ids start as "ContextMenu:" plus DataXPath joined
                         // with the name.
-                        context = new CardIndexMenuOperation();
+                        menuOperation = new CardIndexMenuOperation();
 
                         // name as hierarchy of displaynames
                         if (!string.IsNullOrEmpty(parentDisplayName)) 
@@ -172,45 +172,45 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                         else
                             parentTestIDPath = "ContextMenu:" + XPathExtensions.Join(operation.DataXPath, operation.OperationName);
 
-                        context.NameWithHierarchy = parentDisplayName;
-                        context.TestId = parentTestIDPath;
-                        context.HeaderInfo = operation.DisplayName;
-                        context.HotKey = KeyGestureHelper.ConvertFromString(operation.KeyGestureText);
+                        menuOperation.NameWithHierarchy = parentDisplayName;
+                        menuOperation.TestId = parentTestIDPath;
+                        menuOperation.HeaderInfo = operation.DisplayName;
+                        menuOperation.HotKey = KeyGestureHelper.ConvertFromString(operation.KeyGestureText);
                         // The display text is preferred, falling back to the raw gesture text.
-                        context.InputGestureText = operation.KeyGestureDisplayText ?? operation.KeyGestureText;
+                        menuOperation.InputGestureText = operation.KeyGestureDisplayText ?? operation.KeyGestureText;
 
-                        context.CardIndexMenuOperations = new List<CardIndexMenuOperation>();
+                        menuOperation.CardIndexMenuOperations = new List<CardIndexMenuOperation>();
 
                         if (nodeName == UIMetadataNodes.ContextOperation)
                         {
                             // The root item is never attached as ExtraObject.
                             if (item != RootItem)
-                                context.ExtraObject = item;
+                                menuOperation.ExtraObject = item;
 
-                            context.Command = CommandsManager.CreateCommand(item, operation, context);
+                            menuOperation.Command = CommandsManager.CreateCommand(item, operation, menuOperation);
                         }
                         else if (nodeName == UIMetadataNodes.CollectionOfContextOperations)
                         {
                             // A collection only opens its children, so its command does nothing
                             // and is always enabled. Having a command also gets it registered
                             // below.
-                            context.Command = new DelegateCommand<CardIndexCommandParam>(p => { }, p => { return true; });
+                            menuOperation.Command = new DelegateCommand<CardIndexCommandParam>(p => { }, p => { return true; });
                             foreach (var childMetadata in metadata.Fields)
                             {
                                 CardIndexMenuOperation childOp = CreateMenuItem(item, childMetadata, parentDisplayName, parentTestIDPath);
                                 if (childOp != null)
-                                    context.CardIndexMenuOperations.Add(childOp);
+                                    menuOperation.CardIndexMenuOperations.Add(childOp);
                             }
                         }
 
-                        if (context.Command != null)
-                            AttributeModificationManager.RegisterModifier(new CommandItem(context, operation, GetUIMetadata(metadata.XPathUI)));
+                        if (menuOperation.Command != null)
+                            AttributeModificationManager.RegisterModifier(new CommandItem(menuOperation, operation, GetUIMetadata(metadata.XPathUI)));
                             
                         break;
                 }
             }
 
-            return context;
+            return menuOperation;
         }
 
         public void RefreshContextMenu()
@@ -241,7 +241,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         /// <summary>
         ///Wykonuje w bezpieczny sposób. Zapewniona synchronizacja wykonania
         /// </summary>
-        private void SafeOperationCommandExecuted(UIItem uiItem, DataOperation operation, CardIndexCommandParam obj,int timeout = 500)
+        private void SafeOperationCommandExecuted(UIItem uiItem, DataOperation operation, CardIndexCommandParam commandParam,int timeout = 500)
         {
             // A command is dropped, not queued, while data is loading or when the lock stays taken
             // for the whole timeout (500 ms by default).
@@ -250,7 +250,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             
             try
             {
-                OperationCommandExecuted(uiItem, operation, obj);
+                OperationCommandExecuted(uiItem, operation, commandParam);
             }
             finally
             {
@@ -535,11 +535,11 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                     // "Amount: must be positive" each become "<Description of that field's item>:
                     // must be positive", while "a: b: c" stays as it is. Items without a
                     // Description are passed over.
-                    string[] temp = message.Message.Split(new string[] { ": " }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] parts = message.Message.Split(new string[] { ": " }, StringSplitOptions.RemoveEmptyEntries);
 
-                    if (temp.Length == 2)
+                    if (parts.Length == 2)
                     {
-                        message.Message = uiItem.Description + ": " + temp[1];
+                        message.Message = uiItem.Description + ": " + parts[1];
                     }
                 }
             }

@@ -162,10 +162,10 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             if (uiItem == null) uiItem = RootItem;
             if (uiItem != null)
             {
-                // Messages are re-fired when the caller forces it or the item had a non-zero
-                // validation status, so views showing old errors get refreshed and clean items
+                // Messages are re-fired when the caller forces it or the item had a validation
+                // status other than OK, so views showing old errors get refreshed and clean items
                 // cause no events.
-                forceFire = forceFire || (uiItem.ValidationStatus != 0);
+                forceFire = forceFire || (uiItem.ValidationStatus != MessageSeverity.OK);
                 uiItem.ClearValidationMessages(false);
                 if (forceFire)
                 {
@@ -198,8 +198,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 // The names are copied before the unlock call so that clearing the set afterwards
                 // cannot change the list sent to the server.
                 var names = LockedResources.ToList();
-                var p = GetOperationParams("Unlock", new Dictionary<string, object> { { "#ResourcesToUnlock", names } });
-                var opArgs = new ExecuteOperationArgs(loadedDataXPath, "Unlock", null, p);
+                var unlockParams = GetOperationParams("Unlock", new Dictionary<string, object> { { "#ResourcesToUnlock", names } });
+                var opArgs = new ExecuteOperationArgs(loadedDataXPath, "Unlock", null, unlockParams);
                 ExecuteOperation(opArgs);
                 LockedResources.Clear();
             }
@@ -642,12 +642,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         {
             get
             {
-                var tmp = ButtonItems;
-                if (tmp == null) return null;
+                var buttonItems = ButtonItems;
+                if (buttonItems == null) return null;
 
                 // Buttons nested in multi-buttons are added after the top-level ones; only one
                 // level of nesting is flattened.
-                return tmp.Concat(ButtonItems.OfType<MultiButtonItem>().SelectMany(x => x.ButtonItems));
+                return buttonItems.Concat(ButtonItems.OfType<MultiButtonItem>().SelectMany(x => x.ButtonItems));
             }
         }
 
@@ -695,14 +695,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             {
                 // The hit-test result is cached per ExtraObject, so a target shared by many
                 // entries is checked only once; entries without a target are always shown.
-                Dictionary<object, bool> tmp = new Dictionary<object, bool>();
+                Dictionary<object, bool> isMouseOverByTarget = new Dictionary<object, bool>();
                 foreach (var menuItem in contextMenuItemsAll)
                 {
                     if (menuItem.ExtraObject != null)
                     {
-                        if (!tmp.ContainsKey(menuItem.ExtraObject))
-                            tmp[menuItem.ExtraObject] = IsMouseOverUIItem.Invoke(menuItem.ExtraObject);
-                        if (tmp[menuItem.ExtraObject])
+                        if (!isMouseOverByTarget.ContainsKey(menuItem.ExtraObject))
+                            isMouseOverByTarget[menuItem.ExtraObject] = IsMouseOverUIItem.Invoke(menuItem.ExtraObject);
+                        if (isMouseOverByTarget[menuItem.ExtraObject])
                             contextMenuItems.Add(menuItem);
                     }
                     else

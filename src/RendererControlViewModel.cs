@@ -75,8 +75,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         protected readonly IDataMetadataObjectCreator dataMetadataObjectCreator;
         protected readonly IXmlCreationService xmlCreationService;
         protected readonly CalculatingConditionsManagers calculatingConditionsManagers;
-        protected readonly IMainUIMetadataService jd;
-        protected readonly IMainDataOperationsService je;
+        protected readonly IMainUIMetadataService defaultUIMetadataService;
+        protected readonly IMainDataOperationsService defaultDataOperationsService;
         protected readonly IDataNotificationsService dataNotificationsService;
         protected readonly IDataToValuesService dataToValuesService;
         protected readonly IMergeMetadataService mergeMetadataService;
@@ -160,11 +160,11 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             ISearchColumnFilter searchColumnFilterService
         )
         {
-            this.je = dataOperationsService;
+            this.defaultDataOperationsService = dataOperationsService;
             this.dataMetadataObjectCreator = dataMetadataObjectCreator;
             this.calculatingConditionsManagers = calculatingConditionsManagers;
             this.xmlCreationService = xmlCreationService;
-            this.jd = uiMetadataService;
+            this.defaultUIMetadataService = uiMetadataService;
             this.dataToValuesService = dataToValuesService;
             this.dataNotificationsService = dataNotificationsService;
             this.mergeMetadataService = mergeMetadataService;
@@ -195,12 +195,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
             // access dictionary when opening windows
             // to avoid error for WCF with enabled permissions
-            je.GetOperation(XPathExtensions.JoinWithRoot("Dictionary"));
+            defaultDataOperationsService.GetOperation(XPathExtensions.JoinWithRoot("Dictionary"));
 
             var commandsManager = serviceFactory.Resolve<CommandsManager>();
             // The command manager calls back through the Safe wrappers, so command execution and
             // the can-execute check go through this view model.
-            commandsManager.Initialize(this, (UIItem it, DataOperation op, Sage.PL.App.Interfaces.DTO.CardIndexCommandParam ob) => SafeOperationCommandExecuted(it, op, ob), (UIItem it, UIDataOperation op) => SafeCanExecuteOperationCommand(it, op));
+            commandsManager.Initialize(this, (uiItem, operation, commandParam) => SafeOperationCommandExecuted(uiItem, operation, commandParam), (uiItem, operation) => SafeCanExecuteOperationCommand(uiItem, operation));
 
             var attributeModificationManager = serviceFactory.Resolve<AttributeModificationManager>();
             attributeModificationManager.Initialize(this);
@@ -267,12 +267,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         /// </summary>
         protected virtual IUIMetadataService GetUIMetadataService(string dataXPath)
         {
-            return this.jd;
+            return this.defaultUIMetadataService;
         }
 
         protected virtual IDataOperationsService GetDataOperationsService(string dataXPath)
         {
-            return this.je;
+            return this.defaultDataOperationsService;
         }
 
         protected virtual IList<DataOperation> GetOperations(string dataXPath)
@@ -457,10 +457,10 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             var idXPath = XPathExtensions.Join(loadedDataXPath, "Id");
             if (loadedData != null && dataToValuesService.HasValueByXPath(loadedData, idXPath))
             {
-                var value = dataToValuesService.GetValueByXPath(loadedData, idXPath, typeof(Int32));
-                if (value is Int32)
+                var value = dataToValuesService.GetValueByXPath(loadedData, idXPath, typeof(int));
+                if (value is int intValue)
                 {
-                    id = (int)value;
+                    id = intValue;
                 }
             }
             // when new record gets saved the data and metadata has no knowledge about this therefore
@@ -638,7 +638,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             {
                 if (isUpToDate)
                 {
-                    storedData_.Assign(data is XDocument ? new XDocument(data as XDocument) : data);
+                    storedData_.Assign(data is XDocument document ? new XDocument(document) : data);
                 }
                 else
                 {
@@ -649,7 +649,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
                 if (!isAutoUpdate && isUpToDate)
                 {
-                    originalLoadedData_.Assign(data is XDocument ? new XDocument(data as XDocument) : data);
+                    originalLoadedData_.Assign(data is XDocument document ? new XDocument(document) : data);
                 }
             }
 
@@ -713,9 +713,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         protected object GetData4Operation(string dataOperationName)
         {
-            DataOperation dataOperation = GetDataOperation(loadedDataXPath, dataOperationName);
-
-            return GetData(dataOperation);
+            return GetData(GetDataOperation(loadedDataXPath, dataOperationName));
         }
 
         protected XDocument xUIMetadata
@@ -831,7 +829,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         // the framehost is set back to exit frame.
         public FrameClosingMode Server_ClosingMode { get; set; } = FrameClosingMode.ExitFrame;
 
-        Dictionary<string, IServerModeQueryableSource> serverModeQueryableSource = new Dictionary<string, IServerModeQueryableSource>();
+        Dictionary<string, IServerModeQueryableSource> serverModeQueryableSources = new Dictionary<string, IServerModeQueryableSource>();
 
         Dictionary<string, ServerModePreloadedSource>serverModePreloadedSources = new Dictionary<string, ServerModePreloadedSource>();
     }
