@@ -81,7 +81,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                     // Sources are cached per relation name. Every server-mode drop-down on this
                     // form with the same relation gets the same queryable source, so filter
                     // parameters set below apply to all of them.
-                    if (!serverModeQueryableSource.TryGetValue(sourceName, out queryableSource))
+                    if (!serverModeQueryableSources.TryGetValue(sourceName, out queryableSource))
                     {
                         queryableSource = serviceFactory.Resolve<IServerModeQueryableSource>(dataSource.Name);
                         // The cache entry is added only after the source is fully set up. If
@@ -90,7 +90,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                         queryableSource.WorkingContext = workingContext;
                         queryableSource.CacheQueryables = dataSource.Cache;
                         queryableSource.DataRelation = metadata.DataRelation;
-                        serverModeQueryableSource.Add(sourceName, queryableSource); // Każdy element listy ma odwołania do swojego query source
+                        serverModeQueryableSources.Add(sourceName, queryableSource); // Każdy element listy ma odwołania do swojego query source
                     }
                 }
                 catch (Exception ex)
@@ -122,18 +122,18 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                         throw new Exception("Jedynym wspieranym typem danej dla dropa pracującego w trybie 'Server Mode' jest System.Int32");
                     }
 
-                    ServerModeLabelWithValueAndLookUpEdit serverModelookUpEdit;
+                    ServerModeLabelWithValueAndLookUpEdit serverModeLookUpEdit;
 
                     // Only the refreshable variants receive searchColumnFilterService.
                     if (itemType == UIMetadataNodes.LabelWithIntValueRefreshableServerModeLookUpEdit
                         || itemType == UIMetadataNodes.IntValueRefreshableServerModeLookUpEditColumn)
                     {
-                        serverModelookUpEdit = new RefreshableServerModeLabelWithIntValueAndLookUpEdit(
+                        serverModeLookUpEdit = new RefreshableServerModeLabelWithIntValueAndLookUpEdit(
                             metadata.Name, CastTo<int?>(value), metadata, uiMetadata, parent, options, queryableSource, preloadedSource, searchColumnFilterService);
                     }
                     else
                     { 
-                        serverModelookUpEdit = new ServerModeLabelWithIntValueAndLookUpEdit(
+                        serverModeLookUpEdit = new ServerModeLabelWithIntValueAndLookUpEdit(
                             metadata.Name, CastTo<int?>(value), metadata, uiMetadata, parent, options, queryableSource, preloadedSource);
                     }
 
@@ -177,7 +177,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                             queryableSource.SetFilterParameter(sourceItem.XPath, sourceItem.GetValue(), true);
                         };
 
-                        var filterItems = CreateSubUIItems(serverModelookUpEdit, options.FilterPanelTemplate, dropDownListFilterValueOnPropertyChanged);
+                        var filterItems = CreateSubUIItems(serverModeLookUpEdit, options.FilterPanelTemplate, dropDownListFilterValueOnPropertyChanged);
 
                         // When CreateSubUIItems returns null, no parameters are seeded and no
                         // filter items are attached.
@@ -192,11 +192,11 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                                     queryableSource.SetFilterParameter(x.XPath, x.GetValue(), false);
                                 });
 
-                            serverModelookUpEdit.AddFilterItems(filterItems);
+                            serverModeLookUpEdit.AddFilterItems(filterItems);
                         }
                     }
 
-                    return serverModelookUpEdit;
+                    return serverModeLookUpEdit;
                 }
             }
 

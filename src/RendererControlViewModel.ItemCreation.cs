@@ -357,15 +357,15 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         /// </summary>
         private UIItem FindFirstFocusableItem()
         {
-            ComplexUITrace _complexUIItemsTrace = new ComplexUITrace();
-            _complexUIItemsTrace.Enqueue(RootItem);
-            while (_complexUIItemsTrace.Count > 0)
+            ComplexUITrace trace = new ComplexUITrace();
+            trace.Enqueue(RootItem);
+            while (trace.Count > 0)
             {
-                ComplexUIItem _complexUIItem = _complexUIItemsTrace.Dequeue();
-                if (_complexUIItem is GridUIItem gridUIItem)
+                ComplexUIItem complexUIItem = trace.Dequeue();
+                if (complexUIItem is GridUIItem gridUIItem)
                     return gridUIItem;
 
-                UIItem target = _complexUIItem.AllItems.FirstOrDefault(x => 
+                UIItem target = complexUIItem.AllItems.FirstOrDefault(x => 
                     x.IsVisible &&
                     !x.UIMetadata.IsLabel &&
                     !(x is ComplexUIItem));
@@ -376,7 +376,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 }
                 else
                 {
-                    _complexUIItemsTrace.Enqueue(_complexUIItem.AllItems);
+                    trace.Enqueue(complexUIItem.AllItems);
                 }
             }
             return null;
@@ -448,7 +448,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 {
                     if (UIItems?.Count > 0)
                     {
-                        ComplexUIItem _rootItem = RootItem;
+                        ComplexUIItem rootItem = RootItem;
 
                         UIItem target = getItemToFocusFunc();
                         if (target != null)
@@ -457,15 +457,15 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                             // repeat call therefore leaves the focus state as it is.
                             if (!target.IsFocused)
                             {
-                                _rootItem.ClearFocus();
+                                rootItem.ClearFocus();
                                 target.IsFocused = true; // ustaw twardy focus, a nie focus w wierszu.
                             }
                             // For a grid, the first row becomes current and an attempt is made to
                             // start editing a cell.
-                            if (target is GridUIItem g)
+                            if (target is GridUIItem gridUIItem)
                             {
-                                g.SetCurrentItem(0, true);
-                                g.FireTryEditGridCell(null, false);
+                                gridUIItem.SetCurrentItem(0, true);
+                                gridUIItem.FireTryEditGridCell(null, false);
                             }
                         }
                     }
@@ -727,12 +727,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 XDocument data = xmlCreationService.GetInitialData(dataMetadata);
 
                 ExecuteUIOperationArgs uiArgs = new ExecuteUIOperationArgs(templateName, OperationNames.New, inputData: data);
-                string uiMetadataData = GetUIMetadataService(parent?.XPath)
+                string uiMetadataXml = GetUIMetadataService(parent?.XPath)
                     ?.GetUIMetadata(uiArgs)?.UIMetadata;
 
-                if (uiMetadataData == null) return null;
+                if (uiMetadataXml == null) return null;
 
-                ItemCreatingContext context = new ItemCreatingContext(data, new XData(uiMetadataData), propertyChangedEventHandler, true);
+                ItemCreatingContext context = new ItemCreatingContext(data, new XData(uiMetadataXml), propertyChangedEventHandler, true);
 
                 DataMetadataExt metadata = mergeMetadataService.UpdateDataByUIMetadata(context.xUIData.Doc, dataMetadata);
                 UIMetadata rootMetadata = GetUIMetadata(metadata.XPathUI, context);

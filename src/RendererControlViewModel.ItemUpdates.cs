@@ -92,30 +92,30 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 		}
 
 		/// <summary>
-		/// When topDown is false the action runs on a parent before its children. When it is true
-		/// the action runs after them, so disposal reaches children before parents. Grids visit
-		/// their row template items, then all items.
+		/// When childrenFirst is false the action runs on a parent before its children. When it is
+		/// true the action runs after them, so disposal reaches children before parents. Grids
+		/// visit their row template items, then all items.
 		/// </summary>
-		private void ExecuteActionOnUIItemsAndChildren(IList<UIItem> uiItems, Action<UIItem> action, bool topDown = false)
+		private void ExecuteActionOnUIItemsAndChildren(IList<UIItem> uiItems, Action<UIItem> action, bool childrenFirst = false)
 		{
 			foreach (var uiItem in uiItems)
 			{
-				if (!topDown)
+				if (!childrenFirst)
 				{
 					action(uiItem);
 				}
 
-				if (uiItem is GridUIItem gUiItem)
+				if (uiItem is GridUIItem gridUiItem)
 				{
-					ExecuteActionOnUIItemsAndChildren(gUiItem.RowTemplateItems, action, topDown);
-					ExecuteActionOnUIItemsAndChildren(gUiItem.AllItems, action, topDown);
+					ExecuteActionOnUIItemsAndChildren(gridUiItem.RowTemplateItems, action, childrenFirst);
+					ExecuteActionOnUIItemsAndChildren(gridUiItem.AllItems, action, childrenFirst);
 				}
 				else if (uiItem is IUIItemWithSubItems compUiItem)
 				{
-					ExecuteActionOnUIItemsAndChildren(compUiItem.SubItems, action, topDown);
+					ExecuteActionOnUIItemsAndChildren(compUiItem.SubItems, action, childrenFirst);
 				}
 
-				if (topDown)
+				if (childrenFirst)
 				{
 					action(uiItem);
 				}
@@ -134,13 +134,13 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 					return true;
 				}
 
-				if (uiItem is GridUIItem gUiItem)
+				if (uiItem is GridUIItem gridUiItem)
 				{
-					if (ExecuteCheckStateOnAnyUIItemsAndChildren(gUiItem.RowTemplateItems, func))
+					if (ExecuteCheckStateOnAnyUIItemsAndChildren(gridUiItem.RowTemplateItems, func))
 					{
 						return true;
 					}
-					if (ExecuteCheckStateOnAnyUIItemsAndChildren(gUiItem.AllItems, func))
+					if (ExecuteCheckStateOnAnyUIItemsAndChildren(gridUiItem.AllItems, func))
 					{
 						return true;
 					}
@@ -430,8 +430,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 				valueChangedDataXPath = uiItem.XPath;
 				if (uiItem is GridUIItem gridUiItem)
 				{
-					string gridPath;
-					gridUiItem.GetGridChangedParameters(propertyName, out newValue, out xPath, out gridPath);
+					gridUiItem.GetGridChangedParameters(propertyName, out newValue, out xPath, out _);
 				}
 				return newValue != null;
 			}
@@ -441,7 +440,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
 		private void ExecuteValueChangedOperation(string propertyName, UIItem uiItem, string xPath, string valueChangedDataXPath, object newValue, object oldValue, bool? currentItemLock)
 		{
-			using (var perfValueChanged = new PerformanceMeterMAScope("ExecuteValueChangedOperation", xPath, valueChangedDataXPath, propertyName))
+			using (new PerformanceMeterMAScope("ExecuteValueChangedOperation", xPath, valueChangedDataXPath, propertyName))
 			{
 				try
 				{
@@ -484,7 +483,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 								try
 								{
 									gridUiItem.CurrentItemLock = true;
-									UpdateUIItemsWithChangedData((Dictionary<string, object>)operationResult.ChangedData);
+									UpdateUIItemsWithChangedData(operationResult.ChangedData);
 								}
 								finally
 								{
@@ -493,12 +492,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 							}
 							else
 							{
-								UpdateUIItemsWithChangedData((Dictionary<string, object>)operationResult.ChangedData);
+								UpdateUIItemsWithChangedData(operationResult.ChangedData);
 							}
 						}
 						else
 						{
-							UpdateUIItemsWithChangedData((Dictionary<string, object>)operationResult.ChangedData);
+							UpdateUIItemsWithChangedData(operationResult.ChangedData);
 						}
 					}
 					// Data is applied first, then metadata and post-load preparation, so the
@@ -576,9 +575,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 		/// </summary>
 		private object GetAttributeValue(string propertyName, UIMetadata? uiMetadata)
 		{
-			var value =uiMetadata?.GetType().GetProperty(propertyName)?.GetValue(uiMetadata);
-
-			return value ?? null;
+			return uiMetadata?.GetType().GetProperty(propertyName)?.GetValue(uiMetadata);
 		}
 
 		protected void UpdateUIItemsWithUIMetadata()
@@ -660,17 +657,17 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                     {
                         UpdateUIItemsWithNewData(complexUiItem.AllItems, newData);
                     }
-                    if (uiItem is ComplexUIItem cUiItem)
+                    if (uiItem is ComplexUIItem complexItem)
 					{
-						List<UIItem> UIItems = new();
-						UIItems.AddRange(cUiItem.TopToolbars);
-						UpdateUIItemsWithNewData(UIItems, newData);
+						List<UIItem> topToolbars = new();
+						topToolbars.AddRange(complexItem.TopToolbars);
+						UpdateUIItemsWithNewData(topToolbars, newData);
 					}
                 }
             }
         }
 
-		private void UpdateUIItemsWithChangedData(Dictionary<string, object> result, bool replace = false)
+		private void UpdateUIItemsWithChangedData(Dictionary<string, object> changedData, bool replace = false)
 		{
 			if (IsDisposed)
 			{
@@ -682,8 +679,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 			using (new UpdateManagerScope(calculatingConditionsManagers))
 			{
 			
-                calculatingConditionsManagers.MarkChangedBusinessData(result.Select(x => x.Key));
-				foreach (var xPathValuePair in result)
+                calculatingConditionsManagers.MarkChangedBusinessData(changedData.Select(x => x.Key));
+				foreach (var xPathValuePair in changedData)
 				{
 					var uiItems = GetUIItemsByXPath(xPathValuePair.Key, UIItems);
 					UpdateUIItemsWithNewValue(uiItems, xPathValuePair.Value, replace ? null : xPathValuePair.Key);
@@ -731,7 +728,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 						{
 							if (!string.IsNullOrEmpty(newValue?.ToString()))
 							{
-								treeGridUiItem.UpdateItemsFromXml(newValue is XElement ? newValue as XElement : XElement.Parse(newValue.ToString()), null, treeGridUiItem.KeyFieldName);
+								treeGridUiItem.UpdateItemsFromXml(newValue as XElement ?? XElement.Parse(newValue.ToString()), null, treeGridUiItem.KeyFieldName);
 							}
 						}
 						else if (!string.IsNullOrEmpty(xPath))
@@ -745,7 +742,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 						{
 							if (!string.IsNullOrEmpty(newValue?.ToString()))
 							{
-								gridUiItem.UpdateItemsFromXml(newValue is XElement ? newValue as XElement : XElement.Parse(newValue.ToString()), null);
+								gridUiItem.UpdateItemsFromXml(newValue as XElement ?? XElement.Parse(newValue.ToString()), null);
 							}
 						}
 						else if (!string.IsNullOrEmpty(xPath))
@@ -777,29 +774,29 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 		{
 			// During creation the context document is read. Otherwise the view model's own UI
 			// metadata is read.
-			var obj = (context == null ? xUIMetadata : context.xUIData.Doc).GetObject<UIDataOperation>(xPath, out var nodeName, out var nodeindex);
-			if (obj != null)
+			var operation = (context == null ? xUIMetadata : context.xUIData.Doc).GetObject<UIDataOperation>(xPath, out var nodeName, out var nodeIndex);
+			if (operation != null)
 			{
-				obj.NodeName = nodeName;
-				obj.NodeIndex = nodeindex;
+				operation.NodeName = nodeName;
+				operation.NodeIndex = nodeIndex;
 				// A missing or unknown link type leaves LinkType null.
-				if (Enum.TryParse(obj.LinkTypeString, out App.Interfaces.Enums.LinkType linkType))
-					obj.LinkType = linkType;
+				if (Enum.TryParse(operation.LinkTypeString, out App.Interfaces.Enums.LinkType linkType))
+					operation.LinkType = linkType;
 				else
-					obj.LinkType = null;
+					operation.LinkType = null;
 			}
-			return obj;
+			return operation;
 		}
 
 		internal UIMetadata GetUIMetadata(string xPath, ItemCreatingContext context = null)
 		{
-			var obj = (context == null ? xUIMetadata : context.xUIData.Doc).GetObject<UIMetadata>(xPath, out var nodeName, out var nodeindex);
-			if (obj != null)
+			var uiMetadata = (context == null ? xUIMetadata : context.xUIData.Doc).GetObject<UIMetadata>(xPath, out var nodeName, out var nodeIndex);
+			if (uiMetadata != null)
 			{
-				obj.NodeName = nodeName;
-				obj.NodeIndex = nodeindex;
+				uiMetadata.NodeName = nodeName;
+				uiMetadata.NodeIndex = nodeIndex;
 			}
-			return obj;
+			return uiMetadata;
 		}
 
 		/// <summary>

@@ -32,9 +32,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
                 // A DataRelation passed by the control wins; anything else, including null, falls
                 // back to the relation in the item's own metadata.
-                if (dataRelation is DataRelation)
+                if (dataRelation is DataRelation controlRelation)
                 {
-                    relation = dataRelation as DataRelation;
+                    relation = controlRelation;
                 }
                 else
                 {
