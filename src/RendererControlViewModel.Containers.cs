@@ -49,12 +49,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                         // Fields without operation metadata, or whose node name is not a
                         // UIMetadataNodes value, are skipped.
                         var uiDataOperation = this.GetOperationUIMetadata(dataMetadata.XPathUI, null);
-                        if (uiDataOperation != null && Enum.TryParse(uiDataOperation.NodeName, out UIMetadataNodes uiMetadata))
+                        if (uiDataOperation != null && Enum.TryParse(uiDataOperation.NodeName, out UIMetadataNodes nodeName))
                         {
                             // A state is kept only when there is a parameter name to store it
                             // under. Every later HasState check depends on this.
                             uiDataOperation.HasState = uiDataOperation.HasState && !string.IsNullOrWhiteSpace(uiDataOperation.StateParameterName);
-                            if (uiMetadata == UIMetadataNodes.Button)
+                            if (nodeName == UIMetadataNodes.Button)
                             {
                                 var parentItem = toolBarContainer.Parent as ComplexUIItem;
                                 var commands = parentItem?.Commands;
@@ -99,7 +99,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                                 }
                             }
 
-                            if (uiMetadata == UIMetadataNodes.SplitButton)
+                            if (nodeName == UIMetadataNodes.SplitButton)
                             {
                                 var parentItem = toolBarContainer.Parent as ComplexUIItem;
                                 var commands = parentItem?.Commands;
@@ -111,7 +111,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                                         var childUIDataReportOperation = this.GetOperationUIMetadata(reportOperation.XPathUI, null);
                                         // Only child nodes of type Report become menu entries.
                                         // Other children of the split button are ignored.
-                                        if (childUIDataReportOperation != null && Enum.TryParse(childUIDataReportOperation.NodeName, out UIMetadataNodes uiReportMetadata) && uiReportMetadata == UIMetadataNodes.Report)
+                                        if (childUIDataReportOperation != null && Enum.TryParse(childUIDataReportOperation.NodeName, out UIMetadataNodes reportNodeName) && reportNodeName == UIMetadataNodes.Report)
                                         {
                                             var cardIndexMenuOperation = new CardIndexMenuOperation();
                                             // The "~/!" sequence separates the split button's name
@@ -196,9 +196,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                         // containers below are processed for every column.
                         if (column.DropDown != null)
                         {
-                            CommandContainers commandContainers1 = column.CommandContainers;
                             // Create commands for toolbars.
-                            foreach (BottomToolbarContainer commandContainer in commandContainers1.GetAllUIItemsOfType<BottomToolbarContainer>())
+                            foreach (BottomToolbarContainer commandContainer in column.CommandContainers.GetAllUIItemsOfType<BottomToolbarContainer>())
                             {
                                 foreach (var dataMetadata in commandContainer.Metadata.Fields)
                                 {
@@ -207,8 +206,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                             }
                         }
 
-                        CommandContainers commandContainers2 = column.CommandContainers;
-                        foreach (ButtonsContainer buttonsContainer in commandContainers2.GetAllUIItemsOfType<ButtonsContainer>())
+                        foreach (ButtonsContainer buttonsContainer in column.CommandContainers.GetAllUIItemsOfType<ButtonsContainer>())
                         {
                             foreach (var dataMetadata in buttonsContainer.Metadata.Fields)
                             {
@@ -300,7 +298,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                     XElement uiMetadataXML = this.xUIMetadata?.XPathSelectElement(dropDownItem.XPathUI);
                     // Query-backed drop-downs use a different fallback link type from
                     // CreateDropCommand, which defaults to LinkType.Id.
-                    LinkType linkType = operationDetails.LinkType ?? (LinkType)4;
+                    LinkType linkType = operationDetails.LinkType ?? LinkType.ForceId;
                     Action<UseLinkData> useLinkAction = data =>
                     {
                         try
@@ -387,7 +385,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                     };
                     // The selection operation receives useLinkAction and the anonymous link
                     // client, and the selected record comes back through that callback.
-                    Dictionary<string, object> parameters1 = GetOperationParams(
+                    Dictionary<string, object> operationParams = GetOperationParams(
                         operationDetails.OperationName,
                         uiItem,
                         operationDetails.Tags,
@@ -398,9 +396,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                             { "LinkType", linkType },
                             { "UseLinkAction", useLinkAction },
                         });
-                    var args = new ExecuteOperationArgs(dataType, operationDetails.OperationName, this.loadedData, parameters1);
-                    OperationResult result1 = ExecuteOperation(args);
-                    HandleOperationResult(result1);
+                    var args = new ExecuteOperationArgs(dataType, operationDetails.OperationName, this.loadedData, operationParams);
+                    HandleOperationResult(ExecuteOperation(args));
                 }
                 catch (Exception ex)
                 {
@@ -481,7 +478,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                             this.HandleException(ex);
                         }
                     };
-                    Dictionary<string, object> parameters1 = GetOperationParams(
+                    Dictionary<string, object> operationParams = GetOperationParams(
                         operationDetails.OperationName,
                         uiItem,
                         operationDetails.Tags,
@@ -493,9 +490,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                             { "UseLinkAction", useLinkAction },
                         });
 
-                    var args = new ExecuteOperationArgs(dropDownItem.DataRelation.DataType, operationDetails.OperationName, this.loadedData, parameters1);
-                    OperationResult result1 = ExecuteOperation(args);
-                    HandleOperationResult(result1);
+                    var args = new ExecuteOperationArgs(dropDownItem.DataRelation.DataType, operationDetails.OperationName, this.loadedData, operationParams);
+                    HandleOperationResult(ExecuteOperation(args));
                 }
                 catch (Exception ex)
                 {
@@ -535,27 +531,24 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 // Running again with DontValidate set keeps the rerun from raising the validation
                 // prompt that led here.
                 parameters.Add("DontValidate", true);
-                var executionResult = this.ExecuteOperation(uiItem, operation, parameters, nextOpIndex);
-                var executed = executionResult.Item1;
-                var operation2 = executionResult.Item2;
-                var operationResult2 = executionResult.Item3;
+                var (closeForm, resultOperation, operationResult) = this.ExecuteOperation(uiItem, operation, parameters, nextOpIndex);
 
-                // When the first element of the result is true, no follow-up operations run.
-                if (executed)
+                // When the form closes, no follow-up operations run.
+                if (closeForm)
                 {
                     return;
                 }
 
-                var nextOperation = operation as UIDataOperation;
+                var uiOperation = operation as UIDataOperation;
                 // The first non-empty entry of NextOperations is trimmed and compared,
                 // case-sensitively, with "Close". If it matches, the chain stops here and
                 // ExecuteNextOperations is not called.
-                if (nextOperation != null && !string.IsNullOrEmpty(nextOperation.NextOperations) && nextOperation.NextOperations.Split(_OperationNameSeparators.ToCharArray(), StringSplitOptions.RemoveEmptyEntries).FirstOrDefault().Trim().Equals("Close"))
+                if (uiOperation != null && !string.IsNullOrEmpty(uiOperation.NextOperations) && uiOperation.NextOperations.Split(_OperationNameSeparators.ToCharArray(), StringSplitOptions.RemoveEmptyEntries).FirstOrDefault().Trim().Equals("Close"))
                 {
                     return;
                 }
 
-                this.ExecuteNextOperations(uiItem, operation2, operationResult2, parameters);
+                this.ExecuteNextOperations(uiItem, resultOperation, operationResult, parameters);
             }
         }
 
@@ -585,11 +578,10 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         {
             UIDataOperation uiDataOperation = this.GetOperationUIMetadata(xPathUI, null);
 
-            if (uiDataOperation != null && Enum.TryParse(uiDataOperation.NodeName, out UIMetadataNodes uiMetadata) && uiMetadata == UIMetadataNodes.Button)
+            if (uiDataOperation != null && Enum.TryParse(uiDataOperation.NodeName, out UIMetadataNodes nodeName) && nodeName == UIMetadataNodes.Button)
             {
-                ButtonItem buttonItem = null;
                 // The button XPath is the drop-down XPath joined with the operation's data XPath.
-                buttonItem = new ButtonItem(uiDataOperation.OperationName, uiDataOperation.DisplayName, CreateDropButtonCommand(dropDownItem, uiDataOperation), uiDataOperation, null)
+                ButtonItem buttonItem = new ButtonItem(uiDataOperation.OperationName, uiDataOperation.DisplayName, CreateDropButtonCommand(dropDownItem, uiDataOperation), uiDataOperation, null)
                 {
                     XPathUI = xPathUI,
                     XPath = new[] { dropDownItem.XPath, uiDataOperation.DataXPath }.Join(),

@@ -224,7 +224,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         string userMessage = GetExceptionMessage(ex, false);
         // A deadlock replaces the technical message with a hint to check whether the data was
         // saved. The full chain is still logged above.
-        if (ex is System.Data.SqlClient.SqlException && ((System.Data.SqlClient.SqlException)ex).Number == dedlockSqlExceptionNumber)
+        if (ex is System.Data.SqlClient.SqlException sqlException && sqlException.Number == dedlockSqlExceptionNumber)
         {
           userMessage = "Wystąpiło zakleszczenie danych w bazie i dane mogły nie zostać zapisane. Proszę sprawdzić kompletność danych.";
         }
@@ -548,13 +548,11 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             switch (ServerLink.GetLinkType())
             {
               case LinkType.Item:
-                var data = new UseLinkData(id, new List<int>() { id });
-                ServerLink.UseLink(data);
+                ServerLink.UseLink(new UseLinkData(id, new List<int>() { id }));
                 break;
               case LinkType.Selector:
               case LinkType.Container:
-                var data2 = new UseLinkData(id);
-                ServerLink.UseLink(data2);
+                ServerLink.UseLink(new UseLinkData(id));
                 break;
               default:
                 Server_EndLink();
@@ -875,15 +873,15 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
       var item = GetUIItemsByXPath(continuation.DataXPath).FirstOrDefault();
       if (item != null)
       {
-        var opt = new DataOperation(item.XPath, continuation.OperationName, continuation.Tags);
+        var operation = new DataOperation(item.XPath, continuation.OperationName, continuation.Tags);
         if (continuation.LinkType.HasValue)
         {
-          opt.LinkType = continuation.LinkType.Value;
-          opt.LinkTypeString = continuation.LinkType.Value.ToString();
+          operation.LinkType = continuation.LinkType.Value;
+          operation.LinkTypeString = continuation.LinkType.Value.ToString();
         }
-        if (CanExecuteOperation(item, opt))
+        if (CanExecuteOperation(item, operation))
         {
-          ExecuteOperation(item, opt);
+          ExecuteOperation(item, operation);
           return true;
         }
       }
@@ -892,10 +890,10 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
     public bool ExecuteOperation(UIItem uiItem, string operationName, object tags = null)
     {
-      var opt = new DataOperation(uiItem.XPath, operationName, tags);
-      if (CanExecuteOperation(uiItem, opt))
+      var operation = new DataOperation(uiItem.XPath, operationName, tags);
+      if (CanExecuteOperation(uiItem, operation))
       {
-        ExecuteOperation(uiItem, opt);
+        ExecuteOperation(uiItem, operation);
         return true;
       }
       return false;
@@ -904,10 +902,10 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
     public bool ExecuteOperation(string operationName, string dataXPath = null, object tags = null)
     {
       dataXPath = dataXPath ?? loadedDataXPath;
-      var opt = new DataOperation(dataXPath, operationName, tags);
-      if (CanExecuteOperation(null, opt))
+      var operation = new DataOperation(dataXPath, operationName, tags);
+      if (CanExecuteOperation(null, operation))
       {
-        ExecuteOperation(null, opt);
+        ExecuteOperation(null, operation);
         return true;
       }
       return false;
@@ -917,17 +915,17 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
     {
       if (IsDataOperationAvailable(args.DataXPath, args.OperationName))
       {
-        var scv = GetDataOperationsService(args.DataXPath);
-        var res = scv.CanExecuteOperation(args);
-        if (res != null)
+        var service = GetDataOperationsService(args.DataXPath);
+        var result = service.CanExecuteOperation(args);
+        if (result != null)
         {
-          var res2 = res.ResultData as CanExecuteOperationResultData;
+          var canExecuteData = result.ResultData as CanExecuteOperationResultData;
           // The result can be either a CanExecuteOperationResultData or a boxed bool. Any other or
           // missing result counts as not executable.
-          if (res2 != null) return res2.Result;
+          if (canExecuteData != null) return canExecuteData.Result;
 
-          var rb = res.ResultData as bool?;
-          if (rb != null) return rb.Value;
+          var canExecute = result.ResultData as bool?;
+          if (canExecute != null) return canExecute.Value;
         }
       }
       return false;

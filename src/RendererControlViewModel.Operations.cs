@@ -37,7 +37,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 		private (bool CloseForm, OperationResult LastOperationResult) ExecuteAndGetResults(UIItem uiItem, DataOperation operation, Dictionary<string, object> commandParams, bool doValidation, byte? nextOpIndex)
 			{
 #if PERFORMANCE_METER
-			using (new PerformanceMeterMAScope($"{nameof(ExecuteAndGetResults)}", operation.OperationName, uiItem?.XPath))
+			using (new PerformanceMeterMAScope(nameof(ExecuteAndGetResults), operation.OperationName, uiItem?.XPath))
 #endif
 				lock(lockOperation) {
 					// Execute operation
@@ -205,7 +205,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 		private (bool CloseForm, DataOperation Operation, OperationResult LastOperationResult) ExecuteOperation(UIItem uiItem, DataOperation operation, Dictionary<string, object> commandParams, byte? nextOpIndex)
 		{
 #if PERFORMANCE_METER
-			using (new PerformanceMeterMAScope($"{nameof(ExecuteOperation)}", operation.OperationName, uiItem?.XPath))
+			using (new PerformanceMeterMAScope(nameof(ExecuteOperation), operation.OperationName, uiItem?.XPath))
 #endif
 			lock(lockOperation) {
 				try {
@@ -294,11 +294,11 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 		/// </summary>
 		/// <param name="uiItem">The user interface item (either a grid or another visual element) on which the operation is performed.</param>
 		/// <param name="operation">The operation to be executed.</param>
-		/// <param name="obj">The command parameter that includes additional parameters for the operation.</param>
-		protected void OperationCommandExecuted(UIItem uiItem, DataOperation operation, App.Interfaces.DTO.CardIndexCommandParam obj)
+		/// <param name="commandParam">The command parameter that includes additional parameters for the operation.</param>
+		protected void OperationCommandExecuted(UIItem uiItem, DataOperation operation, App.Interfaces.DTO.CardIndexCommandParam commandParam)
 		{
 #if PERFORMANCE_METER
-			using (new PerformanceMeterMAScope($"{nameof(OperationCommandExecuted)}", operation.OperationName, uiItem?.XPath))
+			using (new PerformanceMeterMAScope(nameof(OperationCommandExecuted), operation.OperationName, uiItem?.XPath))
 #endif
 			lock (lockOperation)
 				try {
@@ -309,7 +309,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 						return;
 					}
 
-					var inputParams = ((App.Interfaces.DTO.CommandParameterWithParent)obj)?.Parameter as Dictionary<string, object>;
+					var inputParams = commandParam?.Parameter as Dictionary<string, object>;
 
 					var (closeForm, resultOperation, lastOperationResult) = ExecuteOperation(uiItem, operation, inputParams, null);
 					if (closeForm) {
@@ -360,7 +360,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 		/// <param name="isUnderClosingParam"></param>
 		private void CancelOperation_HandleResult(bool isUnderClosingParam)
 		{
-			using var ucsRenderer_UpdateUIMetadata = new UpdateManagerScope(calculatingConditionsManagers);
+			using var conditionsScope = new UpdateManagerScope(calculatingConditionsManagers);
 			SetUIEditMode(false);
 			if (!isUnderClosingParam) {
 				DoClose();
@@ -376,7 +376,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 		/// <param name="isUnderClosingParam"></param>
 		private void CancelOrUpdateOperation_HandleResult(OperationResult result, string operationName, Dictionary<string, object> operationParams, bool isUnderClosingParam)
 		{
-			using var ucsRenderer_UpdateUIMetadata = new UpdateManagerScope(calculatingConditionsManagers);
+			using var conditionsScope = new UpdateManagerScope(calculatingConditionsManagers);
 
 			bool forceUpdateAll = result.Test("ForceUpdateAllFields", false);
 
@@ -399,7 +399,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 		/// <param name="operationParams"></param>
 		private void EditOperation_HandleResult(object resultData, string operationName, Dictionary<string, object> operationParams)
 		{
-			using var ucsRenderer_UpdateUIMetadata = new UpdateManagerScope(calculatingConditionsManagers);
+			using var conditionsScope = new UpdateManagerScope(calculatingConditionsManagers);
 			// NOTE: record data may be changed after Edit operation when not exclusive access, etc
 			ApplyNewData(resultData, operationName, operationParams, true, false);
 			// NOTE active editor only for Edit
@@ -414,7 +414,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 		/// <param name="operationDetails"></param>
 		private void OtherOperation_HandleResult(UIItem uiItem, OperationResult result, DataOperation operationDetails)
 		{
-			using var ucsRenderer_UpdateUIMetadata = new UpdateManagerScope(calculatingConditionsManagers);
+			using var conditionsScope = new UpdateManagerScope(calculatingConditionsManagers);
 			bool forceUpdateAll = result.Test("ForceUpdateAllFields", false);
 
 			if (result.ChangedData?.Count > 0) {
@@ -430,7 +430,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
 			// NODE: operations returning Xdocument for example for Report
 			if (result.ResultData?.GetType() == typeof(XDocument)) {
-				ApplyNewData(result.ResultData, operationDetails.OperationName, (Dictionary<string, object>)result.OperationArgs.OperationParams, true, !forceUpdateAll);
+				ApplyNewData(result.ResultData, operationDetails.OperationName, result.OperationArgs.OperationParams, true, !forceUpdateAll);
 			}
 
 			DoFinalizeOperation(result, uiItem);
@@ -492,44 +492,44 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 			var resultValues = result.ResultValues;
 
 			if (resultValues != null) {
-				if (uiItem is not GridUIItem && resultValues.TryGetValue("GridPath", out var val) && val is string gridPath) {
+				if (uiItem is not GridUIItem && resultValues.TryGetValue("GridPath", out var gridPathValue) && gridPathValue is string gridPath) {
 					uiItem = this.GetUIItemsByXPath(gridPath).FirstOrDefault() ?? uiItem;
 				}
 
-				if (uiItem is GridUIItem i_grid) {
-					if (resultValues.TryGetValue("ClearSelection", out var val4) && val4 is bool clearSelection && clearSelection) {
-						i_grid.SelectedItems.Clear();
+				if (uiItem is GridUIItem grid) {
+					if (resultValues.TryGetValue("ClearSelection", out var clearSelectionValue) && clearSelectionValue is bool clearSelection && clearSelection) {
+						grid.SelectedItems.Clear();
 					}
 
-					if (resultValues.TryGetValue("FocusedRowIndex", out var val1) && val1 is int focusedRowIndex) {
+					if (resultValues.TryGetValue("FocusedRowIndex", out var focusedRowIndexValue) && focusedRowIndexValue is int focusedRowIndex) {
 						if (!uiItem.IsFocused) {
 							this.RootItem?.ClearFocus();
-							i_grid.IsFocused = true;
+							grid.IsFocused = true;
 						}
 
-						i_grid.SetCurrentItem(focusedRowIndex, true);
-						i_grid.FireTryEditGridCell();
+						grid.SetCurrentItem(focusedRowIndex, true);
+						grid.FireTryEditGridCell();
 					}
 
-					if (resultValues.TryGetValue("CurrentRowIndex", out var val7) && val7 is int currentRowIndex) {
-						i_grid.SetCurrentItem(currentRowIndex, true);
+					if (resultValues.TryGetValue("CurrentRowIndex", out var currentRowIndexValue) && currentRowIndexValue is int currentRowIndex) {
+						grid.SetCurrentItem(currentRowIndex, true);
 					}
 
-					if (resultValues.TryGetValue("CurrentColumn", out var val2) && val2 is string currentColumn) {
+					if (resultValues.TryGetValue("CurrentColumn", out var currentColumnValue) && currentColumnValue is string currentColumn) {
 						bool cancelEditor = false;
-						if (resultValues.TryGetValue("CancelEditor", out var val6) && val6 is bool cancelEditorResult) {
+						if (resultValues.TryGetValue("CancelEditor", out var cancelEditorValue) && cancelEditorValue is bool cancelEditorResult) {
 							cancelEditor = cancelEditorResult;
 						}
-						i_grid.FireTryEditGridCell(currentColumn, cancelEditor);
+						grid.FireTryEditGridCell(currentColumn, cancelEditor);
 					}
 				}
 
-				if (resultValues.TryGetValue("SetFocus", out var val3)) {
+				if (resultValues.TryGetValue("SetFocus", out var setFocusValue)) {
 					string focusToPath = null;
 
-					if (val3 is string pathString) {
+					if (setFocusValue is string pathString) {
 						focusToPath = pathString;
-					} else if ((val3 as XPath) is XPath pathObject && !XPath.IsNullOrEmpty(pathObject) && pathObject.Type == XPathType.Control) {
+					} else if (setFocusValue is XPath pathObject && !XPath.IsNullOrEmpty(pathObject) && pathObject.Type == XPathType.Control) {
 						focusToPath = pathObject.Path;
 					}
 
@@ -542,7 +542,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 					}
 				}
 
-				if (!result.IsError && resultValues.TryGetValue("Continuation", out var val8) && (val8 as Continuation) is Continuation continuation) {
+				if (!result.IsError && resultValues.TryGetValue("Continuation", out var continuationValue) && continuationValue is Continuation continuation) {
 					this.ExecuteOperation(continuation);
 				}
 			}

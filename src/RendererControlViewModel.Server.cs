@@ -265,14 +265,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 			}
 		}
 
-		private object UpdateOnNewOperation(object loadedData, DataMetadataExt metadata, bool editMode)
+		private object UpdateOnNewOperation(object data, DataMetadataExt metadata, bool editMode)
 		{
 			using (new PerformanceMeterMAScope(nameof(UpdateOnNewOperation), new String[] { metadata.XPath, metadata.XPathUI }))
 			{
-				var metadataExt = GetUIMetadata(metadata.XPathUI);
+				var uiMetadata = GetUIMetadata(metadata.XPathUI);
 
 				// dla operacji New z update-w jéli otwieramy nową pozycję (ID == 0) na podstawie kontekstu (nawigacja po liście) parametry kontekstu są załadowane 
-				if (!this.CreatedForCache && metadataExt.UpdateOnNewOperation && GetRecordId().Equals(0))
+				if (!this.CreatedForCache && uiMetadata.UpdateOnNewOperation && GetRecordId().Equals(0))
 				{
 					var operation = "UpdateWithoutValidation";
 					var operationParams = GetOperationParams(operation, isEdited: editMode);
@@ -288,10 +288,10 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 					// If the update returns no data, the data loaded earlier is kept.
 					if (result?.ResultData != null)
 					{
-						loadedData = result.ResultData;
+						data = result.ResultData;
 					}
 				}
-				return loadedData;
+				return data;
 			}
 		}
 		
@@ -547,19 +547,19 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 					// Zatem takie operacje oznaczam pomijając elementy grida, które jeszcze nie były zmienione, a kolejno z pozostałych sprawdzam, 
 					// który UIItem (GridUIItem) pasuje do danego XPath i zaczynam wycinać dane o ile można zrobić to dla całej tabeli/grid'a.
 
-					var x = GetUIItemsByXPath(xpath).FirstOrDefault();
+					var uiItem = GetUIItemsByXPath(xpath).FirstOrDefault();
 					// A change with no matching UI item adds nothing to the result.
-					if (x is GridUIItem grd)
+					if (uiItem is GridUIItem grid)
 					{
-						var gratOnlyData = GetComparedGridData(changes, xNewData, grd, processedXPath);
-						if (gratOnlyData == null)
+						var gridOnlyData = GetComparedGridData(changes, xNewData, grid, processedXPath);
+						if (gridOnlyData == null)
 						{
-							var value = this.dataToValuesService.GetValueByXPath(xNewData, grd.XPath, typeof(XElement));
-							result.Add(grd.XPath, value);
+							var value = this.dataToValuesService.GetValueByXPath(xNewData, grid.XPath, typeof(XElement));
+							result.Add(grid.XPath, value);
 						}
 						else
 						{
-							result.Append(gratOnlyData);
+							result.Append(gridOnlyData);
 						}
 					}
 					else
@@ -567,13 +567,13 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 						// Complex items that are not grids have no partial comparison. Under /Root
 						// they make the whole result null, and other paths are only logged and
 						// skipped.
-						if (x?.Metadata?.IsComplex == false)
+						if (uiItem?.Metadata?.IsComplex == false)
 						{
-							var value = this.dataToValuesService.GetValueByXPath(xNewData, xpath, x.ValueType);
+							var value = this.dataToValuesService.GetValueByXPath(xNewData, xpath, uiItem.ValueType);
 							result[xpath] = value;
 							processedXPath[change.Key] = true;
 						}
-						else if (x != null)
+						else if (uiItem != null)
 						{
 							//proste pola z prefiksem danej kartoteki, np. ArchPozycja.Wzorzec.Opis
 							//	Żeby tego nie przetwarzać (i nie warnować w logach), przeterminujemy te pola.
@@ -681,7 +681,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 			{
 				// The previous LoadingData value is kept here so the finally block restores it
 				// instead of clearing it.
-				bool editMode = LoadingData;
+				bool wasLoadingData = LoadingData;
 				try
 				{
 					LoadingData = true;
@@ -743,7 +743,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 				}
 				finally
 				{
-					LoadingData = editMode;
+					LoadingData = wasLoadingData;
 				}
 			}
 		}
