@@ -222,9 +222,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
           // Changing NavigationStyle can move the focused row and overwrite lastFocusedRowHandle
           // via CurrentItemChanged, so the handle is saved before the switch and put back after
           // it. ResetFocusedRow then returns focus to that saved row.
-          var index = this.lastFocusedRowHandle;
+          var savedHandle = this.lastFocusedRowHandle;
           view.NavigationStyle = newValue ? GridViewNavigationStyle.Cell : GridViewNavigationStyle.Row;
-          this.lastFocusedRowHandle = index;
+          this.lastFocusedRowHandle = savedHandle;
           this.ResetFocusedRow();
         }
       }
@@ -777,7 +777,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
         if (le.DataContext is EditGridCellData editGridCellData)
         {
           if (editGridCellData.Column.DataContext is GridUIItem.Column column)
-            dropSpec = column.DropDown as IDropWithDisplayAndSelectionSources;
+            dropSpec = column.DropDown;
 
           if (dropSpec != null)
           {
@@ -796,10 +796,10 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
           e.Handled = true;
         }
       }
-      else if (e.Editor is TextEditBase led && !string.IsNullOrEmpty(this.ResetEditorValue))
+      else if (e.Editor is TextEditBase textEdit && !string.IsNullOrEmpty(this.ResetEditorValue))
       {
         //workaround - weryfikacja nalezy od razu reseta
-        led.Text = this.ResetEditorValue;
+        textEdit.Text = this.ResetEditorValue;
       }
 
       // Both one-shot requests are cleared after every editor is shown, so they never carry over
@@ -884,12 +884,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
       return null;
     }
 
-    private bool EmptyCell(string column)
+    private bool IsCellEmpty(string column)
     {
-      return this.EmptyCell(this.CurrentItem, column);
+      return this.IsCellEmpty(this.CurrentItem, column);
     }
 
-    private bool EmptyCell(object row, string column)
+    private bool IsCellEmpty(object row, string column)
     {
       var value = this.GetCellValue(row, column);
       if (value != null)
@@ -1107,7 +1107,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
             // Pressing Down on the last row adds a new row when AutoNewRow is on. If
             // EmptyRowColumnName is set, that column of the current row must not be empty, which
             // stops a chain of blank rows.
-            if (!this.TryMoveToRow(next) && next && grid.AutoNewRow && (string.IsNullOrEmpty(grid.EmptyRowColumnName) || !this.EmptyCell(grid.EmptyRowColumnName)))
+            if (!this.TryMoveToRow(next) && next && grid.AutoNewRow && (string.IsNullOrEmpty(grid.EmptyRowColumnName) || !this.IsCellEmpty(grid.EmptyRowColumnName)))
             {
               if (view.ActiveEditor != null)
               {
@@ -1256,12 +1256,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
 
         this.SetFocus();
 
-        if (this.View is TableView view2)
-          this.ResetSelection(view2.FocusedRowHandle);
+        if (this.View is TableView focusView)
+          this.ResetSelection(focusView.FocusedRowHandle);
 
         this.TryChangeColumn(e);
         
-        if (this.View is TableView view3)
+        if (this.View is TableView editorView)
         {
           if (this.CurrentColumn?.DataContext is GridUIItem.Column column)
           {
@@ -1279,7 +1279,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
             }
           }
 
-          view3.ShowEditor(true);
+          editorView.ShowEditor(true);
         }
       }
     }
@@ -1317,8 +1317,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
       {
         if (sender is GridUIItem grid)
         {
-          DataViewBase view = this.View;
-          if (view is TableView tableView)
+          if (this.View is TableView tableView)
           {
             if (this.IsEditMode)
             {
@@ -1330,31 +1329,31 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
                   // column, preferring one that passes FirstVisibleColumn(true).
                   if (e.Context is DataRowView drv && !drv.IsNew && !grid.CurrentItemLock && !grid.StickyFocusMode)
                   {
-                    string cn = grid.FirstVisibleColumn(true);
-                    bool thl = true;
-                    if (string.IsNullOrEmpty(cn))
+                    string columnName = grid.FirstVisibleColumn(true);
+                    bool hasEditableColumn = true;
+                    if (string.IsNullOrEmpty(columnName))
                     {
-                      cn = grid.FirstVisibleColumn(false);
-                      thl = false;
+                      columnName = grid.FirstVisibleColumn(false);
+                      hasEditableColumn = false;
                     }
 
-                    if (!string.IsNullOrEmpty(cn))
+                    if (!string.IsNullOrEmpty(columnName))
                     {
-                      var grdc = this.Columns[cn];
-                      if (grdc is not null)
+                      var gridColumn = this.Columns[columnName];
+                      if (gridColumn is not null)
                       {
-                        this.CurrentColumn = grdc;
-                        if (thl)
+                        this.CurrentColumn = gridColumn;
+                        if (hasEditableColumn)
                         {
-                          var index = this.Columns.IndexOf(grdc);
+                          var index = this.Columns.IndexOf(gridColumn);
                           if (0 <= index && index < grid.Columns.Count)
                           {
                             if (grid.Columns[index].DropDown != null && drv.Row != null)
                             {
-                              var val = drv.Row[index];
+                              var cellValue = drv.Row[index];
                               // A lookup cell that is empty (null, whitespace or 0) opens with its
                               // popup shown.
-                              ShowLookUpEditPopup = val is null || string.IsNullOrWhiteSpace(val.ToString()) || (val is int ival && ival == 0);
+                              ShowLookUpEditPopup = cellValue is null || string.IsNullOrWhiteSpace(cellValue.ToString()) || (cellValue is int intValue && intValue == 0);
                             }
                           }
 
@@ -1424,38 +1423,38 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
       {
         if (this.SelectionMode != MultiSelectMode.None && this.SelectedItemsCount > 0)
         {
-          int[] arhs = this.GetSelectedRowHandles();
-          int crh = e.ControllerRow;
+          int[] selectedHandles = this.GetSelectedRowHandles();
+          int changedRowHandle = e.ControllerRow;
           // The selected row nearest to the row that changed becomes the current item. The loop
           // stops once the distance grows, which assumes the handles are returned in order.
-          int hrh = int.MinValue;
-          int cmin = int.MaxValue;
-          foreach (var rh in arhs)
+          int nearestHandle = int.MinValue;
+          int minDistance = int.MaxValue;
+          foreach (var handle in selectedHandles)
           {
-            if (this.IsValidRowHandle(rh))
+            if (this.IsValidRowHandle(handle))
             {
-              int cval = Math.Abs(rh - crh);
-              if (cval < cmin)
+              int distance = Math.Abs(handle - changedRowHandle);
+              if (distance < minDistance)
               {
-                cmin = cval;
-                hrh = rh;
+                minDistance = distance;
+                nearestHandle = handle;
               }
-              else if (cval > cmin)
+              else if (distance > minDistance)
               {
                 break;
               }
             }
           }
 
-          object hitem = null;
-          if (this.IsValidRowHandle(hrh))
-            hitem = this.GetRow(hrh);
+          object nearestItem = null;
+          if (this.IsValidRowHandle(nearestHandle))
+            nearestItem = this.GetRow(nearestHandle);
 
           // When no valid nearest handle is found, the first selected item is used.
-          if (hitem == null)
-            hitem = this.SelectedItems[0];
+          if (nearestItem == null)
+            nearestItem = this.SelectedItems[0];
 
-          this.CurrentItem = hitem;
+          this.CurrentItem = nearestItem;
         }
         else if (this.SelectedItem != null && this.SelectedItem != this.CurrentItem)
         {
@@ -1473,9 +1472,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
       }
       else if (sender is Control control)
       {
-        var sgrid = GridControlExtensions.FindGridUIItem(control);
-        if (sgrid is not null)
-          sgrid.SelectionChanged();
+        GridControlExtensions.FindGridUIItem(control)?.SelectionChanged();
       }
     }
 
@@ -1957,7 +1954,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
                         }
                       }
                     }
-                    catch (Exception _)
+                    catch (Exception)
                     {
                     }
                   }
@@ -2321,8 +2318,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
     {
       get
       {
-        var handle = this.VisibleItems?.Count;
-        return handle ?? 0;
+        return this.VisibleItems?.Count ?? 0;
       }
     }
 
@@ -2334,7 +2330,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
     private List<ConditionalDecoration> CreateRowsDecorations(GridUIItem grid)
     {
       var list = new List<ConditionalDecoration>();
-      Func<ParameterExpression, string, System.Linq.Expressions.Expression> getValue = (argParam, value) => GetValue(argParam, value, grid);
+      Func<ParameterExpression, string, System.Linq.Expressions.Expression> getValue = (argParam, value) => GetFieldValueExpression(argParam, value, grid);
       list.AddRange(GridStyleHelper.ConvertDecorations(typeof(GridDataRow), grid.DefaultRowUIMetadata.Decorations, getValue));
       return list;
     }
@@ -2348,13 +2344,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
     {
       List<ConditionalDecoration> decorations = null;
       var key = "GetRowsDecorations";
-      (grid as IFormCache)?.TryGetCacheValue<List<ConditionalDecoration>>(key, out decorations);
-      // The decorations are built once for each form cache key. Without an IFormCache they are
-      // rebuilt on every call.
+      grid?.TryGetCacheValue<List<ConditionalDecoration>>(key, out decorations);
+      // The decorations are built once for each form cache key.
       if (decorations is null)
       {
         decorations = this.CreateRowsDecorations(grid);
-        (grid as IFormCache)?.AddCacheValue<List<ConditionalDecoration>>(key, decorations);
+        grid?.AddCacheValue<List<ConditionalDecoration>>(key, decorations);
       }
 
       return decorations;
@@ -2454,22 +2449,18 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
     }
 
     /// <summary>
-    /// Gets the value.
+    /// Gets the expression that reads a field's value from a row.
     /// </summary>
     /// <param name="argParam">The arg param.</param>
     /// <param name="value">The value.</param>
     /// <param name="grid">The grid.</param>
     /// <returns></returns>
-    private System.Linq.Expressions.Expression GetValue(ParameterExpression argParam, string value, GridUIItem grid)
+    private System.Linq.Expressions.Expression GetFieldValueExpression(ParameterExpression argParam, string value, GridUIItem grid)
     {
       // Names in decoration expressions come as "[Field]". The brackets are trimmed, and the value
       // is read through the row indexer and converted to the column's type.
-      string name = value.Trim(new char[2]
-      {
-        '[',
-        ']'
-      });
-      Type type = grid.Columns.FirstOrDefault((GridUIItem.Column x) => x.FieldName == name)?.Type;
+      string name = value.Trim('[', ']');
+      Type type = grid.Columns.FirstOrDefault(x => x.FieldName == name)?.Type;
       if (type == null)
       {
         throw new ArgumentException("Typ danych nie zawiera pola " + name + ".");
