@@ -166,8 +166,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         bool IOperationCommandSubscriber.BeforeExecute(ref ExecuteOperationArgs operationArgs)
         {
-            var operationParams = this.PrepeareOperationArgs(operationArgs.OperationName);
-            var result = this.viewModel.ExecuteOperation(operationParams, true);
+            var layoutOperationArgs = this.PrepeareOperationArgs(operationArgs.OperationName);
+            var result = this.viewModel.ExecuteOperation(layoutOperationArgs, true);
             // Reloads only when the operation succeeded and returned true; returning false always
             // stops the original command.
             if (result != null && !result.IsError && result.ResultData is bool confirmed && confirmed)

@@ -86,8 +86,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         public override bool IsDataOperationAvailable(string dataXPath, string operationName)
         {
-            var availableOperationInPopup = GetDataOperationsService(dataXPath).GetOperation(dataXPath, operationName);
-            return availableOperationInPopup != null;
+            return GetDataOperationsService(dataXPath).GetOperation(dataXPath, operationName) != null;
         }
 
         protected override OperationResult ExecuteOperation(ExecuteOperationArgs args)
@@ -309,8 +308,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             if (IsDataOperationAvailable(loadedDataXPath, operationName))
             {
                 var additionalParams = GetOperationParams(operationName, additionalParameters);
-                var dtoArgs = new ExecuteOperationArgs(loadedDataXPath, operationName, GetData4Operation(operationName), additionalParams);
-                ExecuteOperation(dtoArgs);
+                ExecuteOperation(new ExecuteOperationArgs(loadedDataXPath, operationName, GetData4Operation(operationName), additionalParams));
             }
         }
         public void ExecuteClose()
@@ -488,7 +486,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
         private void AddContextMenuOperationsToUIMetadata(params UIDataOperation[] operationsDetails)
         {
-            foreach (var uiDataOperationExt in operationsDetails)
+            foreach (var operation in operationsDetails)
             {
                 // The ContextMenu element is created on first use and then reused for the
                 // following items.
@@ -499,12 +497,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                     xUIMetadata.Root.Add(element);
                 }
                 element.Add(new XElement("MenuItem",
-                    new XAttribute("DataXPath", uiDataOperationExt.DataXPath),
-                    new XAttribute("OperationName", uiDataOperationExt.OperationName),
-                    new XAttribute("DisplayName", uiDataOperationExt.DisplayName),
-                    new XAttribute("Description", uiDataOperationExt.Description ?? ""),
-                    new XAttribute("KeyGestureText", uiDataOperationExt.KeyGestureText ?? ""),
-                    new XAttribute("KeyGestureDisplayText", uiDataOperationExt.KeyGestureDisplayText ?? ""))); ;
+                    new XAttribute("DataXPath", operation.DataXPath),
+                    new XAttribute("OperationName", operation.OperationName),
+                    new XAttribute("DisplayName", operation.DisplayName),
+                    new XAttribute("Description", operation.Description ?? ""),
+                    new XAttribute("KeyGestureText", operation.KeyGestureText ?? ""),
+                    new XAttribute("KeyGestureDisplayText", operation.KeyGestureDisplayText ?? "")));
             }
         }
 
@@ -521,7 +519,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             // context menu. When none are found, no ContextMenu element is created.
             var uiDataOperations = popupDataOperationsService.GetOperations("PopupBase")
                     .Where(o => additionalCommonOperations.Contains(o.OperationName) && o is UIDataOperation)
-                    .Select(x => x as UIDataOperation);
+                    .Cast<UIDataOperation>();
             if (uiDataOperations != null && uiDataOperations.Any())
             {
                 AddContextMenuOperationsToUIMetadata(uiDataOperations.ToArray());
