@@ -70,9 +70,9 @@ namespace DevExpress.Xpf.Grid
 
         public void ShowEditor(bool selectAll = false)
         {
-            bool shown = !this.IsEditing;
+            bool wasEditing = this.IsEditing;
             this.IsEditing = this.DataControl?.CurrentColumn != null && this.DataControl.IsValidRowHandle(this.focusedRowHandle);
-            if (shown && this.IsEditing)
+            if (!wasEditing && this.IsEditing)
             {
                 this.ShownEditor?.Invoke(this, new EditorEventArgs(this.ActiveEditor));
             }
@@ -80,9 +80,9 @@ namespace DevExpress.Xpf.Grid
 
         public void HideEditor()
         {
-            bool hidden = this.IsEditing;
+            bool wasEditing = this.IsEditing;
             this.IsEditing = false;
-            if (hidden)
+            if (wasEditing)
             {
                 this.HiddenEditor?.Invoke(this, new EditorEventArgs(this.ActiveEditor));
             }

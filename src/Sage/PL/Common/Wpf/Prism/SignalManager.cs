@@ -126,8 +126,9 @@ namespace Sage.PL.Common.Wpf.Prism
                 return false;
             }
             int distance = ReferenceEquals(p, this) ? 0
-                : !ReferenceEquals(p.aggregator, this.aggregator) ? 3
-                : string.Equals(p.moduleKey, this.moduleKey) ? 1 : 2;
+                : !ReferenceEquals(p.aggregator, this.aggregator) ? (int)EventPubSubScope.Global
+                : string.Equals(p.moduleKey, this.moduleKey) ? (int)EventPubSubScope.ModuleOnly
+                : (int)EventPubSubScope.Application;
             return distance <= publishLevel && distance <= subscriberLevel;
         }
 

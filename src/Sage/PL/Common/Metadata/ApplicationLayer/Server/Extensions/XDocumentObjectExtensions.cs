@@ -29,7 +29,7 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
             // An attribute sets the property of its name (ignoring case; [XmlAttribute] renames,
             // [XmlIgnore] skips); a class or List property is read from the child element of its
             // name (a list: one item per grandchild).
-            var obj = Activator.CreateInstance(type);
+            var instance = Activator.CreateInstance(type);
             foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (!property.CanWrite || property.IsDefined(typeof(XmlIgnoreAttribute)))
@@ -47,13 +47,13 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
                 {
                     if (TryConvert(attribute.Value, property.PropertyType, out var value))
                     {
-                        property.SetValue(obj, value);
+                        property.SetValue(instance, value);
                     }
                     continue;
                 }
 
-                var type2 = property.PropertyType;
-                if (type2 == typeof(string) || !type2.IsClass)
+                var propertyType = property.PropertyType;
+                if (propertyType == typeof(string) || !propertyType.IsClass)
                 {
                     continue;
                 }
@@ -62,22 +62,22 @@ namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Extensions
                 {
                     continue;
                 }
-                if (type2.IsGenericType && type2.GetGenericTypeDefinition() == typeof(List<>))
+                if (propertyType.IsGenericType && propertyType.GetGenericTypeDefinition() == typeof(List<>))
                 {
-                    var itemType = type2.GetGenericArguments()[0];
-                    var list = (IList)Activator.CreateInstance(type2);
+                    var itemType = propertyType.GetGenericArguments()[0];
+                    var list = (IList)Activator.CreateInstance(propertyType);
                     foreach (var item in child.Elements())
                     {
                         list.Add(Fill(itemType, item));
                     }
-                    property.SetValue(obj, list);
+                    property.SetValue(instance, list);
                 }
                 else
                 {
-                    property.SetValue(obj, Fill(type2, child));
+                    property.SetValue(instance, Fill(propertyType, child));
                 }
             }
-            return obj;
+            return instance;
         }
 
         /// <summary>

@@ -216,7 +216,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                     result = holds;
                     return true;
                 }
-                restore = !true.Equals(holds);
+                restore = holds is not true;
                 return restore || this.value.TryEvaluate(provider, variables, out result);
             }
         }

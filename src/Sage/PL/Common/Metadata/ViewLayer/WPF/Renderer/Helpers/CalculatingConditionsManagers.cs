@@ -71,7 +71,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Helpers
                     return;
                 }
                 this.pending.Paths.Add(xPath);
-                if (true.Equals(this.statuses["$IsEdited"]) && !true.Equals(this.statuses["$Modified"]))
+                if (this.statuses["$IsEdited"] is true && this.statuses["$Modified"] is not true)
                 {
                     this.statuses["$Modified"] = true;
                     this.pending.Names.Add("$Modified");
