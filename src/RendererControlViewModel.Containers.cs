@@ -560,12 +560,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
             for (byte index = 0; CanExecuteNextOperation(operation, operationResult, index); index++)
             {
                 var executionResult = this.ExecuteOperation(uiItem, operation, parameters, index);
-                if (executionResult.Item1)
+                if (executionResult.CloseForm)
                 {
                     return;
                 }
 
-                operation = executionResult.Item2;
+                operation = executionResult.Operation;
             }
         }
 
