@@ -36,12 +36,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         /// <summary>
         /// Dodaje command items do toolbara
         /// </summary>
-        /// <param name="uIItems">Kolekcja items z toolbara</param>
-        protected void AddFormCommandItems(IEnumerable<UIItem> uIItems)
+        /// <param name="uiItems">Kolekcja items z toolbara</param>
+        protected void AddFormCommandItems(IEnumerable<UIItem> uiItems)
         {
             using (new PerformanceMeterMAScope("AddFormCommandItems", this.loadedDataXPath))
             {
-                IEnumerable<TopToolbarContainer> topToolBarContainers = uIItems.GetAllUIItemsOfType<TopToolbarContainer>();
+                IEnumerable<TopToolbarContainer> topToolBarContainers = uiItems.GetAllUIItemsOfType<TopToolbarContainer>();
                 foreach (TopToolbarContainer toolBarContainer in topToolBarContainers)
                 {
                     foreach (var dataMetadata in toolBarContainer.Metadata.Fields)
@@ -131,9 +131,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
                                     // The split button's display name is passed for both name
                                     // arguments of the menu.
-                                    var menuOperationsRegister = new Sage.PL.Common.Application.CardIndexContextMenu(new Sage.PL.Common.Metadata.ApplicationLayer.Services.MenuOperationsRegister(cardIndexMenuOperations), uiDataOperation.DisplayName, uiDataOperation.DisplayName);
+                                    var contextMenu = new Sage.PL.Common.Application.CardIndexContextMenu(new Sage.PL.Common.Metadata.ApplicationLayer.Services.MenuOperationsRegister(cardIndexMenuOperations), uiDataOperation.DisplayName, uiDataOperation.DisplayName);
 
-                                    var cmd = this.CommandsManager.CreateCommandPlugin(toolBarContainer.Parent, uiDataOperation, menuOperationsRegister, commands);
+                                    var cmd = this.CommandsManager.CreateCommandPlugin(toolBarContainer.Parent, uiDataOperation, contextMenu, commands);
 
                                     // Apply additional properties.
                                     cmd.HeaderInfo = toolBarContainer.ShowLabelOnToolbarButtons ? uiDataOperation.DisplayName : null;
@@ -151,7 +151,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                     }
                 }
 
-                IEnumerable<BottomToolbarContainer> commandContainers = uIItems.GetAllUIItemsOfType<BottomToolbarContainer>();
+                IEnumerable<BottomToolbarContainer> commandContainers = uiItems.GetAllUIItemsOfType<BottomToolbarContainer>();
                 // Create commands for toolbars.
                 foreach (BottomToolbarContainer commandContainer in commandContainers)
                 {
@@ -160,20 +160,20 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                         // Bottom toolbars under a ComplexUIItem get ordinary buttons, and those
                         // under a drop-down list get drop buttons. Any other parent type is
                         // skipped.
-                        if (commandContainer.Parent is ComplexUIItem)
+                        if (commandContainer.Parent is ComplexUIItem parentItem)
                         {
                             var btnItem = CreateButton(commandContainer.Parent, dataMetadata, true);
                             if (btnItem != null)
-                                (commandContainer.Parent as ComplexUIItem)?.ButtonItems.Add(btnItem);
+                                parentItem.ButtonItems.Add(btnItem);
                         }
-                        else if (commandContainer.Parent is IDropDownListCore)
+                        else if (commandContainer.Parent is IDropDownListCore dropDownItem)
                         {
-                            CreateAndAddDropButton(commandContainer.Parent as IDropDownListCore, dataMetadata.XPathUI);
+                            CreateAndAddDropButton(dropDownItem, dataMetadata.XPathUI);
                         }
                     }
                 }
 
-                IEnumerable<ButtonsContainer> buttonsContainers = uIItems.GetAllUIItemsOfType<ButtonsContainer>();
+                IEnumerable<ButtonsContainer> buttonsContainers = uiItems.GetAllUIItemsOfType<ButtonsContainer>();
                 // Create commands for buttons.
                 foreach (ButtonsContainer buttonsContainer in buttonsContainers)
                 {
@@ -187,7 +187,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                     }
                 }
 
-                IEnumerable<GridUIItem> gridUIItems = uIItems.GetAllUIItemsOfType<GridUIItem>();
+                IEnumerable<GridUIItem> gridUIItems = uiItems.GetAllUIItemsOfType<GridUIItem>();
                 foreach (GridUIItem grid in gridUIItems)
                 {
                     foreach (GridUIItem.Column column in grid.Columns)
@@ -225,7 +225,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 // Ordering by the parent path in descending order puts nested containers first.
                 // For example "/Form/Grid" sorts ahead of "/Form", so a grid's menu items enter
                 // contextMenuItemsAll before those of the form that encloses it.
-                IEnumerable<ContextMenuContainer> contextMenuContainers = uIItems.GetAllUIItemsOfType<ContextMenuContainer>().OrderByDescending(x => x.XPathUI.ReplaceLeaf(""));
+                IEnumerable<ContextMenuContainer> contextMenuContainers = uiItems.GetAllUIItemsOfType<ContextMenuContainer>().OrderByDescending(x => x.XPathUI.ReplaceLeaf(""));
                 foreach (ContextMenuContainer contextMenuContainer in contextMenuContainers)
                 {
                     foreach (var dataMetadata in contextMenuContainer.Metadata.Fields)
@@ -241,7 +241,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
                 // The first item is taken as the root container. An empty collection gives null
                 // and skips shortcuts. A first item of another type throws InvalidCastException.
-                var mainContainer = (ComplexUIItem)uIItems.FirstOrDefault();
+                var mainContainer = (ComplexUIItem)uiItems.FirstOrDefault();
 
                 if (mainContainer != null)
                 {

@@ -140,7 +140,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 							var prepOperationParams = GetOperationParams("PrepareOperationParameters");
 							var operationArgs = new ExecuteOperationArgs(loadedDataXPath, "ViewRemainsOpenAfterUpdateWhenLink", loadedData, prepOperationParams);
 							var operationResult = ExecuteOperation(operationArgs);
-							if (operationResult?.ResultData is bool b && b)
+							if (operationResult?.ResultData is bool viewRemainsOpen && viewRemainsOpen)
 								// NOTE: do not close View/Dialog, but operation resolves update record data in link
 								return (false, lastOperationResult);
 						}
@@ -447,7 +447,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 		private void GridOperation_HandleResult(GridUIItem grid, XElement xGrid, OperationResult result, string operationName)
 		{
 			var opParams = result.OperationArgs.OperationParams;
-			if (opParams.TryGetValue("ForceRefreshGrid", out var val) && val is bool forceRefreshGrid && forceRefreshGrid) {
+			if (opParams.TryGetValue("ForceRefreshGrid", out var forceRefreshGridValue) && forceRefreshGridValue is bool forceRefreshGrid && forceRefreshGrid) {
 				grid.UpdateItemsFromXml(xGrid);
 			}
 			else {

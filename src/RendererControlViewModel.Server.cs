@@ -55,12 +55,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 					{
 						foreach (var item in lst)
 						{
-							var rl = item as string;
-							if (rl != null)
+							var resource = item as string;
+							if (resource != null)
 							{
-								if (!string.IsNullOrEmpty(rl))
+								if (!string.IsNullOrEmpty(resource))
 								{
-									this.LockedResources.Add(rl);
+									this.LockedResources.Add(resource);
 								}
 							}
 						}
@@ -88,12 +88,12 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 					{
 						foreach (var item in lst)
 						{
-							var rl = item as string;
-							if (rl != null)
+							var resource = item as string;
+							if (resource != null)
 							{
-								if (!string.IsNullOrEmpty(rl))
+								if (!string.IsNullOrEmpty(resource))
 								{
-									this.LockedResources.Remove(rl);
+									this.LockedResources.Remove(resource);
 								}
 							}
 						}
@@ -602,10 +602,10 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 		private Dictionary<string, object> GetComparedGridData(
 			Dictionary<string, (XmlElementChangeType changeType, XElement element)> changes,
 			XDocument xNewData, 
-			GridUIItem grd,
+			GridUIItem grid,
 			Dictionary<string, bool> processedXPath)
 		{
-			var changedIndexes = GetChangedGridIndexes(grd, processedXPath);
+			var changedIndexes = GetChangedGridIndexes(grid, processedXPath);
 			if (changedIndexes == null)
 				//Wiersz zmodyfikowany, dodany, usunięty
 				return null;
@@ -613,13 +613,13 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 			var res = new Dictionary<string, object>();
 			foreach (var idx in changedIndexes)
 			{
-				var itemXPath = XPathExtensions.JoinWithRoot(grd.XPath, XPathExtensions.MakeElementIndex(grd.ItemName, idx));
+				var itemXPath = XPathExtensions.JoinWithRoot(grid.XPath, XPathExtensions.MakeElementIndex(grid.ItemName, idx));
 
 				// A replaced or removed row, or a removed "#" entry of a row, cannot be expressed
 				// as updated row content, so the whole grid is taken instead.
-				if (changes.TryGetValue(itemXPath, out var xi) && xi.changeType == XmlElementChangeType.Replaced || //zmienione dane, typ pola database dtb
-					changes.TryGetValue(itemXPath, out var xj) && xj.changeType == XmlElementChangeType.Removed ||
-					changes.TryGetValue(XPathExtensions.Join(itemXPath, "#"), out var xk) && xk.changeType == XmlElementChangeType.Removed)
+				if (changes.TryGetValue(itemXPath, out var replacedRowChange) && replacedRowChange.changeType == XmlElementChangeType.Replaced || //zmienione dane, typ pola database dtb
+					changes.TryGetValue(itemXPath, out var removedRowChange) && removedRowChange.changeType == XmlElementChangeType.Removed ||
+					changes.TryGetValue(XPathExtensions.Join(itemXPath, "#"), out var removedEntryChange) && removedEntryChange.changeType == XmlElementChangeType.Removed)
 					//Pozycja zmodyfikowana, usunięta, doadan
 					return null;
 
@@ -633,7 +633,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 		/// <summary>
 		/// Szuka indeksów grid'a, na których jeszcze nie przetworzono danych.
 		/// </summary>
-		private List<int> GetChangedGridIndexes(GridUIItem grd, Dictionary<string, bool> processedXPath)
+		private List<int> GetChangedGridIndexes(GridUIItem grid, Dictionary<string, bool> processedXPath)
 		{
 			var res = new List<int>();
 			var paths = processedXPath.Where(x => !x.Value).Select(x => x.Key).ToList();
@@ -641,9 +641,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 			bool foundAll = true;
 			foreach (var xpath in paths)
 			{
-				if (grd.IsGridXPath(xpath))
+				if (grid.IsGridXPath(xpath))
 				{
-					var idx = xpath.GetElementIndex(grd.ItemName);
+					var idx = xpath.GetElementIndex(grid.ItemName);
 					// A negative index means the change lies on the grid itself rather than on a
 					// row, so only the whole grid value can represent it.
 					if (idx >= 0)
@@ -875,15 +875,15 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 			{
 				foreach (var item in focusedElements)
 				{
-					var fa = item.Attribute("IsFocused");
+					var isFocusedAttribute = item.Attribute("IsFocused");
 					if (string.IsNullOrEmpty(res))
 					{
-						if (string.Equals(fa.Value, true.ToString(), StringComparison.InvariantCultureIgnoreCase))
+						if (string.Equals(isFocusedAttribute.Value, true.ToString(), StringComparison.InvariantCultureIgnoreCase))
 						{
 							res = item.GetXPath();
 						}
 					}
-					fa.Remove();
+					isFocusedAttribute.Remove();
 				}
 			}
 			return new(res, XPathType.Absolute);
