@@ -417,9 +417,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
                 // Any character of _OperationNameSeparators splits the list, and empty entries are
                 // dropped, so doubled separators give no blank operations.
-                var nextOp = uiOperation.NextOperations.Split(_OperationNameSeparators.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                nextOp = Array.ConvertAll(nextOp, x => x.Trim());
-                return nextOp;
+                var nextOperations = uiOperation.NextOperations.Split(_OperationNameSeparators.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                nextOperations = Array.ConvertAll(nextOperations, x => x.Trim());
+                return nextOperations;
             }
 
             // Reached for any operation that is not a UIDataOperation; the callers come here only

@@ -247,7 +247,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 {
                     // Only the root's own command containers are searched, so shortcut containers
                     // nested deeper are not picked up.
-                    IEnumerable<KeyboardShortcutsContainer> keyboardShortcutsContainers = mainContainer.CommandContainers.Where(x => x is KeyboardShortcutsContainer).Cast<KeyboardShortcutsContainer>();
+                    IEnumerable<KeyboardShortcutsContainer> keyboardShortcutsContainers = mainContainer.CommandContainers.OfType<KeyboardShortcutsContainer>();
                     foreach (KeyboardShortcutsContainer keyboardShortcutsContainer in keyboardShortcutsContainers)
                     {
                         foreach (var gesture in keyboardShortcutsContainer.Metadata.Fields)

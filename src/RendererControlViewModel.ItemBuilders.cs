@@ -567,11 +567,11 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                     XPathExtensions.JoinWithRoot(rowMetadata.XPathNameUI, columnName));
             }
 
-            var uiItem = CreateUIItem(rowMetadata, GetUIMetadata(rowMetadata.XPathUI, context), gridUIItem, context) as ComplexUIItem;
+            var rowTemplate = CreateUIItem(rowMetadata, GetUIMetadata(rowMetadata.XPathUI, context), gridUIItem, context) as ComplexUIItem;
 
             // Row cells with registered modifiers report attribute changes to the grid rather than
             // to the row.
-            foreach (var item in uiItem.AllItems)
+            foreach (var item in rowTemplate.AllItems)
             {
                 if (item.HasRegisteredModifiers)
                 {
@@ -581,13 +581,13 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
             // A row item whose UI metadata is not a Row node has it cleared. The grid's default
             // row metadata then holds that cleared state.
-            if (uiItem.UIMetadata?.NodeName != UIMetadataNodes.Row.ToString())
+            if (rowTemplate.UIMetadata?.NodeName != UIMetadataNodes.Row.ToString())
             {
-                uiItem.ClearUIMetadata();
+                rowTemplate.ClearUIMetadata();
             }
-            gridUIItem.DefaultRowUIMetadata = uiItem.UIMetadata;
+            gridUIItem.DefaultRowUIMetadata = rowTemplate.UIMetadata;
 
-            gridUIItem.CreateColumns(uiItem);
+            gridUIItem.CreateColumns(rowTemplate);
 
             // With zero children the grid keeps its columns but loads no rows. Large-collection
             // mode skips copying UI metadata for each element but still loads the rows.
@@ -601,7 +601,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                 }
                 var element = dataToValuesService.GetValueByXPath(context.data, gridUIItem.XPath) as XElement;
 
-                gridUIItem.LoadGridItems(element, uiItem);
+                gridUIItem.LoadGridItems(element, rowTemplate);
             }
         }
 

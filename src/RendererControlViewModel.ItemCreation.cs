@@ -489,7 +489,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         /// </summary>
         protected void AddUIItem(DataMetadataExt metadata, object data, bool isEditMode)
         {
-            UIItem rootUIItem = new UIItem(null, null, null)
+            UIItem temporaryParent = new UIItem(null, null, null)
             {
                 SignalManager = SignalManager
             };
@@ -500,7 +500,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
             ItemCreatingContext context = new ItemCreatingContext(data, uiMetadata_, OnUIItemChanged, isEditMode);
 
-            UIItems.Add(CreateUIItem(metadata, rootMetadata, rootUIItem, context));
+            UIItems.Add(CreateUIItem(metadata, rootMetadata, temporaryParent, context));
             if (RootItem != null)
             {
                 RootItem.Parent = null;

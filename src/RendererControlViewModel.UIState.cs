@@ -332,7 +332,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
                             {
                                 // Only UI items are described to the operation; other subscribers,
                                 // such as the form state manager, are still updated below.
-                                var selected = toBeUpdated.Where(x => x is UIItem).Cast<UIItem>().Select(x => new SettingDescriptor { Name = x.Name, Key = x.UserSettingsSubscriberName, XPath = x.XPath }).ToList();
+                                var selected = toBeUpdated.OfType<UIItem>().Select(x => new SettingDescriptor { Name = x.Name, Key = x.UserSettingsSubscriberName, XPath = x.XPath }).ToList();
                                 var opArgs = new ExecuteOperationArgs(loadedDataXPath, "BeforeUserSettingsApplication", loadedData, new Dictionary<string, object> { { "SelectedItems", selected }, { "UserSettings", userSettings }, { "Optional", true } });
                                 ExecuteOperation(opArgs);
                             }
@@ -588,9 +588,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         private void FillDataOperationsCache()
         {
             // Warms the cache for every complex item so later lookups avoid server calls.
-            foreach (ComplexUIItem ui in UIItems.GetAllComplexUIItems())
+            foreach (ComplexUIItem complexItem in UIItems.GetAllComplexUIItems())
             {
-                GetDataOperations(ui.XPath);
+                GetDataOperations(complexItem.XPath);
             }
         }
 
