@@ -657,11 +657,11 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
     private string GetXPathByName(string name)
     {
-      var oxPath = XPathExtensions.JoinWithRoot(name.Replace(NameSeparator, XPathExtensions.Separator));
+      var xPath = XPathExtensions.JoinWithRoot(name.Replace(NameSeparator, XPathExtensions.Separator));
       // A name without the loaded data prefix is resolved under the loaded data root. For example,
       // the name "A.B" becomes the path for A/B under loadedDataXPath.
-      if (oxPath != loadedDataXPath && !oxPath.StartsWith(loadedDataXPath + XPathExtensions.Separator)) oxPath = XPathExtensions.JoinWithRoot(loadedDataXPath, oxPath);
-      return oxPath;
+      if (xPath != loadedDataXPath && !xPath.StartsWith(loadedDataXPath + XPathExtensions.Separator)) xPath = XPathExtensions.JoinWithRoot(loadedDataXPath, xPath);
+      return xPath;
     }
 
     public bool IsPermission(string name)
@@ -804,10 +804,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
     public bool ModifyAttribute(string attribute, object value, Dictionary<string, object> parameters)
     {
       object source;
-      if (parameters.TryGetValue("Source", out source) && source is UIItem)
+      if (parameters.TryGetValue("Source", out source) && source is UIItem uiItem)
       {
-        var uiItem = (UIItem)source;
-
         //zmiana atrybutów xml
         try
         {
@@ -957,8 +955,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 
     public ExecuteOperationArgs CreateExecuteOperationArgs(string operationName, UIItem uiItem, Dictionary<string, object> inputParams)
     {
-      var args = GetOperationParams(operationName, uiItem, null, inputParams, IsEditMode);
-      return new ExecuteOperationArgs(loadedDataXPath, operationName, GetData4Operation(operationName), args);
+      var operationParams = GetOperationParams(operationName, uiItem, null, inputParams, IsEditMode);
+      return new ExecuteOperationArgs(loadedDataXPath, operationName, GetData4Operation(operationName), operationParams);
     }
     #endregion
 

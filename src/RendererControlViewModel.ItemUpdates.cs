@@ -384,13 +384,13 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
 				//Obsługa ValueChanged
 				if (!executingValueChangedOperation)
 				{
-                    bool? currentGridLockItem = null;
+                    bool? currentItemLock = null;
                     if(uiItem is GridUIItem grid)
                     {
-                        currentGridLockItem = grid.CurrentItemLock;
+                        currentItemLock = grid.CurrentItemLock;
                     }
 
-					SafeExecuteValueChangedOperation(propertyName, uiItem, xPath, valueChangedDataXPath, newValue, oldValue, currentGridLockItem, 500);
+					SafeExecuteValueChangedOperation(propertyName, uiItem, xPath, valueChangedDataXPath, newValue, oldValue, currentItemLock, 500);
 					
 					//Sprawdzanie czy zmiana wartości nie nastąpiła w operacji ValueChanged
 					if (GetDataValueByXPath(uiItem, xPath, out var newValueByXPath) && !EqualValues(newValue, newValueByXPath))

@@ -55,9 +55,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         /// </summary>
         protected override IUIMetadataService GetUIMetadataService(string dataXPath)
         {
-            var fistRootElementInLoadedDataXpath = loadedDataXPath.GetFirstElement();
-            var firstRootElementInDataXpath = dataXPath.GetFirstElement();
-            if (!string.Equals(fistRootElementInLoadedDataXpath, firstRootElementInDataXpath))
+            if (!string.Equals(loadedDataXPath.GetFirstElement(), dataXPath.GetFirstElement()))
             {
                 return mainUIMetadataService;
             } 
@@ -109,13 +107,13 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.ViewModel
         private void SetEditMode()
         {
             // Without a UI path or UI metadata, edit mode is left as it is.
-            var ui = !string.IsNullOrEmpty(RootItem?.XPathUI)
+            var uiMetadata = !string.IsNullOrEmpty(RootItem?.XPathUI)
                     ? GetUIMetadata(RootItem.XPathUI, null)
                     : null;
 
-            if (ui != null)
+            if (uiMetadata != null)
             {
-                IsEditMode = !ui.IsReadOnly;
+                IsEditMode = !uiMetadata.IsReadOnly;
                 SetUIEditMode(IsEditMode);
             }
         }
