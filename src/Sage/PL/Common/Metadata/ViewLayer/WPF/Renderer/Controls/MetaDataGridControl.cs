@@ -274,7 +274,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
       // exist before edit settings and any saved layout are applied.
       if (!this.loadingData)
       {
-        Action reloadingAction = () =>
+        this.Dispatcher.InvokeAsync(() =>
         {
           if (this.DataContext is GridUIItem grid && !this.columnsSettingsPreapered)
             this.PreapereColumnsSettings(grid);
@@ -282,11 +282,6 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
           // A layout requested while data was loading was only stored; it is applied here.
           if (this.scheduleColumnLayout != null)
             this.ScheduleColumnLayoutRestore(this.scheduleColumnLayout);
-        };
-
-        this.Dispatcher.InvokeAsync(() =>
-        {
-          reloadingAction();
         });
       }
     }
@@ -1626,14 +1621,14 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
     {
       // The remembered layout string is saved and put back after programmatic changes. Any
       // LayoutChanged raised by those changes then does not mark the layout as changed.
-      var cur = this.currentGridLayout;
+      var savedLayout = this.currentGridLayout;
       try
       {
         action();
       }
       finally
       {
-        this.currentGridLayout = cur;
+        this.currentGridLayout = savedLayout;
       }
     }
 
@@ -1669,10 +1664,10 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
           {
             foreach (var col in grid.Columns)
             {
-              var grdc = this.Columns[col.FieldName];
-              if (grdc != null && grdc.Visible != col.Visible)
+              var gridColumn = this.Columns[col.FieldName];
+              if (gridColumn != null && gridColumn.Visible != col.Visible)
               {
-                grdc.Visible = col.Visible;
+                gridColumn.Visible = col.Visible;
               }
             }
           });
@@ -1754,10 +1749,10 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
       col.Visible = value;
       col.FirePropertyChanged("Visible");
 
-      var grdc = this.Columns[col.FieldName];
+      var gridColumn = this.Columns[col.FieldName];
       // Assumes the grid has a column with the same field name. A missing column throws, and
       // ModifyAttribute swallows that exception.
-      grdc.Visible = value;
+      gridColumn.Visible = value;
     }
 
     /// <summary>
@@ -1775,8 +1770,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
       col.ReadOnly = value;
       col.FirePropertyChanged("ReadOnly");
 
-      var grdc = this.Columns[col.FieldName];
-      grdc.ReadOnly = value;
+      var gridColumn = this.Columns[col.FieldName];
+      gridColumn.ReadOnly = value;
     }
 
     /// <summary>
@@ -1794,8 +1789,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
       col.Header = value;
       col.FirePropertyChanged("Header");
 
-      var grdc = this.Columns[col.FieldName];
-      grdc.Header = value;
+      var gridColumn = this.Columns[col.FieldName];
+      gridColumn.Header = value;
     }
 
     /// <summary>
@@ -1813,8 +1808,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
       col.ToolTip = value;
       col.FirePropertyChanged("ToolTip");
 
-      var grdc = this.Columns[col.FieldName];
-      grdc.HeaderToolTip = value;
+      var gridColumn = this.Columns[col.FieldName];
+      gridColumn.HeaderToolTip = value;
     }
 
     /// <summary>
@@ -1832,8 +1827,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
       col.ShowInColumnChooser = value;
       col.FirePropertyChanged("ShowInColumnChooser");
 
-      var grdc = this.Columns[col.FieldName];
-      grdc.ShowInColumnChooser = value;
+      var gridColumn = this.Columns[col.FieldName];
+      gridColumn.ShowInColumnChooser = value;
     }
 
     /// <summary>
@@ -1851,10 +1846,10 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
       col.ErrorMessage = value;
       col.FirePropertyChanged("ErrorMessage");
 
-      var grdc = this.Columns[col.FieldName];
+      var gridColumn = this.Columns[col.FieldName];
       // The error message replaces the header tooltip, so it overwrites any Description set
       // through ModifyColumn_ToolTip.
-      grdc.HeaderToolTip = value;
+      gridColumn.HeaderToolTip = value;
     }
 
     /// <summary>
@@ -1895,8 +1890,8 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
               {
                 if (this.DataContext is GridUIItem grid)
                 {
-                  var ccol = grid.Columns.FirstOrDefault(x => x.FieldName.Equals(GridHelpers.GetColumnNameFromUIItem(grid, uiItem)));
-                  if (ccol != null)
+                  var column = grid.Columns.FirstOrDefault(x => x.FieldName.Equals(GridHelpers.GetColumnNameFromUIItem(grid, uiItem)));
+                  if (column != null)
                   {
                     try
                     {
@@ -1910,7 +1905,7 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
                         else if (!bool.TryParse(value?.ToString(), out val))
                           return;
 
-                        this.ModifyColumn_Visible(ccol, val);
+                        this.ModifyColumn_Visible(column, val);
                       }
                       else if (attribute == nameof(IColumnModifyAPI.IsReadOnly))
                       {
@@ -1920,20 +1915,20 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
                         else if (!bool.TryParse(value?.ToString(), out val))
                           return;
 
-                        this.ModifyColumn_ReadOnly(ccol, val);
+                        this.ModifyColumn_ReadOnly(column, val);
                       }
                       else if (attribute == nameof(IColumnModifyAPI.VisibleName))
                       {
                         if (value is string val)
                         {
-                          this.ModifyColumn_Header(ccol, val);
+                          this.ModifyColumn_Header(column, val);
                         }
                       }
                       else if (attribute == nameof(IColumnModifyAPI.Description))
                       {
                         if (value is string val)
                         {
-                          this.ModifyColumn_ToolTip(ccol, val);
+                          this.ModifyColumn_ToolTip(column, val);
                         }
                       }
                       else if (attribute == nameof(IColumnModifyAPI.ShowInColumnChooser))
@@ -1944,13 +1939,13 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
                         else if (!bool.TryParse(value?.ToString(), out val))
                           return;
 
-                        this.ModifyColumn_ShowInColumnChooser(ccol, val);
+                        this.ModifyColumn_ShowInColumnChooser(column, val);
                       }
                       else if (attribute == nameof(IColumnModifyAPI.ErrorMessage))
                       {
                         if (value is string val)
                         {
-                          this.ModifyColumn_ErrorMessage(ccol, val);
+                          this.ModifyColumn_ErrorMessage(column, val);
                         }
                       }
                     }
@@ -2044,13 +2039,13 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
       {
         if (this.View is TableView tableView)
         {
-          var psMod = Keyboard.Modifiers;
+          var modifiers = Keyboard.Modifiers;
           // Tab wrapping to another row must not extend the selection, even though Shift is held
           // for Shift+Tab.
-          if (this.IgnoreShiftModifier && psMod.Equals(ModifierKeys.Shift))
-            psMod = ModifierKeys.None;
+          if (this.IgnoreShiftModifier && modifiers.Equals(ModifierKeys.Shift))
+            modifiers = ModifierKeys.None;
 
-          switch (psMod)
+          switch (modifiers)
           {
             case ModifierKeys.None:
               this.UnselectAll();
@@ -2366,17 +2361,17 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
       {
         if (this.DataContext is GridUIItem grid && !grid.UseDefaultAlternateRowStyle)
         {
-          ConditionalDecoration cdec = null;
+          ConditionalDecoration decoration = null;
           if (grid.DefaultRowUIMetadata?.Decorations is not null)
-            cdec = this.GetRowsDecorations(grid)?.FirstOrDefault(x => x.DecorationKind == Sage.PL.Common.Interfaces.Enums.GridCellDecorationKind.Background);
-          if (cdec is not null)
+            decoration = this.GetRowsDecorations(grid)?.FirstOrDefault(x => x.DecorationKind == Sage.PL.Common.Interfaces.Enums.GridCellDecorationKind.Background);
+          if (decoration is not null)
           {
-            if (cdec.Color is not null)
+            if (decoration.Color is not null)
             {
-              view.AlternateRowBackground = cdec.Color;
+              view.AlternateRowBackground = decoration.Color;
             }
 
-            var fieldName = cdec.GroupPropertyName;
+            var fieldName = decoration.GroupPropertyName;
             if (!string.IsNullOrWhiteSpace(fieldName))
             {
               // An unknown grouping field throws instead of shading silently.
@@ -2625,9 +2620,9 @@ namespace Sage.PL.Common.Metadata.ViewLayer.WPF.Renderer.Controls
           {
             var column = this.Columns[cdef.FieldName];
             var editSettings = column?.EditSettings as LookUpEditSettings;
-            if (editSettings is not null && drop is IDropWithDisplayAndSelectionSources withDisplayDrop)
+            if (editSettings is not null)
             {
-              editSettings.ItemsSource = withDisplayDrop.DisplayItemsSource;
+              editSettings.ItemsSource = drop.DisplayItemsSource;
             }
           }
         }
